@@ -1,0 +1,34 @@
+using System;
+using System.Web;
+using System.Web.SessionState;
+
+namespace ProjectSum
+{
+	public class Global : System.Web.HttpApplication
+	{
+		private void Application_Start(object sender, EventArgs e)
+		{
+
+		}
+
+		private void Application_End(object sender, EventArgs e)
+		{
+
+		}
+
+		private void Application_Error(object sender, EventArgs e)
+		{
+
+		}
+
+		private void Session_Start(object sender, EventArgs e)
+		{
+
+		}
+
+		private void Session_End(object sender, EventArgs e)
+		{
+
+		}
+	}
+}

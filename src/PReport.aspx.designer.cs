@@ -1,0 +1,7 @@
+namespace ProjectSum
+{
+    public partial class PReport
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm Form1;
+    }
+}

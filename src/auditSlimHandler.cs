@@ -1,0 +1,83 @@
+using System;
+using System.Web;
+
+namespace ProjectSum{
+  public class auditSlimHandler : IHttpHandler,System.Web.SessionState.IRequiresSessionState
+  {
+    public void ProcessRequest (HttpContext context) {
+      context.Response.ClearContent();
+      context.Response.ContentType = "UTF-8";
+      string auditType=null;
+      string auditText = null;
+      string strSheets = null;
+      string strFileName = null;
+      string retText = null;
+
+      string theFile="";
+      string theDest=null;
+      string opRes = "成功";
+      int theResult = 0;
+
+      try{
+        auditType = context.Request.Form["strAuditType"];
+        auditText = context.Request.Form["strAuditText"];
+        strSheets = context.Request.Form["strSheets"];
+
+        HttpPostedFile file1 = context.Request.Files[0];
+
+        DateTime dtNow = DateTime.Now;
+        string strTs = string.Format("{0:yyyyMMddHHmmss}", dtNow);
+
+        strFileName=System.IO.Path.GetFileName(file1.FileName).ToLower();
+
+        string dName = strFileName.Substring(0,strFileName.LastIndexOf(".xls"));
+        string dSuffix = strFileName.Substring(strFileName.LastIndexOf(".xls"));
+        theFile=ToolKit.getBaseDir()+"History\\"+dName+"_"+strTs+dSuffix;
+        file1.SaveAs(theFile);
+
+        System.Data.DataTable dtResult;
+        string dState;
+
+        if(ToolKit.SlimMelnezoRpt(theFile,strSheets,out retText,out dState,out dtResult,out theDest)<1){
+          throw new System.Exception(theDest);
+        }
+
+        if(ToolKit.SlimResultRpt(dtResult,strTs,auditType,retText,dState,(string)System.Web.HttpContext.Current.Session["USERID"],out theDest) < 1){
+          throw new System.Exception(theDest);
+        }
+
+        theDest="文件“"+strFileName+"”处理成功<br>点击以下链接下载结果文件<br><a href='document/"+theDest+"' download='"+theDest+"'>"+theDest+"</a>";
+        theResult = 1;
+        context.Response.Write(theDest);
+      }catch(System.Exception e){
+        opRes = "失败（"+e.Message.Replace("<br>","。")+"）";
+        theResult=-1;
+        context.Response.Write("文件\""+strFileName+"\"处理失败<br>原因："+e.Message);
+      }finally{
+        if(Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4){
+          string theType="O";
+          short theId=Convert.ToInt16(ToolKit.getNewId("OpRec"," where Type='O'"));
+          string theOp=(string)System.Web.HttpContext.Current.Session["USERID"];
+          string theRemark="博奥除冗";
+          ToolKit.OpRec(theType,theId,theOp,theRemark,strFileName+"$"+opRes+"（"+auditText+"）",out theDest);
+        }
+
+        if(theResult > 0 && System.IO.File.Exists(theFile)){
+          System.IO.File.Delete(theFile);
+        }
+        context.Response.End();
+      }
+    
+
+    }
+ 
+    
+
+    public bool IsReusable {
+      get {
+        return false;
+      }
+    }
+  }
+
+}

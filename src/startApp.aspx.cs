@@ -1,0 +1,23 @@
+using System;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using DBAccess;
+
+namespace ProjectSum
+{
+	/// <summary>
+	/// startApp 的摘要说明。
+	/// </summary>
+	public class startApp : System.Web.UI.Page
+	{
+		protected void Page_Load(object sender, System.EventArgs e)
+		{
+			if (!Page.IsPostBack)
+			{
+			}
+		}
+	}
+}
