@@ -39,7 +39,7 @@ namespace ProjectSum
 
 			SqlAccess da = new SqlAccess();
 			DataTable dt = null;
-			int r = da.Retrieve(strSql, ref dt, ref strErr);
+			int r = da.Retrieve(strSql, out dt, out strErr);
 			if (r < 1)
 			{
 				strJson.Append(strErr);
@@ -69,7 +69,7 @@ namespace ProjectSum
 
 			SqlAccess da = new SqlAccess();
 			DataTable dt = null;
-			int r = da.Retrieve(strSql, ref dt, ref strErr);
+			int r = da.Retrieve(strSql, out dt, out strErr);
 			if (r < 1)
 			{
 				table.Append(strErr);
@@ -152,7 +152,7 @@ namespace ProjectSum
 			string strErr = null;
 			SqlAccess accData = new SqlAccess();
 
-			int r = accData.OpDb(Query, ref strErr);
+			int r = accData.OpDb(Query, out strErr);
 			if (r < 1)
 			{
 				return r.ToString() + "|" + strErr;
@@ -167,7 +167,7 @@ namespace ProjectSum
 						"(case when b.Phone is null or b.Phone='' then '(无)' else b.Phone end) " +
 						"from Owner a join Logistics b on a.Id=b.Id where a.Name='" + strData[1].Replace("'", "''") + "'";
 
-				r = accData.getValue(query, ref strErr);
+				r = accData.getValue(query, out strErr);
 				if (r < 0)
 				{
 					return r.ToString() + "|" + strErr;
@@ -212,7 +212,7 @@ namespace ProjectSum
 			string strErr = null;
 			SqlAccess accData = new SqlAccess();
 
-			return accData.OpDb(Query, ref strErr).ToString() + "|" + strErr;
+			return accData.OpDb(Query, out strErr).ToString() + "|" + strErr;
 		}
 
 	}

@@ -55,7 +55,7 @@ namespace ProjectSum
             strSQL += "on a.Owner=b.Name where Owner<>'" + sqlText(strOwner) + "' and Request='" + sqlText(strRequest) + "'";
 
             SqlAccess dataOp = new SqlAccess();
-            int n = dataOp.Retrieve(strSQL, ref dt, ref strResult);
+            int n = dataOp.Retrieve(strSQL, out dt, out strResult);
             if (n < 1) return n.ToString() + "|" + strResult;
 
             strResult = "";
@@ -94,7 +94,7 @@ namespace ProjectSum
 
             SqlAccess dataOp = new SqlAccess();
             DataTable dt = new DataTable();
-            int n = dataOp.Retrieve(strSQL, ref dt, ref strResult);
+            int n = dataOp.Retrieve(strSQL, out dt, out strResult);
             if (n < 1) {
                 sbListX.Append(strResult);
             } else {
@@ -385,7 +385,7 @@ namespace ProjectSum
                     strSQL += "order by BizCode,ReportSerial";
                 }
 
-                n = dataOp.Retrieve(strSQL, ref dt, ref strResult);
+                n = dataOp.Retrieve(strSQL, out dt, out strResult);
                 if (n < 0) return n;            //查询出错，返回错误
 
                 if (n == 0)      //未检索出记录，返回值为行数（0）
@@ -567,7 +567,7 @@ namespace ProjectSum
             string strResult = "";
             DataTable dt = new DataTable();
             SqlAccess dataOp = new SqlAccess();
-            int n = dataOp.Retrieve(strSQL, ref dt, ref strResult);
+            int n = dataOp.Retrieve(strSQL, out dt, out strResult);
             if (n < 1 || dt.Rows.Count >1 )
             {
                 string strMsg = "";

@@ -36,7 +36,7 @@ namespace ProjectSum
             string needLoginMail = default(string);
             // 声明一个SqlAccess综合数据库访问类
             SqlAccess sa = new SqlAccess();
-            iResult = sa.Login_Check(userId, password, ref idGroup, ref strAuth, ref strUserName, ref needLoginInfo, ref needLoginMail, ref strErr);
+            iResult = sa.Login_Check(userId, password, out idGroup, out strAuth, out strUserName, out needLoginInfo, out needLoginMail, out strErr);
             if (iResult < 1)
                 return iResult + "|" + strErr;
 
@@ -51,7 +51,7 @@ namespace ProjectSum
             {
                 ArrayList alstSql = new ArrayList();
                 alstSql.Add("insert into LoginRec(Id,Ip,OpTs) values('" + userId.Replace("'", "''") + "','" + checkeduserIP.Replace("'", "''") + "',getDate())");
-                sa.OpDb(alstSql, ref strErr);
+                sa.OpDb(alstSql, out strErr);
             }
             if (needLoginMail == "Y")
             {

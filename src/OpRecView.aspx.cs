@@ -61,7 +61,7 @@ namespace ProjectSum
 			string strErr=null;
 			SqlAccess da=new SqlAccess();
 			
-			int count=da.Retrieve(strSql,ref dt,ref strErr);//数据库执行，若大于0，为正常；
+			int count=da.Retrieve(strSql,out dt,out strErr);//数据库执行，若大于0，为正常；
 			
 			GridView1.DataSource=dt.DefaultView;
 			GridView1.DataBind();

@@ -93,7 +93,7 @@ namespace ProjectSum
 			string strErr=null;
 			SqlAccess da=new SqlAccess();
 			
-			int count=da.Retrieve(strSql,ref dt,ref strErr);//数据库执行，若大于0，为正常；
+			int count=da.Retrieve(strSql,out dt,out strErr);//数据库执行，若大于0，为正常；
 			if (count>0)
 			{
 				for (int i=0;i<dt.Rows.Count;i++)
@@ -123,7 +123,7 @@ namespace ProjectSum
 			string strErr=null;
 			SqlAccess da=new SqlAccess();
 			
-			int count=da.Retrieve(strSql,ref dt,ref strErr);//数据库执行，若大于0，为正常；
+			int count=da.Retrieve(strSql,out dt,out strErr);//数据库执行，若大于0，为正常；
 			if (count>0)
 			{
 				for (int i=0;i<dt.Rows.Count;i++)
@@ -148,7 +148,7 @@ namespace ProjectSum
 			string strErr=null;
 			SqlAccess da=new SqlAccess();
 			
-			int count=da.Retrieve(strSql,ref dt,ref strErr);//数据库执行，若大于0，为正常；
+			int count=da.Retrieve(strSql,out dt,out strErr);//数据库执行，若大于0，为正常；
 			if (count>0)
 			{
 				for (int i=0;i<dt.Rows.Count;i++)
@@ -236,7 +236,7 @@ namespace ProjectSum
 			string strErr=null;
 			SqlAccess da=new SqlAccess();
 			
-			int count=da.Retrieve(strSql,ref dt,ref strErr);//数据库执行，若大于0，为正常；
+			int count=da.Retrieve(strSql,out dt,out strErr);//数据库执行，若大于0，为正常；
 
 			if (count==0)
 			{

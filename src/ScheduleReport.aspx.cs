@@ -66,7 +66,7 @@ namespace ProjectSum
             }
             DataTable dt = new DataTable();
             SqlAccess sa = new SqlAccess();
-            iResult = sa.Retrieve(strSql, ref dt, ref strResult);
+            iResult = sa.Retrieve(strSql, out dt, out strResult);
             if (iResult > 0)
             {
                 strResult = "<option>全部</option>";
@@ -132,7 +132,7 @@ namespace ProjectSum
                     strSql += "where " +strSubSql.Substring(4);
                 }
                 strSql += "order by AttoDate desc, Serial desc";
-                iResult = sa.Retrieve(strSql, ref dt, ref strResult);
+                iResult = sa.Retrieve(strSql, out dt, out strResult);
                 if (iResult == 0)
                 {
                     return "0|没有满足条件的数据";

@@ -41,7 +41,7 @@ namespace ProjectSum
             DataTable dt = new DataTable();
             string strResult = default(string); // 初始值是null
             SqlAccess sa = new SqlAccess();
-            int iResult = sa.Retrieve(strSql, ref dt, ref strResult);
+            int iResult = sa.Retrieve(strSql, out dt, out strResult);
             if (iResult > 0)
             {
                 for (int i = 0; i < dt.Rows.Count; i++)
@@ -69,7 +69,7 @@ namespace ProjectSum
             DataTable dt = new DataTable();
             string strResult = default(string); // 初始值是null
             SqlAccess sa = new SqlAccess();
-            int iResult = sa.Retrieve(strSql, ref dt, ref strResult);
+            int iResult = sa.Retrieve(strSql, out dt, out strResult);
             if (iResult > 0)
             {
                 for (int i = 0; i < dt.Rows.Count; i++)
@@ -92,7 +92,7 @@ namespace ProjectSum
             DataTable dt = new DataTable();
             string strResult = default(string); // 初始值是null
             SqlAccess sa = new SqlAccess();
-            int iResult = sa.Retrieve(strSql, ref dt, ref strResult);
+            int iResult = sa.Retrieve(strSql, out dt, out strResult);
             if (iResult > 0)
             {
                 for (int i = 0; i < dt.Rows.Count; i++)
@@ -116,7 +116,7 @@ namespace ProjectSum
             DataTable dt = new DataTable();
             string strResult = default(string); // 初始值是null
             SqlAccess sa = new SqlAccess();
-            int iResult = sa.Retrieve(strSql, ref dt, ref strResult);
+            int iResult = sa.Retrieve(strSql, out dt, out strResult);
             if (iResult > 0)
             {
                 for (int i = 0; i < dt.Rows.Count; i++)
@@ -173,7 +173,7 @@ namespace ProjectSum
             DataTable dt = new DataTable();
             string strResult = default(String);
             SqlAccess sa = new SqlAccess();
-            int iResult = sa.Retrieve(strSql, ref dt, ref strResult);
+            int iResult = sa.Retrieve(strSql, out dt, out strResult);
             if (iResult == 0)
             {
                 DataRow dr = dt.NewRow();

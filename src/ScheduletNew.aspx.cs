@@ -38,7 +38,7 @@ namespace ProjectSum
                 //新增工作计划OpRec
                 strSql = "insert into OpRec(Type,Serial,Id,Op,Remark,OpTs) values('S'," + cSerial + ",'" + HttpContext.Current.Session["USERID"] + "','处理中','创建',getDate())";
                 alstSql.Add(strSql);
-                iResult = sa.OpDb(alstSql, ref strResult);
+                iResult = sa.OpDb(alstSql, out strResult);
 
                 if (iResult < 1)
                     throw new Exception("数据插入失败，原因：" + strResult);

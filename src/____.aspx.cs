@@ -38,7 +38,7 @@ namespace ProjectSum
             DataTable dt = new DataTable();
             String strResult = null;
             SqlAccess sh = new SqlAccess();
-            int iResult = sh.Retrieve(strSql, ref dt, ref strResult);
+            int iResult = sh.Retrieve(strSql, out dt, out strResult);
             GridView1.DataSource = dt.DefaultView;
             GridView1.DataBind();
 

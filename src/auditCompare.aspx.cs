@@ -10,6 +10,7 @@ using System.Web.Services;
 using System.IO;
 using System.Data.SqlClient;
 using Aspose.Cells;
+using Style = Aspose.Cells.Style;
 using DBAccess;
 
 namespace ProjectSum
@@ -55,7 +56,7 @@ namespace ProjectSum
                 _tabs.Add("delete from ProType");
                 _tabs.Add("delete from AuditType");
                 SqlAccess _dvc = new SqlAccess();
-                _re = _dvc.OpDb(_tabs, ref _str);
+                _re = _dvc.OpDb(_tabs, out _str);
             }
             catch (Exception _e)
             {
@@ -82,7 +83,7 @@ namespace ProjectSum
                 _tabs.Add("delete from Caudit where RepSerial='" + _serial + "'");
                 _tabs.Add("delete from T_ABCaudit where RepSerial='" + _serial + "'");
                 SqlAccess _dvc = new SqlAccess();
-                _re = _dvc.OpDb(_tabs, ref _str);
+                _re = _dvc.OpDb(_tabs, out _str);
             }
             catch (Exception _e)
             {
@@ -228,7 +229,7 @@ namespace ProjectSum
             {
                 _dt = new DataTable();
                 _sdvc = new SqlAccess();
-                _re = _sdvc.Retrieve(strSql, ref _dt, ref strResult);
+                _re = _sdvc.Retrieve(strSql, out _dt, out strResult);
                 if (_re < 1)
                 {
                     return _re;
@@ -439,7 +440,7 @@ namespace ProjectSum
             {
                 DataTable _dt = new DataTable();
                 SqlAccess _sdvc = new SqlAccess();
-                _re = _sdvc.Retrieve(strSql, ref _dt, ref strResult);
+                _re = _sdvc.Retrieve(strSql, out _dt, out strResult);
                 if (_re < 1)
                 {
                     return _re;

@@ -120,7 +120,7 @@ namespace ProjectSum
                         strTable = "ABaudit";
 
                     sql = "select distinct Part from " + strTable + " where RepSerial='" + SqlEscape(strRepSerial) + "'";
-                    if ((retRst = sa.Retrieve(sql, ref dtTmp, ref strResult)) == 0)
+                    if ((retRst = sa.Retrieve(sql, out dtTmp, out strResult)) == 0)
                         throw new Exception("前面导入的数据找不到相关的项目名称，请确认是否已导入前表。<br>" +
                             "<br>预算项目导入顺序：<span style='color:red'>送审-审核</span>；结算项目导入顺序：<span style='color:red'>合同-送审-审核</span>");
                     else if (retRst < 0)
@@ -213,7 +213,7 @@ namespace ProjectSum
                 arrSql.Add("insert into ProType(RepSerial,ProjName,ProType,RptType) values('" + SqlEscape(strRepSerial) + "','" + SqlEscape(strProjName) + "','" + SqlEscape(strProType) + "','" + SqlEscape(rptType) + "')");
                 arrSql.Add("insert into AuditType(RepSerial,AuditType) values('" + SqlEscape(strRepSerial) + "','" + SqlEscape(strAuditText) + "')");
 
-                if ((retRst = sa.OpDb(arrSql, ref strResult)) < 1)
+                if ((retRst = sa.OpDb(arrSql, out strResult)) < 1)
                     throw new Exception(strResult);
             }
             catch (Exception ex)

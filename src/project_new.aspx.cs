@@ -38,7 +38,7 @@ namespace ProjectSum
             string strSql = "select Name from Owner order by Id,Serial";
             SqlAccess sh = new SqlAccess();
             DataTable dt = null;
-            int iResult = sh.Retrieve(strSql, ref dt, ref strErr);
+            int iResult = sh.Retrieve(strSql, out dt, out strErr);
             if (iResult < 1)
             {
                 strB.Append(strErr);
@@ -61,7 +61,7 @@ namespace ProjectSum
             string strSql = "select Name from BizType order by Id";
             SqlAccess sh = new SqlAccess();
             DataTable dt = null;
-            int iResult = sh.Retrieve(strSql, ref dt, ref strErr);
+            int iResult = sh.Retrieve(strSql, out dt, out strErr);
             if (iResult < 1)
             {
                 strB.Append(strErr);
@@ -85,7 +85,7 @@ namespace ProjectSum
             string strSql = "select Id,Name from Signon order by Name";
             SqlAccess sh = new SqlAccess();
             DataTable dt = null;
-            int iResult = sh.Retrieve(strSql, ref dt, ref strErr);
+            int iResult = sh.Retrieve(strSql, out dt, out strErr);
             if (iResult < 1)
             {
                 strB.Append(strErr);
@@ -122,7 +122,7 @@ namespace ProjectSum
                 strSql += "(case when b.Name is null or b.Name='' then '(无)' else b.Name end)+'|'+";
                 strSql += "(case when b.Phone is null or b.Phone='' then '(无)' else b.Phone end) ";
                 strSql += "from Owner a join Logistics b on a.Id=b.Id where a.Name='" + SqlText(aryData[1]) + "'";
-                iResult = sh.getValue(strSql, ref strResult);
+                iResult = sh.getValue(strSql, out strResult);
                 if (iResult < 0)
                 {
                     return iResult.ToString() + "|" + strResult;
@@ -174,7 +174,7 @@ namespace ProjectSum
                         throw new Exception("发送邮件失败，原因：" + strResult);
                     }
                 }
-                iResult = sh.OpDb(alSql, ref strResult);
+                iResult = sh.OpDb(alSql, out strResult);
                 if (iResult < 1)
                 {
                     throw new Exception("数据插入失败，原因：" + strResult);
@@ -216,7 +216,7 @@ namespace ProjectSum
             string strSql = "select max(cast(substring(ReportSerial,18,3) as int)) from TaiZhang where substring(ReportSerial,13,4)='" +
                 strYear + "'";
             SqlAccess sh = new SqlAccess();
-            int iCount = sh.getValue(strSql, ref strResult);
+            int iCount = sh.getValue(strSql, out strResult);
             if (iCount == 0)
             {
                 strResult = "IXLERIO-HY013-" + strYear + "-001";
@@ -239,7 +239,7 @@ namespace ProjectSum
             string strSql = "select Op+'|'+name from t_schedule a join signon b on a.Op=b.Id where ReportSerial='" +
                 SqlText(strReportSerial) + "'";
             SqlAccess sh = new SqlAccess();
-            return sh.getValue(strSql, ref strResult);
+            return sh.getValue(strSql, out strResult);
         }
 
         private static string SqlText(string strValue)
