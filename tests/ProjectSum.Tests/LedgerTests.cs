@@ -1,0 +1,156 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using NPOI.XSSF.UserModel;
+using NPOI.XWPF.UserModel;
+using Xunit;
+
+namespace ProjectSum.Tests
+{
+    // 项目台账：新建项目（含读取文件）、项目列表、项目详情
+    public class LedgerTests
+    {
+        // 委托单位及其快递信息；返回单位名称
+        static string NewOwner(string phone)
+        {
+            int id = new Random().Next(100000, int.MaxValue);
+            string name = Db.Unique("单位");
+            Db.Exec("insert into Owner(Id,Serial,Name) values(@p0,1,@p1)", id, name);
+            Db.Exec("insert into Logistics(Id,Address,Name,Phone) values(@p0,'南宁市','张三',@p1)", id, phone);
+            return name;
+        }
+
+        // InsertData 的19个字段
+        static string Fields(Site site, string name, string owner, string serial, string mail) =>
+            string.Join("|", name, owner, "结算审核", "2026-03-05", "2026-03-10", serial, "1000", "900", "0", "50",
+                "自主委托", "", "未归档", "未开票", "工程", "", site.UserId, "测试" + site.UserId, mail);
+
+        static string Insert(Site site, string name, string owner, string mail = "0")
+        {
+            string serial = ProposedSerial(site);
+            Assert.StartsWith("1|新增项目成功", site.PageMethod("project_new.aspx", "InsertData", new { strDatas = Fields(site, name, owner, serial, mail) }));
+            return Db.Scalar("select Serial from TaiZhang where ProjectName=@p0", name).ToString();
+        }
+
+        static string ProposedSerial(Site site) =>
+            Regex.Match(site.Get("project_new.aspx"), "id=\"ReportSerial\" value=\"([^\"]*)\"").Groups[1].Value;
+
+        // 邮件正文（base64 部分解码后）
+        static string Mails(DateTime since) => string.Join("\n", Site.MailsSince(since).Select(m =>
+            m + string.Concat(Regex.Matches(m, @"\r?\n\r?\n([A-Za-z0-9+/=\r\n]+)").Cast<Match>().Select(x =>
+            { try { return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(x.Groups[1].Value)); } catch { return ""; } }))));
+
+        [Fact]
+        public void NewProjectWritesRowHistoryAndMail()
+        {
+            Site site = Site.SignedIn();
+            string phone = Db.Unique("0771"), owner = NewOwner(phone), name = Db.Unique("新项目");
+            Assert.Contains("<option>" + owner + "</option>", site.PageMethod("project_new.aspx", "bindOwner", new { }));
+            Assert.Contains("<option>结算审核</option>", site.PageMethod("project_new.aspx", "bindBizType", new { }));
+            Assert.Contains("value='" + site.UserId + "'", site.PageMethod("project_new.aspx", "bindOp", new { }));
+            DateTime since = DateTime.UtcNow;
+            string serial = Insert(site, name, owner, "1");
+            Assert.Equal("结算审核|900|自主委托|工程|激活", Db.Scalar("select BizType+'|'+Approve+'|'+AttorneyType+'|'+ProType+'|'+ProStatus from TaiZhang where Serial=" + serial));
+            Assert.Equal(site.UserId + "|未开票|创建", Db.Scalar("select Id+'|'+Op+'|'+Remark from OpRec where Type='P' and Serial=" + serial));
+            string mail = Mails(since);
+            Assert.Contains("联系电话：" + phone, mail);
+            Assert.Contains("委托方式：自主委托", mail);
+        }
+
+        [Fact]
+        public void InsertDataRejectsAFieldWithBar()
+        {
+            Site site = Site.SignedIn();
+            string data = Fields(site, "名称|含竖线", NewOwner("1"), "X", "0");
+            Assert.Equal("-1|上传数据含有非法字符\"|\"", site.PageMethod("project_new.aspx", "InsertData", new { strDatas = data }));
+        }
+
+        [Fact]
+        public void ReportSerialAdvancesWithinTheYear()
+        {
+            Site site = Site.SignedIn();
+            string first = ProposedSerial(site);
+            Assert.Matches(@"^.{12}2026-\d{3}$", first);
+            Insert(site, Db.Unique("编号"), NewOwner("1"));
+            string next = ProposedSerial(site);
+            Assert.True(int.Parse(next.Substring(17)) > int.Parse(first.Substring(17)), first + " then " + next);
+        }
+
+        [Fact]
+        public void ImportReadsReportSheetAndExport()
+        {
+            var doc = new XWPFDocument();
+            foreach (string p in new[] { "南宁某某造价咨询有限公司", "造价咨询报告", "报告编号：IXLERIO-H13-2026-321", "业务类别：结算审核",
+                "工程名称：某路改造工程", "建设单位：广西某某局", "委托日期：2026年3月5日", "分部分项工程费",
+                "送审金额1,234.50元，审定金额1,000.00元，净核减234.50元。", "二〇二六年三月十日" })
+                doc.CreateParagraph().CreateRun().SetText(p);
+            var book = new XSSFWorkbook();
+            var sheet = book.CreateSheet("定案单");
+            sheet.CreateRow(0).CreateCell(0).SetCellValue("工程名称：某路改造工程");
+            var row = sheet.CreateRow(1);
+            row.CreateCell(2).SetCellValue("送审造价");
+            row.CreateCell(3).SetCellValue("审定造价");
+            row = sheet.CreateRow(2);
+            row.CreateCell(0).SetCellValue("合计");
+            row.CreateCell(2).SetCellValue(1234.5);
+            row.CreateCell(3).SetCellValue(1000);
+            var export = new XSSFWorkbook();
+            export.CreateSheet("封面");
+            export.CreateSheet("汇总");
+            string r = Site.SignedIn().PostFiles("importHandler.ashx", new { },
+                Site.File("某路审核报告.docx", Bytes(doc.Write)), Site.File("某路定案单.xlsx", Bytes(book.Write)),
+                Site.File("某路招标控制价.xlsx", Bytes(export.Write)));
+            Assert.Equal("1$$$1$$1$$IXLERIO-H13-2026-321|结算审核|某路改造工程|某某局|2026-03-05|1,234.50|1,000.00|2026-03-10|南宁某某造价咨询有限公司"
+                + "##1$$1$$1234.50|1000.00|某路改造工程##1$$1$$2|招标控制价|货物采购预算审核", r);
+        }
+
+        static byte[] Bytes(Action<Stream> write)
+        {
+            var ms = new MemoryStream();
+            write(ms);
+            return ms.ToArray();
+        }
+
+        [Fact]
+        public void ImportReportsAFileItCannotRead()
+        {
+            string r = Site.SignedIn().PostFiles("importHandler.ashx", new { }, Site.File("坏的定案单.xlsx", new byte[] { 1, 2, 3 }));
+            Assert.StartsWith("-1$$$文件“坏的定案单.xlsx”处理失败。", r);
+        }
+
+        [Fact]
+        public void ListShowsProjectsAndNonAdminOnlyOwn()
+        {
+            Site admin = Site.SignedIn(), user = Site.SignedIn("User", 1);
+            string owner = NewOwner("1"), adminProj = Db.Unique("管理员项目"), userProj = Db.Unique("用户项目");
+            string serial = Insert(admin, adminProj, owner);
+            Insert(user, userProj, owner);
+            string all = admin.Get("ProjectView.aspx");
+            Assert.Contains("taizhangdetail.aspx?Serial=" + serial + "'><span id=", all.Replace("\"", "'"));
+            Assert.Contains(adminProj, all);
+            string own = user.Get("ProjectView.aspx");
+            Assert.Contains(userProj, own);
+            Assert.DoesNotContain(adminProj, own);
+        }
+
+        [Fact]
+        public void DetailShowsUpdatesAndDeletes()
+        {
+            Site site = Site.SignedIn();
+            string owner = NewOwner(Db.Unique("0772")), name = Db.Unique("详情项目"), serial = Insert(site, name, owner);
+            Assert.DoesNotContain("Error", site.Get("taizhangdetail.aspx?Serial=" + serial));
+            Assert.StartsWith("1^" + name + "|" + owner + "|结算审核|", site.PageMethod("taizhangdetail.aspx", "getDetail", new { strSerial = serial }));
+            Assert.Contains("创建", site.PageMethod("taizhangdetail.aspx", "getOpRec", new { strSerial = serial }));
+            DateTime since = DateTime.UtcNow;
+            string r = site.PageMethod("taizhangdetail.aspx", "UpdateData",
+                new { strDatas = serial + "|Request='待开票',Approve='800'|1|审定金额：900 → 800" });
+            Assert.StartsWith("1|", r);
+            Assert.Contains("委托方式：自主委托", Mails(since));
+            Assert.Contains("待开票", site.PageMethod("taizhangdetail.aspx", "getOpRec", new { strSerial = serial }));
+            Assert.Equal("800", Db.Scalar("select Approve from TaiZhang where Serial=" + serial));
+            Assert.StartsWith("2|", site.PageMethod("taizhangdetail.aspx", "DeleteData", new { strSerial = serial }));
+            Assert.Equal(0L, Db.Scalar("select count(*) from TaiZhang where Serial=" + serial));
+        }
+    }
+}
