@@ -479,7 +479,7 @@ namespace ProjectSum
         private static bool IsInsideFolder(string strPath, string strFolder)
         {
             string strFull = Path.GetFullPath(strPath);
-            string strBase = Path.GetFullPath(strFolder).TrimEnd('\\', '/') + "\\";
+            string strBase = Path.GetFullPath(strFolder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             return strFull.StartsWith(strBase, StringComparison.OrdinalIgnoreCase);
         }
 
