@@ -68,7 +68,8 @@ namespace Aspose.Cells
             for (int i = 0; i < o.NumberOfSheets; i++) o.GetSheetAt(i).IsSelected = i == a;
             if (o.NumberOfSheets > 0) { o.SetActiveSheet(a); o.FirstVisibleTab = 0; }
             Calc(o);
-            if (o is XSSFWorkbook) ((XSSFWorkbook)o).SetForceFormulaRecalculation(true);
+            var cw = o is XSSFWorkbook ? ((XSSFWorkbook)o).GetCTWorkbook() : null;
+            if (cw != null) (cw.calcPr ?? (cw.calcPr = new NPOI.OpenXmlFormats.Spreadsheet.CT_CalcPr())).fullCalcOnLoad = true;
             using (var ms = new MemoryStream())
             {
                 o.Write(ms, true);
@@ -102,7 +103,7 @@ namespace Aspose.Cells
             foreach (IRow r in s)
             {
                 IRow n = d.CreateRow(r.RowNum);
-                n.Height = r.Height;
+                if (r.Height != s.DefaultRowHeight) n.Height = r.Height;
                 if (r.RowStyle != null) n.RowStyle = st(r.RowStyle);
                 maxCol = Math.Max(maxCol, r.LastCellNum);
                 foreach (ICell c in r)
@@ -115,7 +116,7 @@ namespace Aspose.Cells
                         case CellType.String: x.SetCellValue(c.StringCellValue); break;
                         case CellType.Boolean: x.SetCellValue(c.BooleanCellValue); break;
                         case CellType.Error: x.SetCellErrorValue(c.ErrorCellValue); break;
-                        case CellType.Formula: try { x.SetCellFormula(c.CellFormula); } catch (Exception) { } break;
+                        case CellType.Formula: try { x.SetCellFormula(c.CellFormula); } catch (Exception) { x.SetCellErrorValue(FormulaError.REF.Code); } break;
                     }
                     if (c.CellComment != null)
                     {

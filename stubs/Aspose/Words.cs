@@ -88,24 +88,25 @@ namespace Aspose.Words
             }
         }
 
-        // Puts table t next to paragraph p in whatever holds p (the body or a table cell).
-        internal bool InsertNear(CT_P p, CT_Tbl t, bool after) { return InsertNear(doc.Document.body.Items, doc.Document.body.ItemsElementName, DocumentBodyItemChoiceType.tbl, p, t, after); }
-
-        static bool InsertNear(ArrayList items, IList names, object tblName, CT_P p, CT_Tbl t, bool after)
+        // What holds paragraph p (the body or a table cell): its item list, element names, and the names for a table and a paragraph.
+        internal Tuple<ArrayList, IList, object, object> Holder(CT_P p)
         {
-            int i = items.IndexOf(p);
-            if (i >= 0)
-            {
-                items.Insert(after ? i + 1 : i, t);
-                names.Insert(after ? i + 1 : i, tblName);
-                return true;
-            }
+            CT_Body b = doc.Document.body;
+            return Holder(b.Items, b.ItemsElementName, DocumentBodyItemChoiceType.tbl, DocumentBodyItemChoiceType.p, p);
+        }
+
+        static Tuple<ArrayList, IList, object, object> Holder(ArrayList items, IList names, object tbl, object par, CT_P p)
+        {
+            if (items.Contains(p)) return Tuple.Create(items, names, tbl, par);
             foreach (object o in items)
                 if (o is CT_Tbl)
                     foreach (CT_Row r in ((CT_Tbl)o).GetTrList())
                         foreach (CT_Tc c in r.GetTcList())
-                            if (InsertNear(c.Items, c.ItemsElementName, ItemsChoiceTableCellType.tbl, p, t, after)) return true;
-            return false;
+                        {
+                            var h = Holder(c.Items, c.ItemsElementName, ItemsChoiceTableCellType.tbl, ItemsChoiceTableCellType.p, p);
+                            if (h != null) return h;
+                        }
+            return null;
         }
 
         // Table grid from the cell widths of all rows; a cell spanning several grid columns gets gridSpan.
@@ -208,25 +209,27 @@ namespace Aspose.Words
         readonly CT_Bookmark start;
         internal Bookmark(Document d, CT_Bookmark b) { doc = d; start = b; }
 
-        // Replaces the text runs the bookmark encloses; tables and paragraphs stay.
+        // Replaces the text runs the bookmark encloses, in the paragraphs beside its start (tables stay).
         public string Text
         {
             set
             {
-                CT_P first = null;
-                int at = 0;
-                foreach (CT_P p in doc.AllParagraphs().ToList())
-                    for (int i = 0; i < p.Items.Count; i++)
+                CT_P first = doc.AllParagraphs().FirstOrDefault(x => x.Items.Contains(start));
+                var h = first == null ? null : doc.Holder(first);
+                if (h == null) return;
+                int at = first.Items.IndexOf(start) + 1;
+                for (int k = h.Item1.IndexOf(first); k < h.Item1.Count; k++)
+                {
+                    var p = h.Item1[k] as CT_P;
+                    bool end = p == null && h.Item2[k].ToString() == "bookmarkEnd" && ((CT_MarkupRange)h.Item1[k]).id == start.id;
+                    for (int i = p == first ? at : 0; p != null && i < p.Items.Count; i++)
                     {
-                        object o = p.Items[i];
-                        if (o == start) { first = p; at = i + 1; }
-                        else if (first != null && p.ItemsElementName[i] == ParagraphItemsChoiceType.bookmarkEnd && ((CT_MarkupRange)o).id == start.id)
-                        {
-                            if (!string.IsNullOrEmpty(value)) DocumentBuilder.AddRun(doc, first, at, value, new Font());
-                            return;
-                        }
-                        else if (first != null && o is CT_R) { p.Items.RemoveAt(i); p.ItemsElementName.RemoveAt(i); i--; }
+                        if (p.ItemsElementName[i] == ParagraphItemsChoiceType.bookmarkEnd && ((CT_MarkupRange)p.Items[i]).id == start.id) { end = true; break; }
+                        if (p.Items[i] is CT_R) { p.Items.RemoveAt(i); p.ItemsElementName.RemoveAt(i); i--; }
                     }
+                    if (end) break;
+                }
+                if (!string.IsNullOrEmpty(value)) DocumentBuilder.AddRun(doc, first, at, value, new Font());
             }
         }
     }
@@ -290,7 +293,7 @@ namespace Aspose.Words
             string[] lines = text.Replace("\r\n", "\n").Split('\n');
             for (int i = 0; i < lines.Length; i++)
             {
-                if (i > 0) run.AddBreak();
+                if (i > 0) run.AddBreak(BreakType.TEXTWRAPPING);
                 if (lines[i] != "") run.AppendText(lines[i]);
             }
         }
@@ -301,11 +304,21 @@ namespace Aspose.Words
             if (table == null)
             {
                 table = new CT_Tbl();
-                CT_TblPr pr = table.AddNewTblPr();
-                pr.tblW = new CT_TblWidth { w = "0", type = ST_TblWidth.auto, typeSpecified = true };
-                bool before = !para.Items.Cast<object>().Take(pos).OfType<CT_R>().Any();
-                if (!doc.InsertNear(para, table, !before)) throw new InvalidOperationException("无法在此位置插入表格");
-                if (!before) SplitAfterTable();
+                table.AddNewTblPr().tblW = new CT_TblWidth { w = "0", type = ST_TblWidth.auto, typeSpecified = true };
+                var h = doc.Holder(para);
+                if (h == null) throw new InvalidOperationException("无法在此位置插入表格");
+                int i = h.Item1.IndexOf(para);
+                if (para.Items.Cast<object>().Take(pos).OfType<CT_R>().Any())
+                {
+                    var rest = new CT_P { pPr = para.pPr };
+                    while (para.Items.Count > pos)
+                    {
+                        rest.Items.Add(para.Items[pos]); rest.ItemsElementName.Add(para.ItemsElementName[pos]);
+                        para.Items.RemoveAt(pos); para.ItemsElementName.RemoveAt(pos);
+                    }
+                    h.Item1.Insert(++i, rest); h.Item2.Insert(i, h.Item4);
+                }
+                h.Item1.Insert(i, table); h.Item2.Insert(i, h.Item3);
                 doc.built.Add(table);
             }
             if (row == null) row = table.AddNewTr();
@@ -315,19 +328,6 @@ namespace Aspose.Words
             cellFormat.cell = cell;
             cellFormat.ApplyAll();
             paraFormat.Apply();
-        }
-
-        void SplitAfterTable()
-        {
-            var rest = new CT_P { pPr = para.pPr };
-            while (para.Items.Count > pos)
-            {
-                rest.Items.Add(para.Items[pos]); rest.ItemsElementName.Add(para.ItemsElementName[pos]);
-                para.Items.RemoveAt(pos); para.ItemsElementName.RemoveAt(pos);
-            }
-            var body = doc.doc.Document.body;
-            int i = body.Items.IndexOf(table);
-            if (i >= 0) { body.Items.Insert(i + 1, rest); body.ItemsElementName.Insert(i + 1, DocumentBodyItemChoiceType.p); }
         }
 
         public void EndRow() { row = null; }
@@ -350,7 +350,7 @@ namespace Aspose.Words
             ascii = r == null ? null : r.GetFontFamily(FontCharRange.Ascii);
             eastAsia = r == null ? null : r.GetFontFamily(FontCharRange.EastAsia);
             size = r == null ? -1 : r.FontSize;
-            bold = r == null ? (bool?)null : r.IsBold;
+            bold = r != null && r.IsBold ? true : (bool?)null;
             color = r == null ? null : r.GetColor();
             underline = r == null ? UnderlinePatterns.None : r.Underline;
         }
