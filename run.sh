@@ -64,7 +64,7 @@ http {
     server {
         listen 127.0.0.1:$PORT;
         root $ROOT/src;
-        index Start.aspx;
+        location = / { return 302 /Start.aspx; }
         location ~* ^/document/(.*)\$ { alias $ROOT/src/Document/\$1; }
         location / {
             fastcgi_pass $FCGI;

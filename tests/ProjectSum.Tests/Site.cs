@@ -74,10 +74,20 @@ namespace ProjectSum.Tests
         // The bytes behind a download link that the site returned.
         public byte[] Download(string link) => Http.GetByteArrayAsync(link).Result;
 
-        // Mail messages dropped in the pickup folder since the given time, decoded.
+        // Mail messages dropped in the pickup folder since the given time: "To\nSubject\nbody", decoded.
         public static string[] MailsSince(DateTime since) =>
             Directory.Exists(MailDir) ? Directory.GetFiles(MailDir, "*.eml").Where(f => System.IO.File.GetLastWriteTimeUtc(f) >= since.AddSeconds(-1))
-                .Select(f => System.IO.File.ReadAllText(f)).ToArray() : new string[0];
+                .Select(f => Decode(System.IO.File.ReadAllText(f))).ToArray() : new string[0];
+
+        static string Decode(string eml)
+        {
+            int split = eml.IndexOf("\r\n\r\n") >= 0 ? eml.IndexOf("\r\n\r\n") : eml.IndexOf("\n\n");
+            string head = eml.Substring(0, split), body = eml.Substring(split).Trim();
+            Func<string, string> header = name => System.Text.RegularExpressions.Regex.Match(head, "^" + name + ": (.*(\r?\n[ \t].*)*)", System.Text.RegularExpressions.RegexOptions.Multiline).Groups[1].Value;
+            string subject = System.Text.RegularExpressions.Regex.Replace(header("Subject"), @"=\?utf-8\?B\?([^?]*)\?=\s*", m => Encoding.UTF8.GetString(Convert.FromBase64String(m.Groups[1].Value)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            if (header("Content-Transfer-Encoding").Trim() == "base64") body = Encoding.UTF8.GetString(Convert.FromBase64String(body));
+            return header("To") + "\n" + subject + "\n" + body;
+        }
     }
 
     // The site's database, for making and checking test data.
