@@ -31,6 +31,8 @@ database() {
     [ -d /etc/postgresql/15/main ] || pg_createcluster 15 main >/dev/null
     pg_ctlcluster 15 main status >/dev/null 2>&1 || { pg_ctlcluster 15 main start; touch "$RUN/pg-started"; }
     until pg_isready -q -h 127.0.0.1; do sleep 1; done
+    # CI starts from the shipped schema every time
+    [ "${CI:-}" != true ] || runuser -u postgres -- dropdb --if-exists projectsum
     if ! runuser -u postgres -- psql -tAc "select 1 from pg_database where datname='projectsum'" | grep -q 1; then
         runuser -u postgres -- psql -qc "create role projectsum login password 'projectsum'" 2>/dev/null || true
         runuser -u postgres -- createdb -O projectsum projectsum

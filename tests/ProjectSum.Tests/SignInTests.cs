@@ -89,6 +89,10 @@ namespace ProjectSum.Tests
             Assert.Contains("Hello World", post("HelloWorld", new Dictionary<string, string>()));
             Assert.Contains(">true<", post("check_login", new Dictionary<string, string> { ["id"] = id, ["password"] = "pw" }));
             Assert.Contains(">false<", post("check_login", new Dictionary<string, string> { ["id"] = id, ["password"] = "x" }));
+            var soap = new StringContent("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
+                + "<check_login xmlns=\"http://tempuri.org/\"><id>" + id + "</id><password>pw</password></check_login></soap:Body></soap:Envelope>", Encoding.UTF8, "text/xml");
+            soap.Headers.Add("SOAPAction", "\"http://tempuri.org/check_login\"");
+            Assert.Contains("<check_loginResult>true</check_loginResult>", site.Http.PostAsync("WebService1.asmx", soap).Result.Content.ReadAsStringAsync().Result);
         }
     }
 }
