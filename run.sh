@@ -35,9 +35,10 @@ database() {
     [ "${CI:-}" != true ] || runuser -u postgres -- dropdb --if-exists projectsum
     if ! runuser -u postgres -- psql -tAc "select 1 from pg_database where datname='projectsum'" | grep -q 1; then
         runuser -u postgres -- psql -qc "create role projectsum login password 'projectsum'" 2>/dev/null || true
-        runuser -u postgres -- createdb -O projectsum projectsum
-        PGPASSWORD=projectsum psql -q -h 127.0.0.1 -U projectsum -d projectsum -v ON_ERROR_STOP=1 \
-            -f stubs/SqlServerStandIn/tsql-compat.sql -f db/schema.sql
+        runuser -u postgres -- createdb -O projectsum -E UTF8 -T template0 --locale-provider=icu --icu-locale=zh projectsum
+        # the compat file makes a cast, which needs the superuser
+        runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 -d projectsum <stubs/SqlServerStandIn/tsql-compat.sql
+        PGPASSWORD=projectsum psql -q -h 127.0.0.1 -U projectsum -d projectsum -v ON_ERROR_STOP=1 -f db/schema.sql
     fi
 }
 
@@ -106,6 +107,7 @@ case "${1:-start}" in
         shift
         running=""
         [ -f "$RUN/fcgi.pid" ] && kill -0 "$(cat "$RUN/fcgi.pid")" 2>/dev/null && running=1
+        [ -f "$RUN/keep" ] && running=1    # a developer's site that stays up
         install; build; database; serve
         rc=0
         flock /tmp/projectsum-build.lock dotnet test tests/ProjectSum.Tests -nologo "$@" || rc=$?

@@ -57,15 +57,24 @@ namespace ProjectSum.Tests
             return (string)Json.Deserialize<Dictionary<string, object>>(body)["d"];
         }
 
-        // POST multipart/form-data with form fields and files (name → content).
+        // POST multipart/form-data with form fields and files (name → content), names in UTF-8 as a browser sends them.
         public string PostFiles(string path, object fields, params KeyValuePair<string, byte[]>[] files)
         {
-            var form = new MultipartFormDataContent();
+            string boundary = "----ProjectSumTest" + Guid.NewGuid().ToString("N");
+            var body = new MemoryStream();
+            Action<string> write = text => { byte[] b = Encoding.UTF8.GetBytes(text); body.Write(b, 0, b.Length); };
             foreach (var p in fields.GetType().GetProperties())
-                form.Add(new StringContent(p.GetValue(fields).ToString(), Encoding.UTF8), p.Name);
+                write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + p.Name + "\"\r\n\r\n" + p.GetValue(fields) + "\r\n");
             foreach (var f in files)
-                form.Add(new ByteArrayContent(f.Value), "file", f.Key);
-            HttpResponseMessage r = Http.PostAsync(path, form).Result;
+            {
+                write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + f.Key + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+                body.Write(f.Value, 0, f.Value.Length);
+                write("\r\n");
+            }
+            write("--" + boundary + "--\r\n");
+            var content = new ByteArrayContent(body.ToArray());
+            content.Headers.TryAddWithoutValidation("Content-Type", "multipart/form-data; boundary=" + boundary);
+            HttpResponseMessage r = Http.PostAsync(path, content).Result;
             return r.Content.ReadAsStringAsync().Result;
         }
 
