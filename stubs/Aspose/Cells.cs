@@ -35,7 +35,7 @@ namespace Aspose.Cells
 
         public WorksheetCollection Worksheets { get { return new WorksheetCollection(this); } }
 
-        public Style CreateStyle() { return Style.From(wb.GetCellStyleAt(0), wb); }
+        public Style CreateStyle() { return Style.From(Style.Default(wb), wb); }
 
         internal Worksheet Wrap(ISheet s)
         {
@@ -177,7 +177,8 @@ namespace Aspose.Cells
         readonly Workbook book;
         internal ISheet sheet;
         CommentCollection comments;
-        internal Worksheet(Workbook b, ISheet s) { book = b; sheet = s; }
+        readonly Cells cells;
+        internal Worksheet(Workbook b, ISheet s) { book = b; sheet = s; cells = new Cells(this); }
 
         public string Name
         {
@@ -185,7 +186,7 @@ namespace Aspose.Cells
             set { sheet.Workbook.SetSheetName(sheet.Workbook.GetSheetIndex(sheet), value); }
         }
 
-        public Cells Cells { get { return new Cells(sheet); } }
+        public Cells Cells { get { return cells; } }
         public CommentCollection Comments { get { return comments ?? (comments = new CommentCollection(sheet)); } }
 
         // Makes this sheet a copy of source (contents, formats, sizes, merges); it keeps its own place and name.
@@ -201,6 +202,7 @@ namespace Aspose.Cells
             wb.SetSheetName(at, name);
             book.Rewrap(this, c);
             comments = null;
+            cells.columns = -1;
         }
 
         // Row/column fitting estimates text size from character counts (no font measuring on the server).
@@ -273,12 +275,14 @@ namespace Aspose.Cells
 
     public class Cells
     {
-        readonly ISheet sheet;
-        internal Cells(ISheet s) { sheet = s; }
+        readonly Worksheet ws;
+        internal int columns = -1;   // cached Columns.Count, reset by every write
+        internal Cells(Worksheet w) { ws = w; }
+        internal ISheet sheet { get { return ws.sheet; } }
 
-        public Cell this[int row, int column] { get { return new Cell(sheet, row, column); } }
+        public Cell this[int row, int column] { get { return new Cell(sheet, row, column, this); } }
         public RowCollection Rows { get { return new RowCollection(sheet); } }
-        public ColumnCollection Columns { get { return new ColumnCollection(sheet); } }
+        public ColumnCollection Columns { get { return new ColumnCollection(this); } }
 
         // Arguments are the first cell and the size; merges the area overlaps replace are removed first.
         public void Merge(int firstRow, int firstColumn, int totalRows, int totalColumns)
@@ -311,28 +315,31 @@ namespace Aspose.Cells
 
     public class ColumnCollection
     {
-        readonly ISheet sheet;
-        internal ColumnCollection(ISheet s) { sheet = s; }
+        readonly Cells cells;
+        internal ColumnCollection(Cells c) { cells = c; }
         public int Count
         {
             get
             {
+                if (cells.columns >= 0) return cells.columns;
                 int n = 0;
-                foreach (IRow r in sheet) n = Math.Max(n, (int)r.LastCellNum);
-                return n;
+                foreach (IRow r in cells.sheet) n = Math.Max(n, (int)r.LastCellNum);
+                return cells.columns = n;
             }
         }
     }
 
     public class Cell
     {
-        readonly ISheet sheet;
+        internal readonly ISheet sheet;
         readonly int row, col;
-        internal Cell(ISheet s, int r, int c) { sheet = s; row = r; col = c; }
+        readonly Cells owner;
+        internal Cell(ISheet s, int r, int c, Cells o = null) { sheet = s; row = r; col = c; owner = o; }
 
         ICell Get() { IRow r = sheet.GetRow(row); return r == null ? null : r.GetCell(col); }
         ICell Make()
         {
+            if (owner != null) owner.columns = -1;
             IRow r = sheet.GetRow(row) ?? sheet.CreateRow(row);
             return r.GetCell(col) ?? r.CreateCell(col);
         }
@@ -392,7 +399,7 @@ namespace Aspose.Cells
         public Style GetStyle()
         {
             ICell c = Get();
-            return Style.From(c != null ? c.CellStyle : sheet.Workbook.GetCellStyleAt(0), sheet.Workbook);
+            return Style.From(c != null ? c.CellStyle : Style.Default(sheet.Workbook), sheet.Workbook);
         }
 
         // The style the cell shows: its own, else its row's, else its column's.
@@ -401,7 +408,7 @@ namespace Aspose.Cells
             ICell c = Get();
             IRow r = sheet.GetRow(row);
             ICellStyle s = c != null ? c.CellStyle : r != null && r.RowStyle != null ? r.RowStyle : sheet.GetColumnStyle(col);
-            return Style.From(s ?? sheet.Workbook.GetCellStyleAt(0), sheet.Workbook);
+            return Style.From(s ?? Style.Default(sheet.Workbook), sheet.Workbook);
         }
 
         public bool IsMerged { get { return Worksheet.InMerge(sheet, row, col) != null; } }
@@ -519,6 +526,9 @@ namespace Aspose.Cells
             border = (BorderStyle[])source.border.Clone(); borderColor = (short[])source.borderColor.Clone();
             baseStyle = source.baseStyle; baseBook = source.baseBook;
         }
+
+        // The format of a cell that has none (in .xls the first 15 entries are named styles, 15 is the default).
+        internal static ICellStyle Default(IWorkbook wb) { return wb.GetCellStyleAt((short)(wb is HSSFWorkbook && wb.NumCellStyles > 15 ? 15 : 0)); }
 
         internal static Style From(ICellStyle cs, IWorkbook wb)
         {
