@@ -132,9 +132,9 @@ namespace ProjectSum.Tests
             var site = Site.SignedIn();
             var wb = new XSSFWorkbook();
             Bill(wb, "表-08", "工程名称：测试工程");
-            string html = site.PostFiles("auditProcessHandler.ashx", new { strTable = "审核", strType = "qingdan", strSheets = "表-08" }, Site.File("old.xlsx", Bytes(wb)));
+            string html = site.PostFiles("auditProcessHandler.ashx", new { strTable = "审核", strType = "qingdan", strSheets = "表-08" }, Site.File("旧除冗.xlsx", Bytes(wb)));
             Assert.Contains("处理成功", html);
-            Assert.Contains("_除冗(旧)_" + site.UserId, html);
+            Assert.Contains("审核_旧除冗_", html);
             IWorkbook result = new XSSFWorkbook(new MemoryStream(Download(site, html)));
             ISheet s = result.GetSheet("表-08");
             Assert.Equal("工程名称：测试工程", Text(s, 1, 0));
@@ -168,9 +168,9 @@ namespace ProjectSum.Tests
                 new object[] { "3", "抹灰", "m2", 20.0, 5.0, 100.0, 5.0, 100.0, 0.0 },
                 new object[] { "合计" } },
                 new[] { 0, 0, 0, 9 }, new[] { 2, 2, 4, 5 }, new[] { 2, 2, 6, 7 });
-            string html = site.PostFiles("addMinusHandler.ashx", new { strThreshold = "500" }, Site.File("compare.xlsx", Bytes(wb)));
+            string html = site.PostFiles("addMinusHandler.ashx", new { strThreshold = "500" }, Site.File("对比表.xlsx", Bytes(wb)));
             Assert.Contains("工程预算", html);
-            Assert.Contains("compare_核增减详情_" + site.UserId, html);
+            Assert.Contains("对比表_核增减详情_" + site.UserId, html);
             string txt = System.Text.Encoding.UTF8.GetString(Download(site, html));
             Assert.Contains("1、砌砖墙：送审工程量50m3，送审单价300.00元/m3；审核工程量为50m3，审核单价280.00元/m3。此项核减1000.00元。核减原因：单价核减。", txt);
             Assert.DoesNotContain("此项核增", txt);
