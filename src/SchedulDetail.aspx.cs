@@ -158,11 +158,11 @@ namespace ProjectSum{
       int rt2 = access.getValue(s2,out maxSerialSchedul);
       if(rt1 == 0){
         if(rt2 == 0){
-          maxSerialAll="IXLERIO-HY013-"+appYear+"-001";
+          maxSerialAll="IXLERIO-H13-"+appYear+"-001";
         }else if(rt2 > 0){
           int iStr = Convert.ToInt16(maxSerialSchedul)+1;
           maxSerialAll=iStr.ToString();
-          maxSerialAll="IXLERIO-HY013-"+appYear+"-"+("000"+maxSerialAll).Substring(maxSerialAll.Length);
+          maxSerialAll="IXLERIO-H13-"+appYear+"-"+("000"+maxSerialAll).Substring(maxSerialAll.Length);
           
         }else{
           maxSerialAll = maxSerialSchedul;
@@ -171,11 +171,11 @@ namespace ProjectSum{
         if(rt2 == 0){
           int iStr = Convert.ToInt16(maxSerialTaiZhang)+1;
           maxSerialAll=iStr.ToString();
-          maxSerialAll="IXLERIO-HY013-"+appYear+"-"+("000"+maxSerialAll).Substring(maxSerialAll.Length);
+          maxSerialAll="IXLERIO-H13-"+appYear+"-"+("000"+maxSerialAll).Substring(maxSerialAll.Length);
         }else if(rt2 > 0){
           maxSerialAll = ((Convert.ToInt16(maxSerialTaiZhang)>Convert.ToInt16(maxSerialSchedul))?maxSerialTaiZhang:maxSerialSchedul);
           maxSerialAll=(Convert.ToInt16(maxSerialAll)+1).ToString();
-          maxSerialAll="IXLERIO-HY013-"+appYear+"-"+("000"+maxSerialAll).Substring(maxSerialAll.Length);
+          maxSerialAll="IXLERIO-H13-"+appYear+"-"+("000"+maxSerialAll).Substring(maxSerialAll.Length);
         }else{
           maxSerialAll = maxSerialSchedul;
         }

@@ -207,7 +207,7 @@ namespace ProjectSum
         }
 
         /**
-         * 获取报告文件编号，格式示例为：IXLERIO-HY013-2014-001
+         * 获取报告文件编号，格式示例为：IXLERIO-H13-2014-001
          **/
         public string getReportSerial()
         {
@@ -219,12 +219,12 @@ namespace ProjectSum
             int iCount = sh.getValue(strSql, out strResult);
             if (iCount == 0)
             {
-                strResult = "IXLERIO-HY013-" + strYear + "-001";
+                strResult = "IXLERIO-H13-" + strYear + "-001";
             }
             else if (iCount > 0)
             {
                 strResult = (Convert.ToInt16(strResult) + 1).ToString();
-                strResult = "IXLERIO-HY013-" + strYear + "-" +
+                strResult = "IXLERIO-H13-" + strYear + "-" +
                     ("000" + strResult).Substring(strResult.Length);
             }
             return strResult;

@@ -169,7 +169,7 @@ namespace ProjectSum
                 strContent += "<br>造价咨询费：" + strta[8] + "元";
                 if (strta[23] == "1")  //是否采用公式编辑工具计算造价咨询费
                     strContent += "，计算公式 = " + strta[22];
-                strContent += "<br>委托方式：" + strta[10];
+                strContent += "<br>委托方式：" + strta[9];
 
                 string strTo = ConfigurationManager.AppSettings.Get("MailTo");
                 rt = ToolKit.SendMail(strTo, "更新：" + strta[2] + "-" + strta[0], strContent, false, "", out strErr);

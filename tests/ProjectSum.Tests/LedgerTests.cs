@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Net.Http;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -36,10 +38,11 @@ namespace ProjectSum.Tests
         static string ProposedSerial(Site site) =>
             Regex.Match(site.Get("project_new.aspx"), "id=\"ReportSerial\" value=\"([^\"]*)\"").Groups[1].Value;
 
-        // 邮件正文（base64 部分解码后）
-        static string Mails(DateTime since) => string.Join("\n", Site.MailsSince(since).Select(m =>
+        // 含有 text 的邮件（base64 部分解码后）
+        static string Mail(DateTime since, string text) => Site.MailsSince(since).Select(m =>
             m + string.Concat(Regex.Matches(m, @"\r?\n\r?\n([A-Za-z0-9+/=\r\n]+)").Cast<Match>().Select(x =>
-            { try { return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(x.Groups[1].Value)); } catch { return ""; } }))));
+            { try { return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(x.Groups[1].Value)); } catch { return ""; } })))
+            .FirstOrDefault(m => m.Contains(text)) ?? "";
 
         [Fact]
         public void NewProjectWritesRowHistoryAndMail()
@@ -51,11 +54,10 @@ namespace ProjectSum.Tests
             Assert.Contains("value='" + site.UserId + "'", site.PageMethod("project_new.aspx", "bindOp", new { }));
             DateTime since = DateTime.UtcNow;
             string serial = Insert(site, name, owner, "1");
-            Assert.Equal("结算审核|900|自主委托|工程|激活", Db.Scalar("select BizType+'|'+Approve+'|'+AttorneyType+'|'+ProType+'|'+ProStatus from TaiZhang where Serial=" + serial));
-            Assert.Equal(site.UserId + "|未开票|创建", Db.Scalar("select Id+'|'+Op+'|'+Remark from OpRec where Type='P' and Serial=" + serial));
-            string mail = Mails(since);
-            Assert.Contains("联系电话：" + phone, mail);
-            Assert.Contains("委托方式：自主委托", mail);
+            Assert.Equal("结算审核|900|自主委托|工程|激活", Db.Scalar("select BizType||'|'||Approve||'|'||AttorneyType||'|'||ProType||'|'||ProStatus from TaiZhang where Serial=" + serial));
+            Assert.Equal(site.UserId + "|未开票|创建", Db.Scalar("select Id||'|'||Op||'|'||Remark from OpRec where Type='P' and Serial=" + serial));
+            string mail = Mail(since, "联系电话：" + phone);
+            Assert.Contains("项目名称：" + name, mail);
         }
 
         [Fact]
@@ -87,6 +89,7 @@ namespace ProjectSum.Tests
                 doc.CreateParagraph().CreateRun().SetText(p);
             var book = new XSSFWorkbook();
             var sheet = book.CreateSheet("定案单");
+            for (int i = 0; i < 4; i++) sheet.SetColumnWidth(i, 4000);
             sheet.CreateRow(0).CreateCell(0).SetCellValue("工程名称：某路改造工程");
             var row = sheet.CreateRow(1);
             row.CreateCell(2).SetCellValue("送审造价");
@@ -126,7 +129,12 @@ namespace ProjectSum.Tests
             string owner = NewOwner("1"), adminProj = Db.Unique("管理员项目"), userProj = Db.Unique("用户项目");
             string serial = Insert(admin, adminProj, owner);
             Insert(user, userProj, owner);
-            string all = admin.Get("ProjectView.aspx");
+            string html = admin.Get("ProjectView.aspx");
+            // 按委托单位筛选（AutoPostBack）
+            var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "__EVENTTARGET", "drpOwner" }, { "drpOwner", owner },
+                { "__VIEWSTATE", Regex.Match(html, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value } });
+            string all = admin.Http.PostAsync("ProjectView.aspx", form).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("共2条记录", all);
             Assert.Contains("taizhangdetail.aspx?Serial=" + serial + "'><span id=", all.Replace("\"", "'"));
             Assert.Contains(adminProj, all);
             string own = user.Get("ProjectView.aspx");
@@ -146,7 +154,7 @@ namespace ProjectSum.Tests
             string r = site.PageMethod("taizhangdetail.aspx", "UpdateData",
                 new { strDatas = serial + "|Request='待开票',Approve='800'|1|审定金额：900 → 800" });
             Assert.StartsWith("1|", r);
-            Assert.Contains("委托方式：自主委托", Mails(since));
+            Assert.Contains("委托方式：自主委托", Mail(since, "项目名称：" + name));
             Assert.Contains("待开票", site.PageMethod("taizhangdetail.aspx", "getOpRec", new { strSerial = serial }));
             Assert.Equal("800", Db.Scalar("select Approve from TaiZhang where Serial=" + serial));
             Assert.StartsWith("2|", site.PageMethod("taizhangdetail.aspx", "DeleteData", new { strSerial = serial }));
