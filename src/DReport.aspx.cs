@@ -271,7 +271,7 @@ namespace ProjectSum
                         }
                     }
 
-                    workbookX.Worksheets[0].Name = sheetNames[0].ToString(); //要先改名，否则addCopy可能会加名为“owners[0]”的sheet
+                    workbookX.Worksheets[0].Name = sheetNames[0].ToString().Replace("_全部", ""); //要先改名，否则addCopy可能会加名为“owners[0]”的sheet
                     for (int i = 1; i < sheetNames.Count ; i++)
                     {
                         workbookX.Worksheets.AddCopy(0);

@@ -157,7 +157,55 @@ namespace ProjectSum
         {
             result = "";
             formulaX = "";
-            return "";
+            if (strBillPlan != "1")
+            {
+                return "";
+            }
+            // 按合同条款（DReport.getSpecLaw/getCommonLaw）：{0}为送审造价，{1}为审定造价
+            string strFormat;
+            double dCost;
+            if ((strOwner == "weltarel" || strOwner == "金港服饰有限责任公司") && dSubmit < 200000
+                || (strOwner == "鹿州监狱" || strOwner == "石榴河农工商有限责任公司") && dSubmit < 1000000)
+            {
+                return "";      //20万以下每单500元；鹿州监狱100万以下按其自己的合同
+            }
+            if (strBizType == "预算审核")
+            {
+                strFormat = "{0}*0.003";
+                dCost = dSubmit * 0.003;
+            }
+            else if (strBizType == "货物采购预算审核")
+            {
+                strFormat = "{0}*0.0025";
+                dCost = dSubmit * 0.0025;
+            }
+            else if (strBizType == "结算审核" && dApprove <= 10000000)
+            {
+                strFormat = "{1}*0.003+({0}-{1})*0.04";
+                dCost = dApprove * 0.003 + (dSubmit - dApprove) * 0.04;
+            }
+            else if (strBizType == "结算审核")
+            {
+                strFormat = "10000000*0.003+({1}-10000000)*0.001+({0}-{1})*0.04";
+                dCost = 10000000 * 0.003 + (dApprove - 10000000) * 0.001 + (dSubmit - dApprove) * 0.04;
+            }
+            else if (strBizType == "货物采购结算审核")
+            {
+                strFormat = "{1}*0.0015+({0}-{1})*0.04";
+                dCost = dApprove * 0.0015 + (dSubmit - dApprove) * 0.04;
+            }
+            else if (strBizType == "计量审计" && strOwner.Contains("mimevo"))
+            {
+                strFormat = "{0}*0.003*(1-0.7)";
+                dCost = dSubmit * 0.003 * (1 - 0.7);
+            }
+            else
+            {
+                return "";      //全过程跟踪等由双方商定，不按公式
+            }
+            result = Math.Round(dCost, 2).ToString();
+            formulaX = string.Format(strFormat, dSubmit, dApprove);
+            return string.Format(strFormat, strColSubmit + iRow, strColApprove + iRow);
         }
 
         // 读取博奥导出表中选中的表格（分部分项工程和单价措施项目清单与计价表）
