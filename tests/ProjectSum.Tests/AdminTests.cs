@@ -24,7 +24,7 @@ namespace ProjectSum.Tests
         }
 
         [Fact]
-        public void NewOwnerWithLogisticsShowsInPagedList_AndSameIdSerialGivesMessage()
+        public void NewOwnerWithLogisticsShowsOnLastPage_AndSameIdSerialGivesMessage()
         {
             var site = Site.SignedIn();
             int id = 2147000000 + (int)(DateTime.Now.Ticks / 10000 % 400000);
@@ -37,10 +37,11 @@ namespace ProjectSum.Tests
                 string dup = site.PageMethod("OwnerNew.aspx", "InsertData", args);
                 Assert.StartsWith("-1|", dup);
                 Assert.True(dup.Length > 3);
+                Db.Exec("insert into Owner(Id,Serial,Name) select @p0,s,@p1||s from generate_series(2,11) s", id, name);
                 string html = site.Get("OwnerView.aspx");
-                if (html.Contains("Page$Last")) html = PostBack(site, "OwnerView.aspx", html, "GridView1", "Page$Last");
-                Assert.Contains(name, html);
-                Assert.Contains("收件姓名：收件人", html);
+                Assert.DoesNotContain(name + "11", html);
+                html = PostBack(site, "OwnerView.aspx", html, "GridView1", "Page$Last");
+                Assert.Contains(name + "11</td><td>&nbsp;</td><td>&nbsp;</td><td>&nbsp;</td><td>&nbsp;</td><td>&nbsp;</td><td class=\"pre\">收件地址：收件地址\n收件姓名：收件人", html);
             }
             finally
             {
@@ -58,9 +59,8 @@ namespace ProjectSum.Tests
             Db.Exec("insert into BizType(Id,Name) values(@p0,@p1),(@p2,@p3)", n, a, n + 1, b);
             try
             {
-                string html = site.Get("BizTypeView.aspx");
-                if (html.Contains("Page$Last")) html = PostBack(site, "BizTypeView.aspx", html, "GridView1", "Page$Last");
-                Assert.Contains("href=\"BizTypeDetail.aspx?Id=" + n + "\">" + a + "<", html);
+                string html = PostBack(site, "BizTypeView.aspx", site.Get("BizTypeView.aspx"), "GridView1", "Page$Last");
+                Assert.Contains("href=\"BizTypeDetail.aspx?Id=" + (n + 1) + "\">" + b + "<", html);
                 Assert.Equal("1|" + a, site.PageMethod("BizTypeDetail.aspx", "getDetail", new { strId = n.ToString() }));
                 Assert.Equal("1|", site.PageMethod("BizTypeDetail.aspx", "UpdateData", new { strDatas = n + "|Name='" + a2 + "'" }));
                 Assert.Equal("1|" + a2, site.PageMethod("BizTypeDetail.aspx", "getDetail", new { strId = n.ToString() }));
