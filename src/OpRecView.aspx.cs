@@ -103,6 +103,7 @@ namespace ProjectSum
 		{
 			//翻页操作
 			GridView1.PageIndex=e.NewPageIndex;
+			GridView_PageIndexChanged(sender,e);	//Mono未用DataSourceID时不触发PageIndexChanged
 		}
 
 		public void GridView_PageIndexChanged(Object sender, EventArgs e)

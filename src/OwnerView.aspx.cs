@@ -64,6 +64,7 @@ namespace ProjectSum{
     
     protected void GridView_PageIndexChanging(Object sender, GridViewPageEventArgs e){
       GridView1.PageIndex = e.NewPageIndex;
+      GridView_PageIndexChanged(sender, e);  //Mono未用DataSourceID时不触发PageIndexChanged
     }
     
     public void GridView_PageIndexChanged(Object sender,EventArgs e){

@@ -72,6 +72,7 @@ namespace ProjectSum
         protected void GridView_PageIndexChanging(object sender, GridViewPageEventArgs e)
         {
             this.GridView1.PageIndex = e.NewPageIndex;
+            GridView_PageIndexChanged(sender, e);  //Mono未用DataSourceID时不触发PageIndexChanged
         }
 
         public void GridView_PageIndexChanged(object sender, EventArgs e)
