@@ -39,7 +39,7 @@ create table TaiZhang (
   BizType varchar(50),
   AttorneyDate varchar(20),
   ReportDate varchar(20),
-  ReportSerial varchar(50),           -- XXXXX-HY013-yyyy-nnn
+  ReportSerial varchar(50),           -- IXLERIO-H13-yyyy-nnn (year at 13, number at 18)
   Submit varchar(30),
   Approve varchar(30),
   BillPlan varchar(10),
