@@ -218,12 +218,7 @@ namespace ProjectSum
             strProjName = "";
             strRptType = "";
             strMsg = "";
-            dt = new DataTable();
-            dt.Columns.Add("Id", typeof(int));
-            foreach (string strCol in "Project,Part,SubPart,Code,Item,Unit,WorkLoad,Price,Consume".Split(','))
-            {
-                dt.Columns.Add(strCol);
-            }
+            dt = newBoaoTable();
             string strSheet = "";
             int iRow = -1;
             try
@@ -317,6 +312,18 @@ namespace ProjectSum
             }
         }
 
+        // 博奥表格读取结果的表结构，与Aaudit/Baudit/Caudit相同
+        private static DataTable newBoaoTable()
+        {
+            DataTable dt = new DataTable();
+            dt.Columns.Add("Id", typeof(int));
+            foreach (string strCol in "Project,Part,SubPart,Code,Item,Unit,WorkLoad,Price,Consume".Split(','))
+            {
+                dt.Columns.Add(strCol);
+            }
+            return dt;
+        }
+
         // 单元格文字（去掉换行和空格，数值按常规格式）
         private static string BoaoText(Aspose.Cells.Worksheet ws, int iRow, int iCol)
         {
@@ -332,12 +339,7 @@ namespace ProjectSum
             strProjName = "";
             strRptType = "";
             strMsg = "";
-            dt = new DataTable();
-            dt.Columns.Add("Id", typeof(int));
-            foreach (string strCol in "Project,Part,SubPart,Code,Item,Unit,WorkLoad,Price,Consume".Split(','))
-            {
-                dt.Columns.Add(strCol);
-            }
+            dt = newBoaoTable();
             string strSheet = "";
             int iRow = -1;
             try
