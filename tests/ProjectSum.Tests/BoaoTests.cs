@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
 using NPOI.XSSF.UserModel;
@@ -71,8 +74,8 @@ namespace ProjectSum.Tests
             return ms.ToArray();
         }
 
-        static string Upload(Site site, string rep, string table, string text, byte[] file) =>
-            site.PostFiles("auditUploadHandler.ashx", new { strRepSerial = rep, strProType = "预算", strAuditType = table, strAuditText = text, strSheets = "表-08" },
+        static string Upload(Site site, string rep, string table, string text, byte[] file, string kind = "预算") =>
+            site.PostFiles("auditUploadHandler.ashx", new { strRepSerial = rep, strProType = kind, strAuditType = table, strAuditText = text, strSheets = "表-08" },
                 Site.File("boao.xlsx", file));
 
         // 一个预算报告编号：先导入送审，再导入审核
@@ -213,6 +216,31 @@ namespace ProjectSum.Tests
             object[][] rows = SongShen.Take(4).Concat(new[] { new object[] { 3, "010101002001", "挖一般土方\n2.挖土深度：2m", "m3", 5, 25, 125 } }).ToArray();
             string d = Upload(site, Db.Unique("BD"), "Aaudit", "送审", Boao(new[] { "表-08" }, rows));
             Assert.Contains("以下项目编码和项目名称重复，请检查导入文件<br>分部分项工程 - A.1 土石方工程 - 010101002001 - 挖一般土方", d);
+        }
+
+        // 对比分析表原样交给核增减详情（addMinusHandler）：模板表头可读，逐条写出审核-送审的核减
+        [Theory]
+        [InlineData("预算")]
+        [InlineData("结算")]
+        public void ComparisonGoesIntoIncreaseDecreaseDetails(string kind)
+        {
+            Site site = Site.SignedIn();
+            string rep = kind == "预算" ? Imported(site) : Db.Unique("BJ");
+            if (kind == "结算") // 合同同审核：只有审核-送审有增减
+            {
+                Assert.Equal("文件\"boao.xlsx\"处理成功", Upload(site, rep, "Aaudit", "合同", Boao(new[] { "表-08" }, ShenHe), kind));
+                Assert.Equal("文件\"boao.xlsx\"处理成功", Upload(site, rep, "Baudit", "送审", Boao(new[] { "表-08" }, SongShen), kind));
+                Assert.Equal("文件\"boao.xlsx\"处理成功", Upload(site, rep, "Caudit", "审核", Boao(new[] { "表-08" }, ShenHe), kind));
+            }
+            string d = site.PageMethod("auditCompare.aspx", "setReport", new { strData = kind + "$" + rep + "$测试工程" });
+            Assert.StartsWith("1|", d);
+            byte[] file = site.Download("document/" + Uri.EscapeDataString(d.Substring(2)));
+            string html = site.PostFiles("addMinusHandler.ashx", new { strThreshold = "0" }, Site.File("对比.xlsx", file));
+            Assert.Contains("工程" + kind + "</span>）处理成功", html);
+            string txt = Encoding.UTF8.GetString(site.Download(WebUtility.HtmlDecode(Regex.Match(html, "href='([^']+)'").Groups[1].Value)));
+            Assert.Contains("1、挖一般土方：送审工程量50m3，送审单价20.00元/m3；审核工程量为40m3，审核单价20.00元/m3。此项核减200.00元。", txt);
+            Assert.Contains("2、砖基础：送审工程量10m3，送审单价400.00元/m3；审核工程量为0m3。此项核减4000.00元。", txt);
+            Assert.Contains("合计：-4350.00元", txt);
         }
     }
 }
