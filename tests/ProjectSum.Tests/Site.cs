@@ -9,6 +9,10 @@ using System.Web.Script.Serialization;
 using Npgsql;
 using Xunit;
 
+// One site and one database for all: classes run one after another, as the site's own serials
+// (max+1, taken outside the insert's transaction) would collide under parallel writers.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ProjectSum.Tests
 {
     // A browser's session on the started site: cookies, pages, page methods and uploads.
