@@ -206,7 +206,7 @@ namespace ProjectSum
                 if (arrayPartReplace.Count > 0)
                 {
                     for (int i = 0; i < arrayPartReplace.Count; i++)
-                        arrSql.Add("update " + arrayPartReplace[i].ToString().Split('|')[0] + " set Part='" + SqlEscape(arrayPartReplace[i].ToString().Split('|')[1]) + "' where Part='" + SqlEscape(arrayPartReplace[i].ToString().Split('|')[2]) + "'");
+                        arrSql.Add("update " + arrayPartReplace[i].ToString().Split('|')[0] + " set Part='" + SqlEscape(arrayPartReplace[i].ToString().Split('|')[1]) + "' where Part='" + SqlEscape(arrayPartReplace[i].ToString().Split('|')[2]) + "' and RepSerial='" + SqlEscape(strRepSerial) + "'");
                 }
                 #endregion
 

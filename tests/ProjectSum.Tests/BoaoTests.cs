@@ -161,6 +161,17 @@ namespace ProjectSum.Tests
             Assert.Equal(new[] { 6750.0, 2400, -4350 }, new[] { 6, 12, 13 }.Select(c => total.GetCell(c).NumericCellValue));
         }
 
+        // 审核缺少分部分项工程，单项工程单价措施项目改号（002→001）只改本报告
+        [Fact]
+        public void PartRenumberingStaysInItsReport()
+        {
+            Site site = Site.SignedIn();
+            string other = Imported(site), rep = Db.Unique("BR");
+            Assert.Equal("文件\"boao.xlsx\"处理成功", Upload(site, rep, "Aaudit", "送审", Boao(new[] { "表-08" }, SongShen)));
+            Assert.Equal("文件\"boao.xlsx\"处理成功", Upload(site, rep, "Baudit", "审核", Boao(new[] { "表-08" }, ShenHe.Skip(4).ToArray())));
+            Assert.Equal("001_分部分项工程,002_单价措施项目", Db.Scalar("select string_agg(distinct Part, ',') from Baudit where RepSerial=@p0", other));
+        }
+
         [Fact]
         public void DeleteOneReport()
         {
