@@ -292,7 +292,7 @@ namespace ProjectSum
             try
             {
                 string[] rptDoc1 = strSrcRpt.Split('\\');
-                strDestiFile = strTable + "_" + rptDoc1[rptDoc1.Length - 1].Substring(0, (rptDoc1[rptDoc1.Length - 1].LastIndexOf('.')))
+                strDestiFile = strTable + "_" + rptDoc1[rptDoc1.Length - 1].Substring(0, (rptDoc1[rptDoc1.Length - 1].LastIndexOf('.'))).Replace("#", "")
                                 + "_除冗(旧)_" + HttpContext.Current.Session["USERID"] + "_" + strNow
                                 + ".xlsx";
                 string strDestPath = ToolKit.getBaseDir() + "Document\\" + strDestiFile;

@@ -154,6 +154,17 @@ namespace ProjectSum.Tests
         }
 
         [Fact]
+        public void OldDeDuplication_NormMode_NameWithHashGivesWorkingLink()
+        {
+            var site = Site.SignedIn();
+            var wb = new XSSFWorkbook();
+            Norm(wb, "表-09", "定额名称");
+            string html = site.PostFiles("auditProcessHandler.ashx", new { strTable = "送审", strType = "dinge", strSheets = "表-09" }, Site.File("3#楼定额.xlsx", Bytes(wb)));
+            Assert.Contains("送审_3楼定额_", html);
+            Assert.Equal("人工挖土方", Text(new XSSFWorkbook(new MemoryStream(Download(site, html))).GetSheet("表-09"), 5, 2));
+        }
+
+        [Fact]
         public void IncreaseDecreaseDetails_TxtLinkDownloadsWithEachChange()
         {
             var site = Site.SignedIn();
