@@ -464,7 +464,7 @@ namespace ProjectSum
                         }
                         else
                         {
-                            if (Convert.ToDouble(cost) > minCost)
+                            if (Convert.ToDouble(cost) >= minCost)
                             {
                                 sheetX.Cells[i + 2, 7].Formula = "=ROUND(" + attorneyFormula + ",2)";
                             }

@@ -122,6 +122,7 @@ namespace ProjectSum.Tests
         [InlineData("单位", "结算审核", "12000000", "11000000", "1", "71000", "ROUND(10000000*0.003+(G3-10000000)*0.001+(F3-G3)*0.04,2)", 71000)]
         [InlineData("单位", "货物采购结算审核", "1000000", "900000", "1", "5350", "ROUND(G3*0.0015+(F3-G3)*0.04,2)", 5350)]
         [InlineData("mimevo", "计量审计", "2000000", "0", "1", "1800", "ROUND(F3*0.003*(1-0.7),2)", 1800)]
+        [InlineData("单位", "货物采购预算审核", "400000", "0", "1", "1000", "ROUND(F3*0.0025,2)", 1000)]
         [InlineData("单位", "预算审核", "1000000", "0", "0", "2600", "", 2600)]
         [InlineData("金港服饰有限责任公司", "预算审核", "150000", "0", "1", "500", "", 500)]
         public void FeeStatement_ConsultingFeeByContractTerms(string owner, string biz, string submit, string approve, string billPlan, string cost, string formula, double fee)
