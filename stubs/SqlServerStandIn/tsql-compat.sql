@@ -1,9 +1,9 @@
 -- tsql-compat.sql: part of the SqlServerStandIn stub (stands in for SQL Server on PostgreSQL 15).
 -- What SQL Server has and PostgreSQL lacks, for the T-SQL that src/ sends: getdate(), len(), charindex(),
 -- isnull(), convert(type, datetime, style) (the provider quotes the type: convert('varchar', x, 120)),
--- text + text, the collation Chinese_PRC_CS_AI_WS, and CAST('' AS float) = 0.
--- Load once into the database as the superuser (the varchar -> float cast needs it; loaded as another role
--- everything else is made and the cast is skipped with a warning), before db/schema.sql.
+-- text + text, the collation Chinese_PRC_CS_AI_WS, and CAST('' AS float) = CAST('' AS int) = 0.
+-- Load once into the database as the superuser (the two casts need it; loaded as another role
+-- everything else is made and the casts are skipped with a warning), before db/schema.sql.
 
 create function getdate() returns timestamp(3) language sql volatile
   as $$ select clock_timestamp()::timestamp(3) $$;
@@ -39,10 +39,14 @@ create collation chinese_prc_cs_ai_ws (provider = icu, locale = 'zh');
 -- SQL Server gives CAST('' AS float) = 0 (ProjectView, BianZhiView: cast(Submit as float) on varchar columns)
 create function tsql_float(v varchar) returns float8 language sql immutable strict
   as $$ select case when trim(v) = '' then 0 else v::text::float8 end $$;
+-- and CAST('' AS int) = 0 (DReport, MoneySubmit: CAST(SUBSTRING(reportserial,13,4) as int) on a short number)
+create function tsql_int(v text) returns int4 language sql immutable strict
+  as $$ select case when trim(v) = '' then 0 else int4in(textout(v)) end $$;
 do $$ begin
   if (select rolsuper from pg_roles where rolname = current_user) then
     create cast (varchar as float8) with function tsql_float(varchar);
+    create cast (text as int4) with function tsql_int(text);
   else
-    raise warning 'tsql-compat.sql: not loaded as superuser, so CAST('''' AS float) still fails';
+    raise warning 'tsql-compat.sql: not loaded as superuser, so CAST('''' AS float) and CAST('''' AS int) still fail';
   end if;
 end $$;

@@ -99,6 +99,21 @@ namespace ProjectSum.Tests
             finally { Clean(id); }
         }
 
+        // SQL Server casts the empty year of a short report number to 0: such a row does not take the owner list down
+        [Fact]
+        public void FeeStatement_OwnerListWithEmptyReportNumber()
+        {
+            var site = Site.SignedIn();
+            int id = NewId();
+            string owner = Owner(id, 1, Db.Unique("无编号单位"));
+            try
+            {
+                Db.Exec("insert into TaiZhang(Serial,ProjectName,Owner,ReportSerial,Request) select coalesce(max(Serial),0)+1,'无编号项目',@p0,'','待开票' from TaiZhang", owner);
+                Assert.Contains("<option>" + owner + "</option>", site.PageMethod("DReport.aspx", "bindOwner", new { strParm = "待开票|全部|全部|2026" }));
+            }
+            finally { Clean(id); }
+        }
+
         // one ledger row of one owner through DReport: its consulting fee cell H3
         static ICell Fee(string owner, string biz, string submit, string approve, string billPlan, string cost)
         {
