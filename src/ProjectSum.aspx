@@ -37,6 +37,8 @@
         <a href="auditSlim.aspx" target="main">博奥除冗</a>
         <a href="auditProcess.aspx" target="main">博奥除冗(旧)</a>
         <a href="addMinus.aspx" target="main">核增减详情</a>
+        <a href="Template/预算对比分析表.xls">模板下载(预算)</a>
+        <a href="Template/结算对比分析表.xls">模板下载(结算)</a>
         <b>系统管理</b>
         <a href="OwnerView.aspx" target="main">委托单位</a>
         <a href="OwnerNew.aspx" target="main">新增委托单位</a>
