@@ -537,7 +537,7 @@ namespace Aspose.Cells
             {
                 fontName = f.FontName, fontSize = f.FontHeightInPoints, bold = f.IsBold, italic = f.IsItalic,
                 fontColor = f.Color, underline = f.Underline, hAlign = cs.Alignment, vAlign = cs.VerticalAlignment,
-                wrap = cs.WrapText, format = cs.GetDataFormatString() ?? "General", pattern = cs.FillPattern,
+                wrap = cs.WrapText, format = cs.GetDataFormatString() ?? "General", pattern = PatternOf(cs, wb),
                 border = new[] { cs.BorderTop, cs.BorderBottom, cs.BorderLeft, cs.BorderRight },
                 borderColor = new[] { cs.TopBorderColor, cs.BottomBorderColor, cs.LeftBorderColor, cs.RightBorderColor },
                 baseStyle = cs, baseBook = wb
@@ -551,6 +551,15 @@ namespace Aspose.Cells
                 if (c != null) s.fill = c.RGB;
             }
             return s;
+        }
+
+        // patternType is optional in .xlsx (<patternFill/>, as openpyxl writes the default fill): none is no fill
+        static FillPattern PatternOf(ICellStyle cs, IWorkbook wb)
+        {
+            var xs = cs as XSSFCellStyle;
+            if (xs == null) return cs.FillPattern;
+            var pf = ((XSSFWorkbook)wb).GetStylesSource().GetFillAt((int)xs.GetCoreXf().fillId).GetCTFill().patternFill;
+            return pf != null && pf.IsSetPatternType() ? cs.FillPattern : FillPattern.NoFill;
         }
 
         internal ICellStyle For(IWorkbook wb)
