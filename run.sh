@@ -85,7 +85,7 @@ EOF
     fi
     # the first request compiles the site; wait until it answers
     for i in $(seq 1 120); do
-        curl -s -o /dev/null -m 60 "http://127.0.0.1:$PORT/Login.aspx" && return 0
+        curl -sf -o /dev/null -m 60 "http://127.0.0.1:$PORT/Login.aspx" && return 0
         sleep 1
     done
     echo "the site did not answer; see $RUN/fcgi.log" >&2
