@@ -39,13 +39,7 @@ namespace DBAccess
                 {
                     DbCommand cmd = conn.CreateCommand();
                     cmd.CommandText = strSql;
-                    for (int i = 0; values != null && i < values.Length; i++)
-                    {
-                        DbParameter p = cmd.CreateParameter();
-                        p.ParameterName = "@p" + i;
-                        p.Value = values[i] ?? DBNull.Value;
-                        cmd.Parameters.Add(p);
-                    }
+                    AddParameters(cmd, values);
                     DbDataAdapter da = factory.CreateDataAdapter();
                     da.SelectCommand = cmd;
                     da.Fill(dt);
@@ -59,7 +53,19 @@ namespace DBAccess
             }
         }
 
+        private static void AddParameters(DbCommand cmd, object[] values)
+        {
+            for (int i = 0; values != null && i < values.Length; i++)
+            {
+                DbParameter p = cmd.CreateParameter();
+                p.ParameterName = "@p" + i;
+                p.Value = values[i] ?? DBNull.Value;
+                cmd.Parameters.Add(p);
+            }
+        }
+
         // 在一个事务中执行全部语句；成功返回执行的语句数（至少为1），出错则回滚并返回-1
+        // 带参数的语句以 object[] { 语句, object[] 参数值(@p0,@p1...) } 放入
         public int OpDb(ArrayList alSql, out string strErr)
         {
             strErr = "";
@@ -70,9 +76,11 @@ namespace DBAccess
                 {
                     foreach (object sql in alSql)
                     {
+                        object[] item = sql as object[] ?? new object[] { sql, null };
                         DbCommand cmd = conn.CreateCommand();
                         cmd.Transaction = tran;
-                        cmd.CommandText = (string)sql;
+                        cmd.CommandText = (string)item[0];
+                        AddParameters(cmd, (object[])item[1]);
                         cmd.ExecuteNonQuery();
                     }
                     tran.Commit();

@@ -152,6 +152,32 @@ namespace ProjectSum
             return (strText ?? "").Split('\n')[0].TrimEnd('\r');
         }
 
+        // 页面方法、处理程序不经过页面的Page_Load，自行检查登录：strGroup为null时须已登录，否则须属于该组
+        public static bool Allowed(string strGroup)
+        {
+            object group = HttpContext.Current.Session == null ? null : HttpContext.Current.Session["IDGROUP"];
+            return group != null && (strGroup == null || (string)group == strGroup);
+        }
+
+        // 页面送来的修改内容（列='值',列='值'，值中的单引号写作''）改为带参数的set子句：列=@p0,列=@p1...
+        // 列名须是strCols（逗号分隔）中的一个，值依次加入values；格式不符返回null
+        public static string SetClause(string strSet, string strCols, ArrayList values)
+        {
+            StringBuilder sb = new StringBuilder();
+            int iEnd = 0;
+            foreach (Match m in Regex.Matches(strSet ?? "", @"\G\s*(\w+)\s*=\s*'((?:[^']|'')*)'\s*(?:,|$)"))
+            {
+                if (Array.IndexOf(strCols.Split(','), m.Groups[1].Value) < 0)
+                {
+                    return null;
+                }
+                sb.Append(sb.Length > 0 ? "," : "").Append(m.Groups[1].Value).Append("=@p").Append(values.Count);
+                values.Add(m.Groups[2].Value.Replace("''", "'"));
+                iEnd = m.Index + m.Length;
+            }
+            return sb.Length > 0 && iEnd == strSet.Length ? sb.ToString() : null;
+        }
+
         // 咨询费计算公式（不带=）；result为费用，formulaX为代入数值的公式；不按公式计费时返回""
         public static string getCostFormula(string strOwner, string strBizType, double dSubmit, double dApprove, string strBillPlan, string strColSubmit, string strColApprove, int iRow, out string result, out string formulaX)
         {
