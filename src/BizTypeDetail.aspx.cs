@@ -22,6 +22,10 @@ namespace ProjectSum
         [WebMethod]
         public static string getDetail(string strId)
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1|无权限";
+            }
             long nId;
             if (!long.TryParse(strId, out nId))
                 return "-1|无效的编号";
@@ -36,13 +40,22 @@ namespace ProjectSum
         [WebMethod]
         public static string UpdateData(string strDatas)
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1|无权限";
+            }
             string[] d1 = strDatas.Split(new char[] { '|' });
             long nId;
             if (!long.TryParse(d1[0], out nId))
                 return "-1|无效的编号";
-            string strCmd = "update BizType set " + d1[1] + " where Id=" + nId;
+            // 修改的值作为参数
+            ArrayList values = new ArrayList();
+            string strSet = ToolKit.SetClause(d1[1], "Name", values);
+            if (strSet == null)
+                return "-1|参数无效";
+            string strCmd = "update BizType set " + strSet + " where Id=" + nId;
             ArrayList Cmd = new ArrayList();
-            Cmd.Add(strCmd);
+            Cmd.Add(new object[] { strCmd, values.ToArray() });
             string strRes = null;
             SqlAccess acc = new SqlAccess();
             int nRes = acc.OpDb(Cmd, out strRes);
@@ -53,6 +66,10 @@ namespace ProjectSum
         [WebMethod]
         public static string DeleteData(string strId)
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1|无权限";
+            }
             long nId;
             if (!long.TryParse(strId, out nId))
                 return "-1|无效的编号";

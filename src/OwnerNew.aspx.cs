@@ -23,6 +23,9 @@ namespace ProjectSum{
     
     [System.Web.Services.WebMethod]
     public static string InsertData(string strOwner,string strLogistics){
+      if(!ToolKit.Allowed("Admin")){
+        return "-1|无权限";
+      }
       string sDb="select count(*) from Owner where Id='";
       sDb=sDb+strLogistics.Split('|')[0].Replace("'","''")+"'";
 

@@ -26,6 +26,10 @@ namespace ProjectSum
         [WebMethod]
         public static string getDetail(string strId)
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1^无权限";
+            }
             StringBuilder sbDetail = new StringBuilder();
             string strError = null;
             string sql = "select Name,Track,Mail from signon where Id='" + Quote(strId) + "' COLLATE Chinese_PRC_CS_AI_WS";
@@ -49,12 +53,23 @@ namespace ProjectSum
         [WebMethod]
         public static string UpdateData(string strDatas)
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1|无权限";
+            }
             string strData = strDatas;
 
             string[] dataArray = strData.Split('|');
-            string sqlUpdate = "update signon set " + dataArray[1] + " where Id='" + Quote(dataArray[0]) + "'";
+            // 修改的值作为参数
+            ArrayList values = new ArrayList();
+            string strSet = ToolKit.SetClause(dataArray[1], "Name,Track,Mail", values);
+            if (strSet == null)
+            {
+                return "-1|参数无效";
+            }
+            string sqlUpdate = "update signon set " + strSet + " where Id='" + Quote(dataArray[0]) + "'";
             ArrayList sqlArray = new ArrayList();
-            sqlArray.Add(sqlUpdate);
+            sqlArray.Add(new object[] { sqlUpdate, values.ToArray() });
             string strError = null;
             DBAccess.SqlAccess myDb = new DBAccess.SqlAccess();
             int iRet = myDb.OpDb(sqlArray, out strError);
@@ -63,6 +78,10 @@ namespace ProjectSum
         [WebMethod]
         public static string DeleteData(string strId)
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1|无权限";
+            }
             ArrayList sqlArray = new ArrayList();
             string sql = "delete from signon where Id='" + Quote(strId) + "' COLLATE Chinese_PRC_CS_AI_WS";
             sqlArray.Add(sql);

@@ -30,6 +30,10 @@ namespace ProjectSum
         [WebMethod]
         public static string bindId()
         {
+            if (!ToolKit.Allowed(null))
+            {
+                return "-1|未登录";
+            }
             StringBuilder sbSerial = new StringBuilder();
             string strError = null;
             string sql = "select Id from signon where AuthLevel<=" + Convert.ToInt16(System.Web.HttpContext.Current.Session["AUTHLEVEL"]) + " order by Id";
@@ -52,6 +56,10 @@ namespace ProjectSum
         [WebMethod]
         public static string bindName(string strId)
         {
+            if (!ToolKit.Allowed(null))
+            {
+                return "-1|未登录";
+            }
             string strError = null;
             string sql = "select Name from signon where Id='" + Quote(strId) + "' COLLATE Chinese_PRC_CS_AI_WS";
             DBAccess.SqlAccess myDb = new SqlAccess();
@@ -62,12 +70,21 @@ namespace ProjectSum
         [WebMethod]
         public static string setPasswd(string strPasswd, string strId)
         {
+            if (!ToolKit.Allowed(null))
+            {
+                return "-1|未登录";
+            }
             string strError = "";
             int iRec = 0;
             try
             {
                 DataTable dtTP = new DataTable();
                 DBAccess.SqlAccess myDb = new SqlAccess();
+                // 只能修改本页列表中的用户（权限级别不高于本人）
+                if (myDb.Retrieve("select Id from signon where Id=@p0 and AuthLevel<=@p1", new object[] { strId, Convert.ToInt16(System.Web.HttpContext.Current.Session["AUTHLEVEL"]) }, out dtTP, out strError) < 1)
+                {
+                    throw new Exception(strError == "" ? "无权限" : strError);
+                }
                 string sql = "update  Signon set Password='*" + Quote(strPasswd) + "' where Id='" + Quote(strId) + "' ";
                 ArrayList sqlArray = new ArrayList();
                 sqlArray.Add(sql);

@@ -21,6 +21,10 @@ namespace ProjectSum
         [WebMethod]
         public static string addUser(string strParam)
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1|无权限";
+            }
             String strErr = "";
             int rt = 0;
             string[] strProject = strParam.Split('|');

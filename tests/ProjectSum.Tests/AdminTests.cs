@@ -166,6 +166,48 @@ namespace ProjectSum.Tests
             }
         }
 
+        // Page methods skip Page_Load: admin pages refuse anonymous and non-admin callers, 修改密码 refuses anonymous ones.
+        [Theory]
+        [InlineData("BizTypeDetail.aspx", "getDetail", "strId", "|")]
+        [InlineData("BizTypeDetail.aspx", "UpdateData", "strDatas", "|")]
+        [InlineData("BizTypeDetail.aspx", "DeleteData", "strId", "|")]
+        [InlineData("OwnerNew.aspx", "InsertData", "strOwner,strLogistics", "|")]
+        [InlineData("UserDetail.aspx", "getDetail", "strId", "^")]
+        [InlineData("UserDetail.aspx", "UpdateData", "strDatas", "|")]
+        [InlineData("UserDetail.aspx", "DeleteData", "strId", "|")]
+        [InlineData("usernew.aspx", "addUser", "strParam", "|")]
+        [InlineData("changePasswd.aspx", "bindId", "", "|")]
+        [InlineData("changePasswd.aspx", "bindName", "strId", "|")]
+        [InlineData("changePasswd.aspx", "setPasswd", "strPasswd,strId", "|")]
+        public void PageMethodsRefuseAnonymousAndNonAdmin(string page, string method, string names, string sep)
+        {
+            var args = new Dictionary<string, object>();
+            foreach (string name in names.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                args[name] = "999999999";
+            bool admin = page != "changePasswd.aspx";
+            Assert.Equal("-1" + sep + (admin ? "无权限" : "未登录"), new Site().PageMethod(page, method, args));
+            if (admin)
+                Assert.Equal("-1" + sep + "无权限", Site.SignedIn("User", 4).PageMethod(page, method, args));
+        }
+
+        [Fact]
+        public void UserChangesNoPasswordAboveOwnLevel()
+        {
+            string admin = Db.NewUser("Admin", 4);
+            Assert.Equal("-1|无权限", Site.SignedIn("User", 1).PageMethod("changePasswd.aspx", "setPasswd", new { strPasswd = "x", strId = admin }));
+            Assert.Equal("*pw", Db.Scalar("select Password from Signon where Id=@p0", admin));
+        }
+
+        [Fact]
+        public void DetailUpdatesTakeOnlyThePagesColumns()
+        {
+            var site = Site.SignedIn();
+            string id = Db.NewUser("User", 1);
+            Assert.Equal("-1|参数无效", site.PageMethod("UserDetail.aspx", "UpdateData", new { strDatas = id + "|Name='新名',IdGroup='Admin'" }));
+            Assert.Equal("User", Db.Scalar("select IdGroup from Signon where Id=@p0", id));
+            Assert.Equal("-1|参数无效", site.PageMethod("BizTypeDetail.aspx", "UpdateData", new { strDatas = "999999999|Id='1'" }));
+        }
+
         [Fact]
         public void AdminPageSendsOthersToLogoff()
         {
