@@ -102,6 +102,10 @@ namespace ProjectSum
 					//分割拼接的字符
 					for (int j=0;j<temp.Length;j++)
 					{
+						if (drpOwner.Items.FindByValue(temp[j])!=null)
+						{
+							continue;	//同一单位只列一次
+						}
 						ListItem li=new ListItem();
 						li.Text=temp[j];
 						li.Value=temp[j];
@@ -196,7 +200,8 @@ namespace ProjectSum
 				}
 				if (strOwner!="全部")
 				{
-					strSQLPlus+=" and owner='"+EscapeSql(strOwner)+"'";
+					//委托单位可能是以&拼接的多个单位，其中含有所选单位即可
+					strSQLPlus+=" and charindex('&'+@p0+'&','&'+owner+'&')>0";
 				}
 				if (strBizType!="全部")
 				{
@@ -236,7 +241,7 @@ namespace ProjectSum
 			string strErr=null;
 			SqlAccess da=new SqlAccess();
 			
-			int count=da.Retrieve(strSql,out dt,out strErr);//数据库执行，若大于0，为正常；
+			int count=da.Retrieve(strSql,new object[]{strOwner},out dt,out strErr);//数据库执行，若大于0，为正常；所选委托单位为参数@p0
 
 			if (count==0)
 			{
@@ -269,9 +274,9 @@ namespace ProjectSum
 			}
 			else
 			{
-				//没有产生数据
+				//没有产生数据，或查询出错
 				lblCount.Text="";
-				this.ClientScript.RegisterStartupScript(this.ClientScript.GetType(),"","<script>alert('没有相关数据');</script>");
+				this.ClientScript.RegisterStartupScript(this.ClientScript.GetType(),"","<script>alert('"+(count<0?HttpUtility.JavaScriptStringEncode(strErr):"没有相关数据")+"');</script>");
 			}
 
 			if (count<=GridView1.PageSize && count>0)

@@ -15,7 +15,8 @@ namespace ProjectSum
         {
             context.Response.ClearContent();
             // 使HttpResponse.Write的输出为utf-8格式，从而可以打印汉字
-            context.Response.ContentType = @"UTF-8";
+            context.Response.ContentType = "text/plain";
+            context.Response.Charset = "UTF-8";
             string strName = null;      // 文件名
             string strCurFile = null;   // 文件位置
             int[] nTypes = { 0, 0, 0 }; // 文件类型，1审核报告，2定案单，3其它
@@ -177,7 +178,7 @@ namespace ProjectSum
                         #endregion 读取基本信息
 
                         #region 遍历完后，对信息进行修正
-                        if (!bIsFby)
+                        if (!bIsFby && strYWLB != "")
                             strYWLB = "货物采购" + strYWLB;
                         #endregion 遍历完后，对信息进行修正
 
@@ -254,7 +255,7 @@ namespace ProjectSum
                         #endregion 遍历Excel表格，找到几个要用到的值
 
                         #region 读取值
-                        if (nCol_Ssje == -1 && nCol_Sdje == -1 && nRow_Hj == -1 && nCol_Gcmc == -1 && nRow_Gcmc == -1)
+                        if (nCol_Ssje == -1 || nCol_Sdje == -1 || nRow_Hj == -1 || nCol_Gcmc == -1 || nRow_Gcmc == -1)
                         {
                             nResults[1] = 0;
                             strDatas[1] = "找不到匹配信息，请检查定案单";

@@ -33,6 +33,10 @@ namespace ProjectSum
         [WebMethod]
         public static String bindOwner()
         {
+            if (!ToolKit.Allowed(null))
+            {
+                return "-1|未登录";
+            }
             StringBuilder strB = new StringBuilder();
             String strErr = null;
             string strSql = "select Name from Owner order by Id,Serial";
@@ -56,6 +60,10 @@ namespace ProjectSum
         [WebMethod]
         public static String bindBizType()
         {
+            if (!ToolKit.Allowed(null))
+            {
+                return "-1|未登录";
+            }
             StringBuilder strB = new StringBuilder();
             String strErr = null;
             string strSql = "select Name from BizType order by Id";
@@ -80,6 +88,10 @@ namespace ProjectSum
         [WebMethod]
         public static String bindOp()
         {
+            if (!ToolKit.Allowed(null))
+            {
+                return "-1|未登录";
+            }
             StringBuilder strB = new StringBuilder();
             String strErr = null;
             string strSql = "select Id,Name from Signon order by Name";
@@ -104,6 +116,10 @@ namespace ProjectSum
         [WebMethod]
         public static String InsertData(string strDatas)
         {
+            if (!ToolKit.Allowed(null))
+            {
+                return "-1|未登录";
+            }
             string strResult = "没有数据插入";
             int iResult = 0;
 
@@ -128,7 +144,7 @@ namespace ProjectSum
                     return iResult.ToString() + "|" + strResult;
                 }
 
-                string[] aryResult = strResult.Split('|');
+                string[] aryResult = (iResult > 0 ? strResult : "(无)|(无)|(无)").Split('|');  // 无快递信息时同样显示(无)
 
                 strSql = "insert into TaiZhang(Serial,Op,ProjectName,Owner,BizType,AttorneyDate,ReportDate,ReportSerial,Submit,Approve,BillPlan,Cost,Formula,AttorneyType,OADate,Archive,Request,ProType,ProStatus,ArcTs,ReqTs,Opts) values(";
                 strSql += strNewId + ",'" + SqlText(aryData[16]) + "','" + SqlText(aryData[0]) + "','" + SqlText(aryData[1]) + "','" +

@@ -25,6 +25,8 @@ namespace ProjectSum
         [WebMethod]
         public static string getDetail(string strSerial)
         {
+            if (!ToolKit.Allowed(null))
+                return "-1^未登录";
             StringBuilder sb = new StringBuilder();
             String strErr = null;
             long lSerial;
@@ -52,6 +54,8 @@ namespace ProjectSum
         [WebMethod]
         public static string getOpRec(string strSerial)
         {
+            if (!ToolKit.Allowed(null))
+                return "-1^未登录";
             StringBuilder sb = new StringBuilder();
             String strErr = null;
             long lSerial;
@@ -77,11 +81,11 @@ namespace ProjectSum
                         sb.Append("<tr style='height:24px;background-color:white'>");
 
                     sb.Append("<td valign='top' align='center' style='width:50px;'>" + (Dt.Rows.Count - i).ToString() + "</td>");
-                    sb.Append("<td valign='top' style='width:90px;'>" + Dt.Rows[i][1].ToString().Trim() + "</td>");
-                    sb.Append("<td valign='top' style='width:70px'>" + Dt.Rows[i][2].ToString().Trim() + "</td>");
+                    sb.Append("<td valign='top' style='width:90px;'>" + HttpUtility.HtmlEncode(Dt.Rows[i][1].ToString().Trim()) + "</td>");
+                    sb.Append("<td valign='top' style='width:70px'>" + HttpUtility.HtmlEncode(Dt.Rows[i][2].ToString().Trim()) + "</td>");
                     str = "<table cellpadding='0' cellspacing='0' border='0'>" +
                            "<tr><td valign='top' align='left' style='width:90px'>" +
-                           Dt.Rows[i][3].ToString().Trim().Replace("：", "</td><td style='width:295px'>").Replace("$", "</td></tr><tr><td align='left'>") +
+                           HttpUtility.HtmlEncode(Dt.Rows[i][3].ToString().Trim()).Replace("：", "</td><td style='width:295px'>").Replace("$", "</td></tr><tr><td align='left'>") +
                            "</td></tr></table>";
                     sb.Append("<td valign='top' style='width:390px'>" + str + "</td>");
                     sb.Append("<td valign='top' style='width:150px'>" + Dt.Rows[i][4].ToString().Trim() + "</td>");
@@ -99,13 +103,21 @@ namespace ProjectSum
         [WebMethod]
         public static string UpdateData(string strDatas)
         {
+            if (!ToolKit.Allowed(null))
+                return "-1|未登录";
             String strOpTs = String.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
             String strFormData = strDatas;
             string[] strFD = strFormData.Split('|');
-            String strSql = "update TaiZhang set " + strFD[1] + ",OpTs='" + strOpTs + "'";
-            strSql += " where Serial=" + strFD[0];
+            long lSerial;
+            ArrayList alValue = new ArrayList();
+            String strSet = ToolKit.SetClause(strFD[1], "ProjectName,Owner,BizType,AttorneyDate,ReportDate,ReportSerial,Submit,Approve,Cost,AttorneyType,OADate,Archive,Request,Code1,Code2,Scan,Remark,Zjy,Zjs,StampDate,ProType,ProStatus,Formula,BillPlan", alValue);
+            if (!long.TryParse(strFD[0], out lSerial) || strSet == null)
+                return "-1|参数无效";
+            // 修改的值作为参数
+            String strSql = "update TaiZhang set " + strSet + ",OpTs='" + strOpTs + "'";
+            strSql += " where Serial=" + lSerial.ToString();
             ArrayList alSql = new ArrayList();
-            alSql.Add(strSql);
+            alSql.Add(new object[] { strSql, alValue.ToArray() });
 
             String[] strParamList = strFD[1].Split(',');
             String strRequest = null;
@@ -122,7 +134,7 @@ namespace ProjectSum
             }
 
             strSql = "insert into OpRec(Type,Serial,Id,Op,Remark,OpTs) values('P'," +
-                     strFD[0] + ",'" +
+                     lSerial.ToString() + ",'" +
                      HttpContext.Current.Session["USERID"] + "','" +
                      strRequest + "','" +
                      strFD[3].Replace("'", "''") + "','" + strOpTs + "')";
@@ -151,7 +163,7 @@ namespace ProjectSum
                     return rt.ToString() + "|" + strErr;
                 }
 
-                string[] strExpress = strErr.Split('|');
+                string[] strExpress = (rt > 0 ? strErr : "(无)|(无)|(无)").Split('|');  // 无快递信息时同样显示(无)
 
                 string strContent = "收件地址：" + strExpress[0];
                 strContent += "<br>收件姓名：" + strExpress[1];
@@ -181,6 +193,8 @@ namespace ProjectSum
         [WebMethod]
         public static string DeleteData(string strSerial)
         {
+            if (!ToolKit.Allowed(null))
+                return "-1|未登录";
             long lSerial;
             if (!long.TryParse(strSerial, out lSerial))
                 return "-1|Invalid serial";

@@ -160,5 +160,62 @@ namespace ProjectSum.Tests
             Assert.StartsWith("2|", site.PageMethod("taizhangdetail.aspx", "DeleteData", new { strSerial = serial }));
             Assert.Equal(0L, Db.Scalar("select count(*) from TaiZhang where Serial=" + serial));
         }
+
+        [Theory]
+        [InlineData("taizhangdetail.aspx", "getDetail", "strSerial", "-1^")]
+        [InlineData("taizhangdetail.aspx", "getOpRec", "strSerial", "-1^")]
+        [InlineData("taizhangdetail.aspx", "UpdateData", "strDatas", "-1|")]
+        [InlineData("taizhangdetail.aspx", "DeleteData", "strSerial", "-1|")]
+        [InlineData("project_new.aspx", "bindOwner", null, "-1|")]
+        [InlineData("project_new.aspx", "bindBizType", null, "-1|")]
+        [InlineData("project_new.aspx", "bindOp", null, "-1|")]
+        [InlineData("project_new.aspx", "InsertData", "strDatas", "-1|")]
+        public void PageMethodsRefuseAnAnonymousCaller(string page, string method, string arg, string sep)
+        {
+            var args = new Dictionary<string, object>();
+            if (arg != null) args[arg] = "0|Request='待开票'|0|x";
+            Assert.Equal(sep + "未登录", new Site().PageMethod(page, method, args));
+        }
+
+        [Fact]
+        public void DetailTakesOnlyTheFormsColumnsAndEncodesHistory()
+        {
+            Site site = Site.SignedIn();
+            string serial = Insert(site, Db.Unique("参数项目"), NewOwner("1"));
+            Assert.Equal("-1|参数无效", site.PageMethod("taizhangdetail.aspx", "UpdateData", new { strDatas = "x" + serial + "|Request='待开票'|0|x" }));
+            Assert.Equal("-1|参数无效", site.PageMethod("taizhangdetail.aspx", "UpdateData", new { strDatas = serial + "|Request='待开票',Op='x'|0|x" }));
+            Assert.Equal("2|", site.PageMethod("taizhangdetail.aspx", "UpdateData", new { strDatas = serial + "|Request='待开票',Remark='O''Neil'|0|说明：<b>x</b>" }));
+            Assert.Equal("O'Neil", Db.Scalar("select Remark from TaiZhang where Serial=" + serial));
+            Assert.Contains("&lt;b&gt;x&lt;/b&gt;", site.PageMethod("taizhangdetail.aspx", "getOpRec", new { strSerial = serial }));
+        }
+
+        [Fact]
+        public void MailGoesOutForAnOwnerWithoutLogistics()
+        {
+            Site site = Site.SignedIn();
+            string owner = Db.Unique("无快递单位"), name = Db.Unique("无快递项目");
+            Db.Exec("insert into Owner(Id,Serial,Name) values(@p0,1,@p1)", new Random().Next(100000, int.MaxValue), owner);
+            DateTime since = DateTime.UtcNow;
+            string serial = Insert(site, name, owner, "1");
+            Assert.StartsWith("1|", site.PageMethod("taizhangdetail.aspx", "UpdateData", new { strDatas = serial + "|Request='待开票'|1|x" }));
+            Assert.Contains("收件地址：(无)", Mail(since, "项目名称：" + name));
+        }
+
+        [Fact]
+        public void OwnerFilterFindsCombinedOwnersAndListsEachOnce()
+        {
+            Site admin = Site.SignedIn();
+            string owner = NewOwner("1"), both = Db.Unique("甲") + "&" + owner, name = Db.Unique("联合项目");
+            Db.Exec("insert into Owner(Id,Serial,Name) values(@p0,1,@p1)", new Random().Next(100000, int.MaxValue), both);
+            Insert(admin, Db.Unique("单独项目"), owner);
+            Insert(admin, name, both);
+            string html = admin.Get("ProjectView.aspx");
+            Assert.Single(Regex.Matches(html, "<option value=\"" + owner + "\">").Cast<Match>());
+            var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "__EVENTTARGET", "drpOwner" }, { "drpOwner", owner },
+                { "__VIEWSTATE", Regex.Match(html, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value } });
+            string list = admin.Http.PostAsync("ProjectView.aspx", form).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("共2条记录", list);
+            Assert.Contains(name, list);
+        }
     }
 }
