@@ -25,15 +25,15 @@ namespace ProjectSum
 {
     public class DReport : System.Web.UI.Page
     {
-        private static Aspose.Cells.Style style1;
-        private static Aspose.Cells.Style style2;
-        private static Aspose.Cells.Style style3;
-        private static Aspose.Cells.Style style4;
-        private static Aspose.Cells.Style style5;
-        private static Aspose.Cells.Style style6;
-        private static Aspose.Cells.Style style7;
-        private static Aspose.Cells.Style style8;
-        private static Aspose.Cells.Style style9;
+        [ThreadStatic] private static Aspose.Cells.Style style1;     //每个请求在自己的线程中设置并使用
+        [ThreadStatic] private static Aspose.Cells.Style style2;
+        [ThreadStatic] private static Aspose.Cells.Style style3;
+        [ThreadStatic] private static Aspose.Cells.Style style4;
+        [ThreadStatic] private static Aspose.Cells.Style style5;
+        [ThreadStatic] private static Aspose.Cells.Style style6;
+        [ThreadStatic] private static Aspose.Cells.Style style7;
+        [ThreadStatic] private static Aspose.Cells.Style style8;
+        [ThreadStatic] private static Aspose.Cells.Style style9;
 
         protected void Page_Load(object sender, EventArgs e)
         {
@@ -47,6 +47,10 @@ namespace ProjectSum
         [WebMethod]
         public static string getRelative(string strOwner,string strRequest)
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1|无权限";
+            }
             string strResult = null;
             DataTable dt = new DataTable();
 
@@ -70,6 +74,10 @@ namespace ProjectSum
         [WebMethod]
         public static string bindOwner(string strParm)
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1|无权限";
+            }
             string[] par = strParm.Split('|');
             string strRequest = par[0];
             string strProType = par[1];
@@ -111,6 +119,10 @@ namespace ProjectSum
         [WebMethod]
         public static string setReport(string strParm)
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1|无权限";
+            }
             string strRst = "";
             int n = 0;
 
@@ -130,7 +142,7 @@ namespace ProjectSum
 
             try
             {
-                string uniqueId = string.Format("{0:yyyyMMddHHmmss}", System.DateTime.Now);
+                string uniqueId = string.Format("{0:yyyyMMddHHmmssfff}", System.DateTime.Now);
 
                 string tempFile = ToolKit.getBaseDir() + "Template\\海之特工程造价咨询费用汇总表.xlsx";
 
@@ -234,8 +246,10 @@ namespace ProjectSum
                         
                         workbookX.Worksheets[0].Name = strOwner + "_总局委托";
                         n = requestRpt(workbookX.Worksheets[0], strOwner, strRequest, "总局委托", strProType, strProStatus, strYear, strOrderby, out strRst);                        
+                        int n1 = n;
                         workbookX.Worksheets[1].Name = strOwner + "_自主委托";
-                        n = requestRpt(workbookX.Worksheets[1], strOwner, strRequest, "自主委托", strProType, strProStatus, strYear, strOrderby, out strRst);
+                        if (n >= 0) n = requestRpt(workbookX.Worksheets[1], strOwner, strRequest, "自主委托", strProType, strProStatus, strYear, strOrderby, out strRst);
+                        if (n == 0) n = n1;     //自主委托没有数据时，以总局委托为准
                         dataRows++;
                     }
                     else
@@ -303,6 +317,7 @@ namespace ProjectSum
                             if (strRst != "") financeRptA += "," + strRst;                            
                         }
                     }
+                    if (n == 0 && strFormula != "") n = 1;     //最后一个单位没有数据时，其他单位有数据仍保留报表
 
                     workbookX.Worksheets[sheetNames.Count].Cells[0, 0].PutValue("合计（元）");
                     workbookX.Worksheets[sheetNames.Count].Cells[0, 1].Formula = "="+ strFormula.Substring(1);
@@ -327,7 +342,7 @@ namespace ProjectSum
 
                 workbookX.Save(savePath);
 
-                strRst = strFileX;
+                if (n > 0) strRst = strFileX;     //失败时文件将被删除，保留错误信息
             }
             catch (Exception ex)
             {
@@ -450,7 +465,7 @@ namespace ProjectSum
                         double minCost = 1000;
                         string minCostProvider = "桂中监狱,桂中农工商有限责任公司,gardazo,南宁东环工贸有限责任公司,女子监狱,达信制衣有限责任公司";
 
-                        if(minCostProvider.IndexOf(cost_owner)>-1 && Convert.ToDouble(submit)<300000)
+                        if(minCostProvider.IndexOf(cost_owner)>-1 && Convert.ToDouble(dt.Rows[i]["Submit"].ToString().Trim())<300000)
                         {
                             minCost = 500;
                         }
@@ -551,6 +566,7 @@ namespace ProjectSum
             {
                 n = -1;
                 strResult = ex.Message;
+                return n;       //出错，返回负数
             }
 
             return n+3;   //返回合计所在的行号

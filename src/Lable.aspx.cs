@@ -16,8 +16,8 @@ namespace ProjectSum
 {
     public partial class Lable : System.Web.UI.Page
     {
-        private static Aspose.Cells.Style style1;
-        private static Aspose.Cells.Style style2;
+        [ThreadStatic] private static Aspose.Cells.Style style1;     //每个请求在自己的线程中设置并使用
+        [ThreadStatic] private static Aspose.Cells.Style style2;
         protected void Page_Load(object sender, EventArgs e)
         {
             if (!Page.IsPostBack)
@@ -56,9 +56,13 @@ namespace ProjectSum
         [WebMethod]
         public static string setReport(string strSerial)
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1|无权限";
+            }
             string strResult = "没有数据";
             int iRet = 0;
-            string dateTime =  string.Format("{0:yyyyMMddHHmmss}", DateTime.Now);
+            string dateTime =  string.Format("{0:yyyyMMddHHmmssfff}", DateTime.Now);
 
             string filePath = ToolKit.getBaseDir() + @"Template\快递标签.xlsx";
             string newallFilename = "快递标签_" + dateTime + ".xlsx";

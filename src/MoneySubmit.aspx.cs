@@ -36,6 +36,10 @@ namespace ProjectSum
         [WebMethod]
         public static string bindOwner(string strYear)
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1|无权限";
+            }
             StringBuilder strResult = new StringBuilder();
             string strMessage = null;
             int iYear;
@@ -66,6 +70,10 @@ namespace ProjectSum
         [WebMethod]
         public static string setReport(string strData)
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1|无权限";
+            }
             string s = "";
             int ret = 1;
             if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4)
@@ -99,7 +107,7 @@ namespace ProjectSum
             string strYear = strValue[3];
             string strOrder = strValue[4];
 
-            string strDateTime = string.Format("{0:yyyyMMddHHmmss}", DateTime.Now);
+            string strDateTime = string.Format("{0:yyyyMMddHHmmssfff}", DateTime.Now);
             iRet = KaiPiao(strOwner, strRequest, strAttorneyType, strYear, strOrder, strDateTime, out strResult);
             if(iRet<1)
                 return iRet;
@@ -190,7 +198,7 @@ namespace ProjectSum
                 double dSum = 0;
                 for (int i = 0; i < datasource.Rows.Count; i++)
                 {
-                    if (isnumber.IsMatch(dSum.ToString()))
+                    if (isnumber.IsMatch(datasource.Rows[i][3].ToString().Trim()))
                         dSum = dSum + Convert.ToDouble(datasource.Rows[i][3].ToString().Trim());
                 }
                 string strMoney = "￥" + dSum.ToString("0.00") + "元（大写：人民币"
@@ -386,7 +394,7 @@ namespace ProjectSum
                 double dSum = 0;
                 for (int i = 0; i < datasource.Rows.Count; i++)
                 {
-                    if (isnumber.IsMatch(dSum.ToString()))
+                    if (isnumber.IsMatch(datasource.Rows[i][6].ToString().Trim()))
                         dSum = dSum + Convert.ToDouble(datasource.Rows[i][6].ToString().Trim());
                 }
                 string strMoney = "￥" + dSum.ToString("0.00") + "元（大写：人民币"

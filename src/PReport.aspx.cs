@@ -16,6 +16,10 @@ namespace ProjectSum
         [WebMethod]
         public static string bindYear()
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1|无权限";
+            }
             string strResult = null;
             string strSql = "select distinct substring(ReportSerial,13,4) as proYear "
                 + "from TaiZhang order by substring(ReportSerial,13,4) desc";
@@ -44,6 +48,10 @@ namespace ProjectSum
         [WebMethod]
         public static string setReport(string strParms)
         {
+            if (!ToolKit.Allowed("Admin"))
+            {
+                return "-1|无权限";
+            }
             string strResult = "没有数据";
             int ir = 0;
             string[] sArray = strParms.Split('$');
@@ -51,7 +59,7 @@ namespace ProjectSum
             string strProStatus = sArray[1];
             string strYear = sArray[2];
             
-            string osDate = String.Format("{0:yyyyMMddHHmmss}", DateTime.Now);
+            string osDate = String.Format("{0:yyyyMMddHHmmssfff}", DateTime.Now);
             string TempFileName = ToolKit.getBaseDir() + "Template\\造价台账表.xls";
             string FileName = strYear + "造价台账表_" + osDate + ".xlsx";
             string DocDir = ToolKit.getBaseDir() + "Document\\";
@@ -141,8 +149,8 @@ namespace ProjectSum
                 return false;
             }
         }
-        private static Aspose.Cells.Style style1;
-        private static Aspose.Cells.Style style2;
+        [ThreadStatic] private static Aspose.Cells.Style style1;     //每个请求在自己的线程中设置并使用
+        [ThreadStatic] private static Aspose.Cells.Style style2;
         private static int requestRpt1(Worksheet sheetX, string strProType, string strProStatus, string strYear, out string strMaxSerail)
         {
             string strSql = "";

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using NPOI.SS.UserModel;
 using NPOI.XWPF.Extractor;
@@ -140,6 +141,7 @@ namespace ProjectSum.Tests
         [InlineData("单位", "货物采购预算审核", "400000", "0", "1", "1000", "ROUND(F3*0.0025,2)", 1000)]
         [InlineData("单位", "预算审核", "1000000", "0", "0", "2600", "", 2600)]
         [InlineData("金港服饰有限责任公司", "预算审核", "150000", "0", "1", "500", "", 500)]
+        [InlineData("达信制衣有限责任公司", "预算审核", "0", "0", "1", "500", "", 500)]
         public void FeeStatement_ConsultingFeeByContractTerms(string owner, string biz, string submit, string approve, string billPlan, string cost, string formula, double fee)
         {
             ICell h = Fee(owner, biz, submit, approve, billPlan, cost);
@@ -154,6 +156,40 @@ namespace ProjectSum.Tests
             ICell h = Fee("单位", "预算审核", "200000", "0", "1", "1000");
             Assert.Equal(1000, h.NumericCellValue);
             Assert.Equal("F3*0.003\n=200000*0.003\n=600\n不足1000元，按1000元计算。", h.CellComment.String.String);
+        }
+
+        // a row that cannot be read fails the statement instead of returning a broken one
+        [Fact]
+        public void FeeStatement_UnreadableRow_Fails()
+        {
+            var site = Site.SignedIn();
+            int id = NewId();
+            string owner = Owner(id, 1, Db.Unique("待定单位"));
+            try
+            {
+                Row(owner, "待定项目", "预算审核", "待定", "0", "1", "3000", "IXLERIO-H13-2026-001");
+                Assert.StartsWith("-1|", site.PageMethod("DReport.aspx", "setReport", new { strParm = owner + "$待开票$全部$全部$2026" }));
+            }
+            finally { Clean(id); }
+        }
+
+        // a last sheet without rows (a related owner's, or a split owner's 自主委托) keeps the report
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FeeStatement_LastSheetWithoutRows_KeepsTheReport(bool split)
+        {
+            var site = Site.SignedIn();
+            int id = NewId();
+            string a = Owner(id, 1, split ? "calteren" : Db.Unique("有数据单位")), owners = split ? a : a + "," + Owner(id, 2, Db.Unique("无数据单位"));
+            try
+            {
+                Row(a, "有数据项目", "预算审核", "1000000", "0", "0", "3000", "IXLERIO-H13-2026-001");
+                string r = site.PageMethod("DReport.aspx", "setReport", new { strParm = owners + "$待开票$全部$全部$2026" });
+                Assert.Matches(@"^[1-9]\d*\|海之特", r);
+                Assert.Equal(3000, Value(Book(site, r.Substring(r.IndexOf('|') + 1)).GetSheetAt(0).GetRow(2).GetCell(7)));
+            }
+            finally { Clean(id); }
         }
 
         [Fact]
@@ -183,6 +219,25 @@ namespace ProjectSum.Tests
             finally { Clean(id); }
         }
 
+        // a fee not known yet (empty) is listed but not summed
+        [Fact]
+        public void InvoiceRequestAndPaymentLetter_RowWithoutFee()
+        {
+            var site = Site.SignedIn();
+            int id = NewId();
+            string owner = Owner(id, 1, Db.Unique("空费用单位"));
+            try
+            {
+                Row(owner, "办公楼维修", "预算审核", "1000000", "0", "1", "3000", "IXLERIO-H13-2026-001");
+                Row(owner, "道路改造", "结算审核", "1000000", "900000", "1", "", "IXLERIO-H13-2026-002");
+                string r = site.PageMethod("MoneySubmit.aspx", "setReport", new { strData = owner + "$待开票$全部$2026$0" });
+                Assert.StartsWith("1|", r);
+                foreach (string f in r.Substring(2).Split('#'))
+                    Assert.Contains("￥3000.00元", Word(site, f));
+            }
+            finally { Clean(id); }
+        }
+
         [Fact]
         public void CourierLabels_GridAndWorkbookForChosenRows()
         {
@@ -204,6 +259,25 @@ namespace ProjectSum.Tests
                 Assert.Equal("2个资料袋", s.GetRow(5).GetCell(2).StringCellValue);
             }
             finally { Clean(id); }
+        }
+
+        // the pages' own check (group Admin) holds for their page methods
+        [Theory]
+        [InlineData("Lable.aspx", "setReport", "strSerial=1")]
+        [InlineData("MoneySubmit.aspx", "bindOwner", "strYear=2026")]
+        [InlineData("MoneySubmit.aspx", "setReport", "strData=单位$待开票$全部$2026$0")]
+        [InlineData("PReport.aspx", "bindYear", "")]
+        [InlineData("PReport.aspx", "setReport", "strParms=工程$激活$2026")]
+        [InlineData("DReport.aspx", "getRelative", "strOwner=单位&strRequest=待开票")]
+        [InlineData("DReport.aspx", "bindOwner", "strParm=待开票|全部|全部|2026")]
+        [InlineData("DReport.aspx", "setReport", "strParm=单位$待开票$全部$全部$2026")]
+        public void ReportPageMethods_OnlyForAdmin(string page, string method, string args)
+        {
+            var a = new Dictionary<string, object>();
+            foreach (string p in args.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+                a[p.Split('=')[0]] = p.Split('=')[1];
+            Assert.Equal("-1|无权限", new Site().PageMethod(page, method, a));
+            Assert.Equal("-1|无权限", Site.SignedIn("User", 4).PageMethod(page, method, a));
         }
     }
 }
