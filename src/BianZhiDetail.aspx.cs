@@ -30,6 +30,10 @@ namespace ProjectSum
 		public static string getDetail(string strSerial)
 		{
 			//获取各字段的值
+			if (!ToolKit.Allowed(null))
+			{
+				return "-1^未登录";
+			}
 			System.Text.StringBuilder strJson = new System.Text.StringBuilder();
 			string strErr = null;
 			long lSerial;
@@ -60,6 +64,10 @@ namespace ProjectSum
 		public static string getOpRec(string strSerial)
 		{
 			//获取字段值
+			if (!ToolKit.Allowed(null))
+			{
+				return "-1^未登录";
+			}
 			System.Text.StringBuilder table = new System.Text.StringBuilder();
 			string strErr = null;
 			long lSerial;
@@ -92,12 +100,12 @@ namespace ProjectSum
 					//序号
 					table.Append("<td valign='top' align='center' style='width:50px;'>" + (dt.Rows.Count - i).ToString() + "</td>");
 					//经办人
-					table.Append("<td valign='top' style='width:90px;'>" + dt.Rows[i][1].ToString().Trim() + "</td>");
+					table.Append("<td valign='top' style='width:90px;'>" + HttpUtility.HtmlEncode(dt.Rows[i][1].ToString().Trim()) + "</td>");
 					//日期
-					table.Append("<td valign='top' style='width:70px'>" + dt.Rows[i][2].ToString().Trim() + "</td>");
+					table.Append("<td valign='top' style='width:70px'>" + HttpUtility.HtmlEncode(dt.Rows[i][2].ToString().Trim()) + "</td>");
 					//备注
 					strRemark = "<table cellpadding='0' cellspacing='0' border='0'><tr><td valign='top' align='left' style='width:80px;'>" +
-							dt.Rows[i][3].ToString().Trim().Replace("：", "</td><td style='width:305px'>").Replace("$", "</td></tr><tr><td align='left'>") + "</td></tr></table>";
+							HttpUtility.HtmlEncode(dt.Rows[i][3].ToString().Trim()).Replace("：", "</td><td style='width:305px'>").Replace("$", "</td></tr><tr><td align='left'>") + "</td></tr></table>";
 
 					table.Append("<td valign='top' style='width:390px'>" + strRemark + "</td>");
 					//操作
@@ -117,17 +125,28 @@ namespace ProjectSum
 		public static string UpdateData(string strDatas)
 		{
 			//添加操作记录
+			if (!ToolKit.Allowed(null))
+			{
+				return "-1|未登录";
+			}
 			string strNow = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
 			string wc = strDatas;
 			string[] wcArray = wc.Split('|');
+			long lSerial;
+			ArrayList values = new ArrayList();
+			string strSet = ToolKit.SetClause(wcArray[1], "ProjectName,Owner,AttorneyDate,ReportDate,Approve,Cost,OADate,Archive,Request,Code1,Code2,Scan,Remark,Zjy,Zjs,StampDate,ProType,ProStatus,Formula,BillPlan", values);
+			if (!long.TryParse(wcArray[0], out lSerial) || strSet == null)
+			{
+				return "-1|参数无效";
+			}
 
-			//更新数据
-			string query = "update BianZhi set " + wcArray[1] + ",OpTs='" + strNow + "'";
-			query = query + " where Serial=" + wcArray[0];
+			//更新数据，修改的值作为参数
+			string query = "update BianZhi set " + strSet + ",OpTs='" + strNow + "'";
+			query = query + " where Serial=" + lSerial;
 
 			//将多个sql语句放入arraylist
 			ArrayList Query = new ArrayList();
-			Query.Add(query);
+			Query.Add(new object[] { query, values.ToArray() });
 
 			char[] splitChar = { ',' };
 			string[] strArray = wcArray[1].Split(splitChar);
@@ -146,7 +165,7 @@ namespace ProjectSum
 
 			//更新操作记录
 			query = "insert into OpRec(Type,Serial,Id,Op,Remark,OpTs) values('B',";
-			query = query + wcArray[0] + ",'" + Convert.ToString(System.Web.HttpContext.Current.Session["USERID"]).Replace("'", "''") + "','" + strBillPlan + "','" + wcArray[3].Replace("'", "''") + "','" + strNow + "')";
+			query = query + lSerial + ",'" + Convert.ToString(System.Web.HttpContext.Current.Session["USERID"]).Replace("'", "''") + "','" + strBillPlan + "','" + wcArray[3].Replace("'", "''") + "','" + strNow + "')";
 			Query.Add(query);
 
 			string strErr = null;
@@ -200,6 +219,10 @@ namespace ProjectSum
 		[System.Web.Services.WebMethod]
 		public static string DeleteData(string strSerial)
 		{
+			if (!ToolKit.Allowed(null))
+			{
+				return "-1|未登录";
+			}
 			//将多个sql语句放入arraylist
 			long lSerial;
 			long.TryParse(strSerial, out lSerial);

@@ -11,12 +11,18 @@ namespace ProjectSum
 	/// <summary>
 	/// 从Excel表上传预算编制信息
 	/// </summary>
-	public class BianZhiNewHandler : System.Web.IHttpHandler
+	public class BianZhiNewHandler : System.Web.IHttpHandler, System.Web.SessionState.IRequiresSessionState
 	{
 		public void ProcessRequest(HttpContext context)
 		{
 			context.Response.ClearContent();
-			context.Response.ContentType = "UTF-8";
+			context.Response.ContentType = "text/plain";
+			context.Response.Charset = "UTF-8";
+			if (!ToolKit.Allowed(null))
+			{
+				context.Response.Write("-1$未登录");
+				return;
+			}
 			string sUploadFileName = null;
 			string strFullPath = null;
 			int r = 0;
@@ -26,9 +32,13 @@ namespace ProjectSum
 				ArrayList errData = new ArrayList();
 
 				HttpPostedFile f = context.Request.Files[0];
-				sUploadFileName = Path.GetFileName(f.FileName);
+				sUploadFileName = Path.GetFileName(f.FileName.Replace('\\', '/'));
 				string file = sUploadFileName.Substring(0, sUploadFileName.LastIndexOf('.'));
 				string Exten = sUploadFileName.Substring(sUploadFileName.LastIndexOf('.')).ToLower();
+				if (Exten != ".xls" && Exten != ".xlsx")
+				{
+					throw new Exception("上传文件格式错误");
+				}
 				string newFileName = string.Format("{0:yyyyMMddHHmmss}", DateTime.Now); //生成新的文件名字
 				//保存上传的文件
 				strFullPath = ToolKit.getBaseDir() + "History\\" + file + "_" + newFileName + Exten;

@@ -83,6 +83,26 @@ namespace ProjectSum.Tests
             }
         }
 
+        [Fact]
+        public void DetailMethodsRefuseAnonymous_ValuesAsParameters_RemarkShownAsText()
+        {
+            Site site = Site.SignedIn(), anonymous = new Site();
+            int serial = NewBianZhi(site.UserId, Db.Unique("编制项目"), "某单位");
+            var s = new { strSerial = serial.ToString() };
+            try
+            {
+                Assert.Equal("-1^未登录", anonymous.PageMethod("BianZhiDetail.aspx", "getDetail", s));
+                Assert.Equal("-1^未登录", anonymous.PageMethod("BianZhiDetail.aspx", "getOpRec", s));
+                Assert.Equal("-1|未登录", anonymous.PageMethod("BianZhiDetail.aspx", "UpdateData", new { strDatas = serial + "|Cost='1'|0|改" }));
+                Assert.Equal("-1|未登录", anonymous.PageMethod("BianZhiDetail.aspx", "DeleteData", s));
+                Assert.Equal(1L, Db.Scalar("select count(*) from BianZhi where Serial=@p0 and Cost='500'", serial));
+                Assert.Equal("2|", site.PageMethod("BianZhiDetail.aspx", "UpdateData", new { strDatas = serial + "|Request='未开票',Remark='甲''乙, 丙'|0|说明：<b>改</b>" }));
+                Assert.Equal("甲'乙, 丙", Db.Scalar("select Remark from BianZhi where Serial=@p0", serial));
+                Assert.Contains("&lt;b&gt;改&lt;/b&gt;", site.PageMethod("BianZhiDetail.aspx", "getOpRec", s));
+            }
+            finally { Delete(serial); }
+        }
+
         static byte[] Book(int sheets)
         {
             var book = new XSSFWorkbook();
@@ -101,6 +121,10 @@ namespace ProjectSum.Tests
             Assert.Contains("BianZhiNewHandler.ashx", site.Get("BianZhiNew.aspx"));
             Assert.Equal("1$JS-2026-0001|12.345|某某建设有限公司|2026-3-5", site.PostFiles("BianZhiNewHandler.ashx", new { }, Site.File("定案单.xlsx", Book(4))));
             Assert.Equal("-1$文件“少表.xlsx”处理失败。\n原因：上传文件格式错误", site.PostFiles("BianZhiNewHandler.ashx", new { }, Site.File("少表.xlsx", Book(2))));
+            string name = Db.Unique("定案单");
+            Assert.Equal("-1$文件“" + name + ".aspx”处理失败。\n原因：上传文件格式错误", site.PostFiles("BianZhiNewHandler.ashx", new { }, Site.File(name + ".aspx", Book(4))));
+            Assert.Empty(Directory.GetFiles("../../../../../src/History", name + "*"));
+            Assert.Equal("-1$未登录", new Site().PostFiles("BianZhiNewHandler.ashx", new { }, Site.File("定案单.xlsx", Book(4))));
         }
     }
 }
