@@ -44,7 +44,7 @@
             call("getDetail", { strSerial: strSerial }, "^", function (s) {
                 var v = s.split("|");
                 for (var i = 0; i < cols.length; i++) document.getElementById(cols[i]).value = v[i];
-                document.getElementById("Name").innerHTML = v[10];
+                document.getElementById("Name").textContent = v[10];
                 document.getElementById("ReportSerial").value = v[11];
             });
             call("getOpRec", { strSerial: strSerial }, "^", function (s) { document.getElementById("history").innerHTML = s; });

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
@@ -29,6 +30,9 @@ namespace ProjectSum{
     
     [System.Web.Services.WebMethod]
     public static string getDetail(string strSerial){
+      if(!ToolKit.Allowed("Admin")){
+        return "-1^无权限";
+      }
       if(!isSerial(strSerial)){
         return "-1^参数无效";
       }
@@ -51,6 +55,9 @@ namespace ProjectSum{
 
     [System.Web.Services.WebMethod]
     public static string getOpRec(string strSerial){
+      if(!ToolKit.Allowed("Admin")){
+        return "-1^无权限";
+      }
       if(!isSerial(strSerial)){
         return "-1^参数无效";
       }
@@ -73,11 +80,11 @@ namespace ProjectSum{
           }
           retText.Append("<td valign='top' align='center' style='width:50px;'>"+(tempTable.Rows.Count - i)+"</td>");
           //Name
-          retText.Append("<td valign='top' style='width:90px;'>"+tempTable.Rows[i][1].ToString().Trim()+"</td>");
+          retText.Append("<td valign='top' style='width:90px;'>"+HttpUtility.HtmlEncode(tempTable.Rows[i][1].ToString().Trim())+"</td>");
           //Action
-          retText.Append("<td valign='top' style='width:70px'>"+tempTable.Rows[i][2].ToString().Trim()+"</td>");
+          retText.Append("<td valign='top' style='width:70px'>"+HttpUtility.HtmlEncode(tempTable.Rows[i][2].ToString().Trim())+"</td>");
           //Remark
-          t2="<table cellpadding='0' cellspacing='0' border='0'><tr><td valign='top' align='left' style='width:80px;'>"+tempTable.Rows[i][3].ToString().Trim().Replace("：","</td><td style='width:305px'>").Replace("$","</td></tr><tr><td align='left'>")+"</td></tr></table>";
+          t2="<table cellpadding='0' cellspacing='0' border='0'><tr><td valign='top' align='left' style='width:80px;'>"+HttpUtility.HtmlEncode(tempTable.Rows[i][3].ToString().Trim()).Replace("：","</td><td style='width:305px'>").Replace("$","</td></tr><tr><td align='left'>")+"</td></tr></table>";
           retText.Append("<td valign='top' style='width:390px'>"+t2+"</td>");
           //Ts
           retText.Append("<td valign='top' style='width:150px'>"+tempTable.Rows[i][4].ToString().Trim()+"</td>");
@@ -91,12 +98,20 @@ namespace ProjectSum{
     
     [System.Web.Services.WebMethod]
     public static string UpdateData(string strDatas){
+      if(!ToolKit.Allowed("Admin")){
+        return "-1|无权限";
+      }
       string Ts = string.Format("{0:yyyy-MM-dd HH:mm:ss}", System.DateTime.Now);
       string[] items = strDatas.Split('|');
-      string s = "update t_schedule set "+items[1]+",OpTs='"+Ts+"'";
+      ArrayList values=new ArrayList();
+      string set=ToolKit.SetClause(items[1],"ProjName,Owner,BizType,AttoDate,Progress,PlanDate,ActuDate,Status,AttoType,ReportSerial",values);
+      if(!isSerial(items[0]) || set == null){
+        return "-1|参数无效";
+      }
+      string s = "update t_schedule set "+set+",OpTs='"+Ts+"'";
       s = s+" where Serial="+items[0];
       ArrayList ArSql=new ArrayList();
-      ArSql.Add(s);
+      ArSql.Add(new object[]{s,values.ToArray()});
 
       string[] t = items[1].Split(',');
       string status=null;
@@ -129,6 +144,9 @@ namespace ProjectSum{
 
     [System.Web.Services.WebMethod]
     public static string DeleteData(string strSerial){
+      if(!ToolKit.Allowed("Admin")){
+        return "-1|无权限";
+      }
       if(!isSerial(strSerial)){
         return "-1|参数无效";
       }

@@ -23,6 +23,8 @@ namespace ProjectSum
         [System.Web.Services.WebMethod]
         public static string bindOwner()
         {
+            if (!ToolKit.Allowed("Admin"))
+                return "-1|无权限";
             string strSql = "select distinct Owner,b.Id,b.Serial from t_schedule a join Owner b on a.Owner=b.Name order by b.Id,b.Serial";
             return getSelOption(strSql, 1);
         }
@@ -30,6 +32,8 @@ namespace ProjectSum
         [System.Web.Services.WebMethod]
         public static string bindBizType()
         {
+            if (!ToolKit.Allowed("Admin"))
+                return "-1|无权限";
             string strSql = "select distinct BizType,b.Id from t_schedule a join BizType b on a.BizType=b.Name order by b.Id";
             return getSelOption(strSql, 1);
         }
@@ -37,6 +41,8 @@ namespace ProjectSum
         [System.Web.Services.WebMethod]
         public static string bindStatus()
         {
+            if (!ToolKit.Allowed("Admin"))
+                return "-1|无权限";
             string strSql = "select distinct Status from t_schedule order by Status";
             return getSelOption(strSql, 1);
         }
@@ -44,6 +50,8 @@ namespace ProjectSum
         [System.Web.Services.WebMethod]
         public static string bindOp()
         {
+            if (!ToolKit.Allowed("Admin"))
+                return "-1|无权限";
             string strSql = "select distinct Op,Name from t_schedule a join signon b on a.Op=b.id order by Op";
             return getSelOption(strSql, 2);
         }
@@ -51,6 +59,8 @@ namespace ProjectSum
         [System.Web.Services.WebMethod]
         public static string bindYear()
         {
+            if (!ToolKit.Allowed("Admin"))
+                return "-1|无权限";
             string strSql = "select distinct substring(AttoDate,1,4) as year from t_schedule order by year desc";
             return getSelOption(strSql, 1);
         }
@@ -84,6 +94,8 @@ namespace ProjectSum
         [System.Web.Services.WebMethod]
         public static string setReport(string strParms)
         {
+            if (!ToolKit.Allowed("Admin"))
+                return "-1|无权限";
             string strResult = "没有数据";
             int iResult = 0;
             string[] vParms = strParms.Split('$');
@@ -92,7 +104,7 @@ namespace ProjectSum
             string strStatus = vParms[2].Replace("'", "''");
             string strOp = vParms[3].Replace("'", "''");
             string strYear = vParms[4].Replace("'", "''");
-            string strToday = string.Format("{0:yyyyMMddHHmmss}", DateTime.Now);       // 获取系统时间
+            string strToday = string.Format("{0:yyyyMMddHHmmssfff}", DateTime.Now);       // 获取系统时间
             string strSrcExlFile = ToolKit.getBaseDir() + "Template\\工作计划.xlsx";
             string strDesExlFile = "工作报表_"+strToday+".xlsx";
             string strDesExlFilePath = ToolKit.getBaseDir() + "Document\\" + strDesExlFile;
@@ -135,10 +147,12 @@ namespace ProjectSum
                 iResult = sa.Retrieve(strSql, out dt, out strResult);
                 if (iResult == 0)
                 {
+                    File.Delete(strDesExlFilePath);
                     return "0|没有满足条件的数据";
                 }
                 else if (iResult < 1)
                 {
+                    File.Delete(strDesExlFilePath);
                     return iResult + "|读取数据时发生错误";
                 }
                 else

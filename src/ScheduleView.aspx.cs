@@ -49,6 +49,10 @@ namespace ProjectSum
                     string[]  vOwner = dt.Rows[i][0].ToString().Split('&');
                     for (int j = 0; j < vOwner.Length; j++)
                     {
+                        if (this.drpOwner.Items.FindByValue(vOwner[j]) != null)
+                        {
+                            continue;   // 同一单位只列一次
+                        }
                         ListItem item = new ListItem();
                         item.Text = vOwner[j];
                         item.Value = vOwner[j];
@@ -144,7 +148,7 @@ namespace ProjectSum
                 string strSubSql = "";
                 if (strOwner != "全部")
                 {
-                    strSubSql += " and owner='" + strOwner.Replace("'", "''") + "'";
+                    strSubSql += " and charindex('&'+@p0+'&','&'+owner+'&')>0";   // 多个委托单位以&连接
                 }
                 if (strBizType != "全部")
                 {
@@ -173,7 +177,7 @@ namespace ProjectSum
             DataTable dt = new DataTable();
             string strResult = default(String);
             SqlAccess sa = new SqlAccess();
-            int iResult = sa.Retrieve(strSql, out dt, out strResult);
+            int iResult = sa.Retrieve(strSql, new object[] { strOwner }, out dt, out strResult);
             if (iResult == 0)
             {
                 DataRow dr = dt.NewRow();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Text.RegularExpressions;
-using System.Threading;
 using NPOI.XSSF.UserModel;
 using Xunit;
 
@@ -41,6 +40,51 @@ namespace ProjectSum.Tests
                     { "__VIEWSTATE", Regex.Match(html, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value } });
                 string page2 = site.Http.PostAsync("ScheduleView.aspx", form).Result.Content.ReadAsStringAsync().Result;
                 Assert.Contains("SchedulDetail.aspx?Serial=" + first + "'", page2);
+            }
+            finally { Delete(site.UserId); }
+        }
+
+        [Fact]
+        public void OwnerListSplitsJointOwnersOnce_FilterFindsTheirPlans()
+        {
+            Site site = Site.SignedIn();
+            string a = Db.Unique("甲单位"), b = Db.Unique("乙单位"), name = Db.Unique("联合计划");
+            int serial = NewPlans(site.UserId, name, "2026-01-05", 2);
+            Db.Exec("insert into Owner(Id,Serial,Name) values(930001,1,@p0),(930001,2,@p0||'&'||@p1); update t_schedule set Owner=@p0||'&'||@p1 where Serial=@p2; " +
+                "update t_schedule set Owner=@p0 where Serial=@p2+1", a, b, serial);
+            try
+            {
+                string html = site.Get("ScheduleView.aspx");
+                Assert.Single(Regex.Matches(html, "<option value=\"" + a + "\">"));
+                var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "__EVENTTARGET", "drpOwner" }, { "drpOwner", a },
+                    { "__VIEWSTATE", Regex.Match(html, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value } });
+                string filtered = site.Http.PostAsync("ScheduleView.aspx", form).Result.Content.ReadAsStringAsync().Result;
+                Assert.Contains(name + "0<", filtered);
+                Assert.Contains(name + "1<", filtered);
+            }
+            finally
+            {
+                Delete(site.UserId);
+                Db.Exec("delete from Owner where Id=930001");
+            }
+        }
+
+        [Fact]
+        public void DetailAndReportMethodsRefuseNonAdmin_RemarkShownAsText()
+        {
+            Site site = Site.SignedIn(), user = Site.SignedIn("User", 1);
+            var s = new { strSerial = NewPlans(site.UserId, Db.Unique("计划"), "2026-01-05").ToString() };
+            try
+            {
+                Assert.Equal("-1^无权限", user.PageMethod("SchedulDetail.aspx", "getDetail", s));
+                Assert.Equal("-1^无权限", user.PageMethod("SchedulDetail.aspx", "getOpRec", s));
+                Assert.Equal("-1|无权限", new Site().PageMethod("SchedulDetail.aspx", "UpdateData", new { strDatas = s.strSerial + "|Status='已完成'|完成" }));
+                Assert.Equal("-1|无权限", user.PageMethod("SchedulDetail.aspx", "DeleteData", s));
+                Assert.Equal("-1|无权限", user.PageMethod("ScheduleReport.aspx", "bindOwner", new { }));
+                Assert.Equal("-1|无权限", user.PageMethod("ScheduleReport.aspx", "setReport", new { strParms = "全部$全部$全部$全部$全部" }));
+                Assert.Equal(1L, Db.Scalar("select count(*) from t_schedule where Status='处理中' and Serial=" + s.strSerial));
+                Assert.Equal("2|", site.PageMethod("SchedulDetail.aspx", "UpdateData", new { strDatas = s.strSerial + "|Status='已完成'|<i>按期</i>" }));
+                Assert.Contains("&lt;i&gt;按期&lt;/i&gt;", site.PageMethod("SchedulDetail.aspx", "getOpRec", s));
             }
             finally { Delete(site.UserId); }
         }
@@ -96,9 +140,8 @@ namespace ProjectSum.Tests
                 Assert.Contains("<option>2031</option>", site.PageMethod("ScheduleReport.aspx", "bindYear", new { }));
                 Assert.Contains("setReport", site.Get("ScheduleReport.aspx"));
                 Assert.Equal("0|没有满足条件的数据", site.PageMethod("ScheduleReport.aspx", "setReport", new { strParms = "全部$全部$全部$" + site.UserId + "$2030" }));
-                Thread.Sleep(1100); // 报表文件名精确到秒
                 string r = site.PageMethod("ScheduleReport.aspx", "setReport", new { strParms = "某单位$结算审核$处理中$" + site.UserId + "$2031" });
-                Assert.Matches("^2\\|工作报表_\\d{14}\\.xlsx$", r);
+                Assert.Matches("^2\\|工作报表_\\d{17}\\.xlsx$", r);
                 var sheet = new XSSFWorkbook(new MemoryStream(site.Download("Document/" + Uri.EscapeDataString(r.Substring(2))))).GetSheetAt(0);
                 Assert.Equal("项目名称", sheet.GetRow(1).GetCell(1).StringCellValue);
                 Assert.Equal(name + "1", sheet.GetRow(2).GetCell(1).StringCellValue);
