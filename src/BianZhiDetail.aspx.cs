@@ -191,7 +191,7 @@ namespace ProjectSum
 				{
 					return r.ToString() + "|" + strErr;
 				}
-				string[] billP = strErr.Split('|');
+				string[] billP = (r > 0 ? strErr : "(无)|(无)|(无)").Split('|');	//无快递信息时同样显示(无)
 				string body = "收件地址：" + billP[0];
 				body += "<br>收件姓名：" + billP[1];
 				body += "<br>联系电话：" + billP[2];

@@ -96,7 +96,9 @@ namespace ProjectSum.Tests
                 Assert.Equal("-1|未登录", anonymous.PageMethod("BianZhiDetail.aspx", "UpdateData", new { strDatas = serial + "|Cost='1'|0|改" }));
                 Assert.Equal("-1|未登录", anonymous.PageMethod("BianZhiDetail.aspx", "DeleteData", s));
                 Assert.Equal(1L, Db.Scalar("select count(*) from BianZhi where Serial=@p0 and Cost='500'", serial));
-                Assert.Equal("2|", site.PageMethod("BianZhiDetail.aspx", "UpdateData", new { strDatas = serial + "|Request='未开票',Remark='甲''乙, 丙'|0|说明：<b>改</b>" }));
+                DateTime since = DateTime.UtcNow;
+                Assert.Equal("1|", site.PageMethod("BianZhiDetail.aspx", "UpdateData", new { strDatas = serial + "|Request='未开票',Remark='甲''乙, 丙'|1|说明：<b>改</b>" }));
+                Assert.Contains(Site.MailsSince(since), m => m.Contains("收件地址：(无)") && m.Contains("预算编制费：500元")); // 委托单位没有快递信息
                 Assert.Equal("甲'乙, 丙", Db.Scalar("select Remark from BianZhi where Serial=@p0", serial));
                 Assert.Contains("&lt;b&gt;改&lt;/b&gt;", site.PageMethod("BianZhiDetail.aspx", "getOpRec", s));
             }
