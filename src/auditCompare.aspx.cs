@@ -17,14 +17,23 @@ namespace ProjectSum
 {
     public partial class auditCompare : System.Web.UI.Page
     {
+        [ThreadStatic]
         private static Style style0 = null;
+        [ThreadStatic]
         private static Style style1 = null;
+        [ThreadStatic]
         private static Style style2 = null;
+        [ThreadStatic]
         private static Style style3 = null;
+        [ThreadStatic]
         private static Style style4 = null;
+        [ThreadStatic]
         private static Style style5 = null;
+        [ThreadStatic]
         private static Style style6 = null;
+        [ThreadStatic]
         private static Style style7 = null;
+        [ThreadStatic]
         private static double height = 21D;
 
         #region 事件处理
@@ -42,6 +51,10 @@ namespace ProjectSum
         [WebMethod]
         public static string Empty()
         {
+            if (!ToolKit.Allowed(null))
+            {
+                return "-1|未登录";
+            }
             string _str = "";
             int _re = 0;
             try
@@ -68,6 +81,10 @@ namespace ProjectSum
         [WebMethod]
         public static string Delete(string strRepSerial)
         {
+            if (!ToolKit.Allowed(null))
+            {
+                return "-1|未登录";
+            }
             string _str = "";
             int _re = 0;
             try
@@ -95,6 +112,10 @@ namespace ProjectSum
         [WebMethod]
         public static string setReport(string strData)
         {
+            if (!ToolKit.Allowed(null))
+            {
+                return "-1|未登录";
+            }
             string _str = "";
             int _re = 0;
             string[] _strDatas = strData.Split('$');
@@ -468,6 +489,7 @@ namespace ProjectSum
                 sheetX.Cells[_srow, 0].PutValue("一");
                 sheetX.Cells[_srow, 2].PutValue("合同内");
                 _srow++;
+                int _frow = _srow + 1; //合计从第一条数据行起（合同外标题行会使_srow再加1）
                 sheetX.Cells[1, 0].PutValue("工程名称：" + strProjName);
                 for (int _i = 0; _i < _dt.Rows.Count; _i++)
                 {
@@ -623,15 +645,15 @@ namespace ProjectSum
                     sheetX.Cells[_dt.Rows.Count + _srow + _x, 1].PutValue(ToolKit.ASerial[_x - 1]);
                     sheetX.Cells[_dt.Rows.Count + _srow + _x, 2].SetStyle(style2);
                     sheetX.Cells[_dt.Rows.Count + _srow + _x, 2].PutValue(ToolKit.strUnitProjectSum[_x - 1]);
-                    sheetX.Cells[_dt.Rows.Count + _srow + 1, 6].Formula = "=SUM(G" + (_srow + 1) + ":G" + (_dt.Rows.Count + _srow) + ")";
+                    sheetX.Cells[_dt.Rows.Count + _srow + 1, 6].Formula = "=SUM(G" + _frow + ":G" + (_dt.Rows.Count + _srow) + ")";
                     sheetX.Cells[_dt.Rows.Count + _srow + 1, 6].SetStyle(style7);
-                    sheetX.Cells[_dt.Rows.Count + _srow + 1, 9].Formula = "=SUM(J" + (_srow + 1) + ":J" + (_dt.Rows.Count + _srow) + ")";
+                    sheetX.Cells[_dt.Rows.Count + _srow + 1, 9].Formula = "=SUM(J" + _frow + ":J" + (_dt.Rows.Count + _srow) + ")";
                     sheetX.Cells[_dt.Rows.Count + _srow + 1, 9].SetStyle(style7);
-                    sheetX.Cells[_dt.Rows.Count + _srow + 1, 12].Formula = "=SUM(M" + (_srow + 1) + ":M" + (_dt.Rows.Count + _srow) + ")";
+                    sheetX.Cells[_dt.Rows.Count + _srow + 1, 12].Formula = "=SUM(M" + _frow + ":M" + (_dt.Rows.Count + _srow) + ")";
                     sheetX.Cells[_dt.Rows.Count + _srow + 1, 12].SetStyle(style7);
-                    sheetX.Cells[_dt.Rows.Count + _srow + 1, 15].Formula = "=SUM(P" + (_srow + 1) + ":P" + (_dt.Rows.Count + _srow) + ")";
+                    sheetX.Cells[_dt.Rows.Count + _srow + 1, 15].Formula = "=SUM(P" + _frow + ":P" + (_dt.Rows.Count + _srow) + ")";
                     sheetX.Cells[_dt.Rows.Count + _srow + 1, 15].SetStyle(style7);
-                    sheetX.Cells[_dt.Rows.Count + _srow + 1, 18].Formula = "=SUM(S" + (_srow + 1) + ":S" + (_dt.Rows.Count + _srow) + ")";
+                    sheetX.Cells[_dt.Rows.Count + _srow + 1, 18].Formula = "=SUM(S" + _frow + ":S" + (_dt.Rows.Count + _srow) + ")";
                     sheetX.Cells[_dt.Rows.Count + _srow + 1, 18].SetStyle(style7);
                     sheetX.AutoFitRow(_dt.Rows.Count + _srow + _x);
                     height = sheetX.Cells.GetRowHeight(_dt.Rows.Count + _srow + _x);

@@ -25,6 +25,10 @@ namespace ProjectSum
         [WebMethod]
         public static string bindRepSerial()
         {
+            if (!ToolKit.Allowed(null))
+            {
+                return "-1|未登录";
+            }
             StringBuilder sb = new StringBuilder();
             string strResult = null;
             string strSql = "select RepSerial from ProType order by RepSerial desc";
@@ -48,6 +52,10 @@ namespace ProjectSum
         [WebMethod]
         public static string bindProType(string strRepSerial)
         {
+            if (!ToolKit.Allowed(null))
+            {
+                return "-1$未登录";
+            }
             string strResult = null;
             string strSql = "select ProjName+'|'+ProType+'|'+RptType from ProType where RepSerial='" + (strRepSerial ?? "").Replace("'", "''") + "'";
             SqlAccess ma = new SqlAccess();
@@ -57,6 +65,10 @@ namespace ProjectSum
         [WebMethod]
         public static string bindAuditType(string strRepSerial)
         {
+            if (!ToolKit.Allowed(null))
+            {
+                return "-1$未登录";
+            }
             string strResult = "";
             string strSql = "select AuditType from AuditType where RepSerial='" + (strRepSerial ?? "").Replace("'", "''") + "'";
             SqlAccess ma = new SqlAccess();
@@ -77,7 +89,7 @@ namespace ProjectSum
                         }
                     }
                 }
-                strResult = arrayList[0].ToString();
+                strResult = arrayList.Count > 0 ? arrayList[0].ToString() : "";
                 for (int i = 1; i < arrayList.Count; i++)
                 {
                     strResult += "|" + arrayList[i].ToString();
@@ -88,6 +100,10 @@ namespace ProjectSum
         [WebMethod]
         public static string setReport(string strData)
         {
+            if (!ToolKit.Allowed(null))
+            {
+                return "-1|未登录";
+            }
             string strResult = "";
             int ir = 0;
             string[] sArray = strData.Split('$');

@@ -182,6 +182,18 @@ namespace ProjectSum.Tests
             Assert.NotEqual(0L, Rows(other));
         }
 
+        // 未登录：两页的页面方法都不执行（不清空、不删除、不出报表）
+        [Fact]
+        public void PageMethodsRefuseAnAnonymousCaller()
+        {
+            string rep = Imported(Site.SignedIn());
+            var args = new { strRepSerial = rep, strData = "预算$" + rep + "$测试工程$审核$x" };
+            foreach (string m in new[] { "auditCompare.aspx/Empty", "auditCompare.aspx/Delete", "auditCompare.aspx/setReport", "auditReport.aspx/bindRepSerial",
+                "auditReport.aspx/bindProType", "auditReport.aspx/bindAuditType", "auditReport.aspx/setReport" })
+                Assert.Matches(@"^-1[|$]未登录$", new Site().PageMethod(m.Split('/')[0], m.Split('/')[1], args));
+            Assert.NotEqual(0L, Rows(rep));
+        }
+
         [Fact]
         public void EmptyClearsEveryReport()
         {
