@@ -20,7 +20,8 @@ namespace ProjectSum
         public void ProcessRequest(HttpContext context)
         {
             context.Response.ClearContent();
-            context.Response.ContentType = "UTF-8";//UTF-8
+            context.Response.ContentType = "text/html";
+            context.Response.Charset = "UTF-8";//UTF-8
 
             String strList = "";
 	        String strFile = "";
@@ -37,6 +38,9 @@ namespace ProjectSum
                 HttpPostedFile theFile = context.Request.Files[0];
 
 	            strFile = Path.GetFileName(theFile.FileName).ToLower();
+	            if (Path.GetExtension(strFile)!=".xls" && Path.GetExtension(strFile)!=".xlsx"){
+	        	    throw new Exception("文件格式错误，只能上传.xls或.xlsx文件");
+	            }
 	            strList = strFile.Substring(0,strFile.LastIndexOf(".xls"));
 	            string strEx=strFile.Substring(strFile.LastIndexOf(".xls"));
                 string strTimeStamp = string.Format("{0:yyyyMMddHHmmss}", DateTime.Now);

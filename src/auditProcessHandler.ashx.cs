@@ -14,7 +14,8 @@ namespace ProjectSum
         public void ProcessRequest(HttpContext context)
         {
             context.Response.ClearContent();
-            context.Response.ContentType = "UTF-8";
+            context.Response.ContentType = "text/html";
+            context.Response.Charset = "UTF-8";
 
             string strTable = null;
             string strTemplate = null;
@@ -34,6 +35,8 @@ namespace ProjectSum
                 HttpPostedFile postedFile = context.Request.Files[0];
                 string strNow = String.Format("{0:yyyyMMddHHmmss}", DateTime.Now);
                 strSrcFile = Path.GetFileName(postedFile.FileName).ToLower();
+                if (Path.GetExtension(strSrcFile) != ".xls" && Path.GetExtension(strSrcFile) != ".xlsx")
+                    throw new Exception("文件格式错误，只能上传.xls或.xlsx文件");
                 string strSrcFileName = strSrcFile.Substring(0, strSrcFile.LastIndexOf(".xls"));
                 string strSrcFileExt = strSrcFile.Substring(strSrcFile.LastIndexOf(".xls"));
                 strSrcRpt = ToolKit.getBaseDir() + "History\\" + strSrcFileName + "_" + strNow + strSrcFileExt;
@@ -47,21 +50,21 @@ namespace ProjectSum
                 if (process <= 0)
                     throw new Exception(strDestFile);
 
-                strResult = strResult + "文件\"" + strSrcFile + "\"处理成功，点击以下链接下载结果文件<br><a href='document/" + strDestFile + "' download='" + strDestFile + "'>" + strDestFile + "</a>";
+                strResult = strResult + "文件\"" + HttpUtility.HtmlEncode(strSrcFile) + "\"处理成功，点击以下链接下载结果文件<br><a href='document/" + HttpUtility.HtmlEncode(strDestFile) + "' download='" + HttpUtility.HtmlEncode(strDestFile) + "'>" + HttpUtility.HtmlEncode(strDestFile) + "</a>";
                 context.Response.Write(strResult);
             }
             catch (Exception x)
             {
                 //错误操作进行记录
                 strActName = "失败（" + x.Message.Replace("<br>", "。") + "）";
-                context.Response.Write("文件\"" + strSrcFile + "\"处理失败。<br>错误原因：" + x.Message);
+                context.Response.Write("文件\"" + HttpUtility.HtmlEncode(strSrcFile) + "\"处理失败。<br>错误原因：" + HttpUtility.HtmlEncode(x.Message).Replace("&lt;br&gt;", "<br>").Replace("&lt;span style=&#39;color:red&#39;&gt;", "<span style='color:red'>").Replace("&lt;/span&gt;", "</span>"));
             }
             finally
             {  //对操作进行记录
                 if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4)
                     ToolKit.OpRec("O", Convert.ToInt16(ToolKit.getNewId("OpRec", " where Type='O'")), (string)HttpContext.Current.Session["USERID"], "博奥除冗(旧)",
                         (strSrcFile + "$" + strActName + "（" + strTable + "_" + strTemplate + "）"), out strDestFile);
-                if ((process > 0) && System.IO.File.Exists(strSrcRpt))
+                if (System.IO.File.Exists(strSrcRpt))
                     System.IO.File.Delete(strSrcRpt);
                 context.Response.End();
             }
@@ -338,6 +341,7 @@ namespace ProjectSum
 
                 for (int i = 0; i < sheetList.Length; i++)
                 {
+                    currentRowIndex = -1;
                     currentSheetName = sheetList[i];
                     Worksheet wsSrc = wbSrc.Worksheets[currentSheetName];
 
@@ -417,11 +421,11 @@ namespace ProjectSum
                                     && strUnit == "" && strQuantity == ""
                                     && strUnitPrice == "" && strCompoundPrice == "" && !qdtitle.Contains("工程"))
                                 {
-                                    if (!"一二三四五六七八九十".Contains(qdtitle.Split('、')[0]))
+                                    if (qdtitle.Split('、')[0].Trim("一二三四五六七八九十".ToCharArray()) != "")
                                         continue;
                                 }
                                 //调整标题行粗体
-                                if (qdtitle.Contains("工程") || "一二三四五六七八九十".Contains(qdtitle.Split('、')[0]))
+                                if (qdtitle.Contains("工程") || qdtitle.Split('、')[0].Trim("一二三四五六七八九十".ToCharArray()) == "")
                                     allegro = true;
 
                                 currentDestRowIndex++;

@@ -14,7 +14,8 @@ namespace ProjectSum
         public void ProcessRequest(HttpContext context)
         {
             context.Response.ClearContent();
-            context.Response.ContentType = "UTF-8";
+            context.Response.ContentType = "text/html";
+            context.Response.Charset = "UTF-8";
             string srcfile = null;
             string res = "找不到" + ConfigurationManager.AppSettings.Get("auditTable").Replace(",", "或");
             string dstfile = null;
@@ -28,6 +29,10 @@ namespace ProjectSum
                 HttpPostedFile file = context.Request.Files[0];
                 string strToday = string.Format("{0:yyyyMMddHHmmss}", DateTime.Now);       // 获取系统时间
                 srcfile = System.IO.Path.GetFileName(file.FileName).ToLower();
+                if (Path.GetExtension(srcfile) != ".xls" && Path.GetExtension(srcfile) != ".xlsx")
+                {
+                    throw new Exception("文件格式错误，只能上传.xls或.xlsx文件");
+                }
                 string fileTitle = srcfile.Substring(0, srcfile.LastIndexOf(".xls"));
                 string fileExt = srcfile.Substring(srcfile.LastIndexOf(".xls"));
                 dstfile = ToolKit.getBaseDir() + "History\\" + fileTitle + "_" + strToday + fileExt;
@@ -64,7 +69,7 @@ namespace ProjectSum
                     res = "<table border='0' cellpadding='0' cellspacing='0'>";
                     for (int i = 0; i < needSheet.Length; i++)
                     {
-                        res += "<tr><td><input type='checkbox' checked='checked' id='" + needSheet[i] + "' name='sheet' />" + needSheet[i] + "</td></tr>";
+                        res += "<tr><td><input type='checkbox' checked='checked' id='" + HttpUtility.HtmlEncode(needSheet[i]) + "' name='sheet' />" + HttpUtility.HtmlEncode(needSheet[i]) + "</td></tr>";
                     }
                     res += "</table>";
                     iResult = 1;
@@ -74,7 +79,7 @@ namespace ProjectSum
             {
                 strResult = "失败（" + e.Message + "）";
                 iResult = -1;
-                res = "文件\""+srcfile+"\"处理失败，原因："+e.Message;
+                res = "文件\""+HttpUtility.HtmlEncode(srcfile)+"\"处理失败，原因："+HttpUtility.HtmlEncode(e.Message);
             }
             finally
             {

@@ -6,7 +6,8 @@ namespace ProjectSum{
   {
     public void ProcessRequest (HttpContext context) {
       context.Response.ClearContent();
-      context.Response.ContentType = "UTF-8";
+      context.Response.ContentType = "text/html";
+      context.Response.Charset = "UTF-8";
       string auditType=null;
       string auditText = null;
       string strSheets = null;
@@ -29,6 +30,9 @@ namespace ProjectSum{
         string strTs = string.Format("{0:yyyyMMddHHmmss}", dtNow);
 
         strFileName=System.IO.Path.GetFileName(file1.FileName).ToLower();
+        if(System.IO.Path.GetExtension(strFileName)!=".xls" && System.IO.Path.GetExtension(strFileName)!=".xlsx"){
+          throw new System.Exception("文件格式错误，只能上传.xls或.xlsx文件");
+        }
 
         string dName = strFileName.Substring(0,strFileName.LastIndexOf(".xls"));
         string dSuffix = strFileName.Substring(strFileName.LastIndexOf(".xls"));
@@ -46,13 +50,13 @@ namespace ProjectSum{
           throw new System.Exception(theDest);
         }
 
-        theDest="文件“"+strFileName+"”处理成功<br>点击以下链接下载结果文件<br><a href='document/"+theDest+"' download='"+theDest+"'>"+theDest+"</a>";
+        theDest="文件“"+HttpUtility.HtmlEncode(strFileName)+"”处理成功<br>点击以下链接下载结果文件<br><a href='document/"+HttpUtility.HtmlEncode(theDest)+"' download='"+HttpUtility.HtmlEncode(theDest)+"'>"+HttpUtility.HtmlEncode(theDest)+"</a>";
         theResult = 1;
         context.Response.Write(theDest);
       }catch(System.Exception e){
         opRes = "失败（"+e.Message.Replace("<br>","。")+"）";
         theResult=-1;
-        context.Response.Write("文件\""+strFileName+"\"处理失败<br>原因："+e.Message);
+        context.Response.Write("文件\""+HttpUtility.HtmlEncode(strFileName)+"\"处理失败<br>原因："+HttpUtility.HtmlEncode(e.Message).Replace("&lt;br&gt;","<br>").Replace("&lt;span style=&#39;color:red&#39;&gt;","<span style='color:red'>").Replace("&lt;/span&gt;","</span>"));
       }finally{
         if(Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4){
           string theType="O";

@@ -19,7 +19,8 @@ namespace ProjectSum
         public void ProcessRequest(HttpContext context)
         {
             context.Response.ClearContent();
-            context.Response.ContentType = "UTF-8";
+            context.Response.ContentType = "text/html";
+            context.Response.Charset = "UTF-8";
             string msg = null;
             //获取基地信息
             string strRepSerial = null;
@@ -47,6 +48,8 @@ namespace ProjectSum
                 //生成文件名
                 string dn = string.Format("{0:yyyyMMddHHmmss}", DateTime.Now);
                 strFilename = Path.GetFileName(UploadFile.FileName).ToLower();
+                if (Path.GetExtension(strFilename) != ".xls" && Path.GetExtension(strFilename) != ".xlsx")
+                    throw new Exception("文件格式错误，只能上传.xls或.xlsx文件");
                 strName = strFilename.Substring(0, strFilename.LastIndexOf(".xls")); //去掉“.xlsx”或“.xls”
                 string strEx = strFilename.Substring(strFilename.LastIndexOf(".xls")); //文件扩展名
                 strPath = ToolKit.getBaseDir() + "History\\" + strName + "_" + dn + strEx;
@@ -58,7 +61,7 @@ namespace ProjectSum
                 DataTable dt_result;
 
                 if (ToolKit.SlimBoaoRpt(strPath, strSheets, out strProjName, out rptType, out dt_result, out msg) < 1)
-                    throw new Exception(msg);
+                    throw new Exception(HttpUtility.HtmlEncode(msg).Replace("&lt;br&gt;", "<br>").Replace("&lt;span style=&#39;color:red&#39;&gt;", "<span style='color:red'>").Replace("&lt;/span&gt;", "</span>")); //表名来自上传文件，显示前编码
 
                 if (SlimResultTalbe(dt_result, strRepSerial, strProType, strAuditType, strAuditText, strProjName, rptType, out msg) < 1)
                     throw new Exception(msg);

@@ -164,6 +164,39 @@ namespace ProjectSum.Tests
             Assert.Equal("人工挖土方", Text(new XSSFWorkbook(new MemoryStream(Download(site, html))).GetSheet("表-09"), 5, 2));
         }
 
+        // Only .xls/.xlsx names are saved and processed; names with '#' and several dots still work.
+        [Fact]
+        public void Uploads_TakeOnlySpreadsheetExtensions()
+        {
+            var site = Site.SignedIn();
+            var wb = new XSSFWorkbook();
+            Bill(wb, "表-08", "工程名称：测试工程");
+            byte[] file = Bytes(wb);
+            var fields = new { strApp = "博奥除冗", strThreshold = "0", strTable = "审核", strType = "qingdan", strSheets = "表-08",
+                strRepSerial = Db.Unique("BX"), strProType = "预算", strAuditType = "Aaudit", strAuditText = "送审" };
+            foreach (string h in new[] { "addMinusHandler.ashx", "auditProcessHandler.ashx", "auditSheet.ashx", "auditSlimHandler.ashx", "auditUploadHandler.ashx" })
+                Assert.Contains("文件格式错误，只能上传.xls或.xlsx文件", site.PostFiles(h, fields, Site.File("清单.xlsx.txt", file)));
+            Assert.Contains("处理成功", site.PostFiles("auditProcessHandler.ashx", fields, Site.File("3#楼.清单.v2.xlsx", file)));
+        }
+
+        // File, sheet and form names are shown encoded, on success and on failure.
+        [Fact]
+        public void Answers_EncodeNamesFromTheUpload()
+        {
+            var site = Site.SignedIn();
+            IWorkbook good = new XSSFWorkbook(), badTitle = new XSSFWorkbook();
+            Bill(good, "表-08<b>", "工程名称：测试工程");
+            Bill(badTitle, "表-08<b>", "工程名称：测试工程", 5);
+            var fields = new { strApp = "博奥除冗", strAuditType = "<b>送审", strAuditText = "送审", strTable = "<b>审核", strType = "qingdan", strSheets = "表-08<b>" };
+            foreach (string h in new[] { "auditSheet.ashx", "auditSlimHandler.ashx", "auditProcessHandler.ashx" })
+                foreach (byte[] file in new[] { Bytes(good), Bytes(badTitle), new byte[1] })
+                {
+                    string html = site.PostFiles(h, fields, Site.File("<b>x.xlsx", file));
+                    Assert.Contains("&lt;b&gt;", html);
+                    Assert.DoesNotContain("<b>", html);
+                }
+        }
+
         [Fact]
         public void IncreaseDecreaseDetails_TxtLinkDownloadsWithEachChange()
         {
