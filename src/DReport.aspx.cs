@@ -161,7 +161,7 @@ namespace ProjectSum
 
                 if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4)
                 { //权限级别4表示管理员
-                    if (ToolKit.OpRec("R", Convert.ToInt16(ToolKit.getNewId("OpRec", " where Type='R'")), (string)HttpContext.Current.Session["USERID"], "对账报表", strFileX, out strRst) < 1)
+                    if (ToolKit.OpRec("R", Convert.ToInt32(ToolKit.getNewId("OpRec", " where Type='R'")), (string)HttpContext.Current.Session["USERID"], "对账报表", strFileX, out strRst) < 1)
                     {
                         throw new Exception(strRst);
                     }

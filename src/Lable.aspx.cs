@@ -70,7 +70,7 @@ namespace ProjectSum
             try
             {
                 if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4
-                    && ToolKit.OpRec("R", Convert.ToInt16(ToolKit.getNewId("OpRec", " where Type='R'")),
+                    && ToolKit.OpRec("R", Convert.ToInt32(ToolKit.getNewId("OpRec", " where Type='R'")),
                     (string)HttpContext.Current.Session["USERID"], "快递标签",
                     newallFilename, out strResult) < 1)
                     throw new Exception(strResult);

@@ -78,7 +78,7 @@ namespace ProjectSum
             int ret = 1;
             if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4)
             {
-                ret = ToolKit.OpRec("R", Convert.ToInt16(ToolKit.getNewId("OpRec", " where Type='R'")),
+                ret = ToolKit.OpRec("R", Convert.ToInt32(ToolKit.getNewId("OpRec", " where Type='R'")),
                       (string)HttpContext.Current.Session["USERID"],
                       "开票请款", strData.Replace("$", "_"), out s);
             }

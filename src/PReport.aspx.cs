@@ -111,7 +111,7 @@ namespace ProjectSum
                 string strMessage = "";
                 if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4)
                 {
-                    if (ToolKit.OpRec("R", Convert.ToInt16(ToolKit.getNewId("OpRec", " where Type='R'")),
+                    if (ToolKit.OpRec("R", Convert.ToInt32(ToolKit.getNewId("OpRec", " where Type='R'")),
                         HttpContext.Current.Session["USERID"].ToString(), "盖章报表", FileName, out strMessage) < 1)
                     {
                         throw new Exception(strMessage);

@@ -110,7 +110,7 @@ namespace ProjectSum
             string strDesExlFilePath = ToolKit.getBaseDir() + "Document\\" + strDesExlFile;
             try
             {
-                if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4 && ToolKit.OpRec("R", Convert.ToInt16(ToolKit.getNewId("OpRec", " where Type='R'")), (string)HttpContext.Current.Session["USERID"], "工作计划", strDesExlFile, out strResult) < 1)
+                if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4 && ToolKit.OpRec("R", Convert.ToInt32(ToolKit.getNewId("OpRec", " where Type='R'")), (string)HttpContext.Current.Session["USERID"], "工作计划", strDesExlFile, out strResult) < 1)
                     throw new Exception(strResult);
                 File.Copy(strSrcExlFile, strDesExlFilePath);
                 Workbook dstExcel = new Workbook(strDesExlFilePath);

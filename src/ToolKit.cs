@@ -40,7 +40,7 @@ namespace ProjectSum
         }
 
         // 记录一条操作记录，成功返回1
-        public static int OpRec(string strType, short iSerial, string strUserId, string strOp, string strRemark, out string strErr)
+        public static int OpRec(string strType, int iSerial, string strUserId, string strOp, string strRemark, out string strErr)
         {
             DataTable dt;
             int iResult = new SqlAccess().Retrieve("insert into OpRec(Type,Serial,Id,Op,Remark,OpTs) values(@p0,@p1,@p2,@p3,@p4,getdate())",

@@ -76,7 +76,7 @@ namespace ProjectSum
             {
                 if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4)
                 {
-		            ToolKit.OpRec("O", Convert.ToInt16(ToolKit.getNewId("OpRec", " where Type='O'")), (string)HttpContext.Current.Session["USERID"], "核增减详情", strFile + "$" + strResult, out strResult1);
+		            ToolKit.OpRec("O", Convert.ToInt32(ToolKit.getNewId("OpRec", " where Type='O'")), (string)HttpContext.Current.Session["USERID"], "核增减详情", strFile + "$" + strResult, out strResult1);
                 }
                 context.Response.End();
             }

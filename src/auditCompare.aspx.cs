@@ -204,7 +204,7 @@ namespace ProjectSum
                 if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4)
                 {
                     string _error;
-                    ToolKit.OpRec("O", Convert.ToInt16(ToolKit.getNewId("OpRec", " where Type='O'")), (string)HttpContext.Current.Session["USERID"], "对比报表", _strProjName + "$" + _reOp, out _error);
+                    ToolKit.OpRec("O", Convert.ToInt32(ToolKit.getNewId("OpRec", " where Type='O'")), (string)HttpContext.Current.Session["USERID"], "对比报表", _strProjName + "$" + _reOp, out _error);
                 }
             }
             return _re.ToString() + "|" + _str;

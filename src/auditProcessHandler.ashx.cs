@@ -62,7 +62,7 @@ namespace ProjectSum
             finally
             {  //对操作进行记录
                 if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4)
-                    ToolKit.OpRec("O", Convert.ToInt16(ToolKit.getNewId("OpRec", " where Type='O'")), (string)HttpContext.Current.Session["USERID"], "博奥除冗(旧)",
+                    ToolKit.OpRec("O", Convert.ToInt32(ToolKit.getNewId("OpRec", " where Type='O'")), (string)HttpContext.Current.Session["USERID"], "博奥除冗(旧)",
                         (strSrcFile + "$" + strActName + "（" + strTable + "_" + strTemplate + "）"), out strDestFile);
                 if (System.IO.File.Exists(strSrcRpt))
                     System.IO.File.Delete(strSrcRpt);

@@ -166,7 +166,7 @@ namespace ProjectSum
                 if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4)
                 {
                     string strMessage;
-                    ToolKit.OpRec("O", Convert.ToInt16(ToolKit.getNewId("OpRec", " where Type='O'")), HttpContext.Current.Session["USERID"].ToString(), "单表报表", strProTypeStr + "$" + strMsg, out strMessage);
+                    ToolKit.OpRec("O", Convert.ToInt32(ToolKit.getNewId("OpRec", " where Type='O'")), HttpContext.Current.Session["USERID"].ToString(), "单表报表", strProTypeStr + "$" + strMsg, out strMessage);
                 }
             }
             return ir + "|" + strResult;

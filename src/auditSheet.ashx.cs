@@ -85,7 +85,7 @@ namespace ProjectSum
             {
                 if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4)
                 {
-                    ToolKit.OpRec("O", Convert.ToInt16(ToolKit.getNewId("OpRec", " where Type='O'")), (string)HttpContext.Current.Session["USERID"], strApp, srcfile + "$" + strResult, out strRes);
+                    ToolKit.OpRec("O", Convert.ToInt32(ToolKit.getNewId("OpRec", " where Type='O'")), (string)HttpContext.Current.Session["USERID"], strApp, srcfile + "$" + strResult, out strRes);
                 }
                 if (iResult > 0 && File.Exists(dstfile))
                 {

@@ -60,7 +60,7 @@ namespace ProjectSum{
       }finally{
         if(Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4){
           string theType="O";
-          short theId=Convert.ToInt16(ToolKit.getNewId("OpRec"," where Type='O'"));
+          int theId=Convert.ToInt32(ToolKit.getNewId("OpRec"," where Type='O'"));
           string theOp=(string)System.Web.HttpContext.Current.Session["USERID"];
           string theRemark="博奥除冗";
           ToolKit.OpRec(theType,theId,theOp,theRemark,strFileName+"$"+opRes+"（"+auditText+"）",out theDest);

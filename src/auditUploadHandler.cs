@@ -81,7 +81,7 @@ namespace ProjectSum
                 if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4)
                 {
                     string Type = "O";
-                    Int16 OpId = Convert.ToInt16(ToolKit.getNewId("OpRec", " where Type='O'"));
+                    Int32 OpId = Convert.ToInt32(ToolKit.getNewId("OpRec", " where Type='O'"));
                     string OpUser = (string)HttpContext.Current.Session["USERID"];
                     string OpName = "博奥组表";
                     //OpDesc的内容规定用 $ 分割，若有变动，相应地方也需改动

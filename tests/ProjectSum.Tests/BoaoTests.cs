@@ -146,6 +146,20 @@ namespace ProjectSum.Tests
         }
 
         [Fact]
+        public void SingleTableReport_UserWithOperationLogPast32767()
+        {
+            Site site = Site.SignedIn("User", 1);
+            string rep = Imported(site);
+            Db.Exec("insert into OpRec(Type,Serial,Id,Op,Remark,OpTs) values('O',32767,@p0,'测试','',now())", site.UserId);
+            try
+            {
+                Assert.DoesNotMatch("^-", site.PageMethod("auditReport.aspx", "setReport", new { strData = rep + "$测试工程$预算$审核$分部分项工程和单价措施项目清单与计价表" }));
+                Assert.Equal(site.UserId, Db.Scalar("select Id from OpRec where Type='O' and Serial=32768"));
+            }
+            finally { Db.Exec("delete from OpRec where Type='O' and Serial>=32767"); }
+        }
+
+        [Fact]
         public void ComparisonReport()
         {
             Site site = Site.SignedIn();
