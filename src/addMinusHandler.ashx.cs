@@ -608,19 +608,19 @@ namespace ProjectSum
                     return iResult;
                 }
 
-                //定义整型命名的iColIndexs
-                int iColIndexs = iColIndex[0];
-                int Nocumber = iColIndex[1];
+                //定义整型命名的iColIndex
+                int SerialNo = iColIndex[0];
+                int Name_SS = iColIndex[1];
 
                 int Unit = iColIndex[2];
                 int Amount = iColIndex[3];
-                int Delication_SS = iColIndex[4];
-                int Delication_SH = iColIndex[5];
+                int Price_SS = iColIndex[4];
+                int Name_SH = iColIndex[5];
 
 
-                int PriceNo = iColIndex[6];
-                int PriceNo_SS = iColIndex[7];
-                int PriceNo_SH = iColIndex[8];
+                int Unit_SH = iColIndex[6];
+                int Amount_SH = iColIndex[7];
+                int Price_SH = iColIndex[8];
                 int Delta = iColIndex[9];
                 int Explanation = iColIndex[10];
                 #endregion
@@ -684,9 +684,9 @@ namespace ProjectSum
                 {
                     iRow = i;
                     strText = "";
-                    if (sheet.Cells[i, iColIndexs].Value != null)
+                    if (sheet.Cells[i, SerialNo].Value != null)
                     {
-                        strText = sheet.Cells[i, iColIndexs].Value.ToString().Trim().Replace(" ", "");
+                        strText = sheet.Cells[i, SerialNo].Value.ToString().Trim().Replace(" ", "");
                     }
                     if (strText == "小计")
                     {
@@ -702,14 +702,14 @@ namespace ProjectSum
                         {
                             ////读取数据
                             strscode1 = "";
-                            if (sheet.Cells[i, Nocumber].Value != null)
+                            if (sheet.Cells[i, Name_SS].Value != null)
                             {
-                                strscode1 = sheet.Cells[i, Nocumber].Value.ToString().Trim();
+                                strscode1 = sheet.Cells[i, Name_SS].Value.ToString().Trim();
                             }
                             strsname1 = "";
-                            if (sheet.Cells[i, Delication_SH].Value != null)
+                            if (sheet.Cells[i, Name_SH].Value != null)
                             {
-                                strsname1 = sheet.Cells[i, Delication_SH].Value.ToString().Trim();
+                                strsname1 = sheet.Cells[i, Name_SH].Value.ToString().Trim();
                             }
 
                             strsunit1 ="";
@@ -723,29 +723,29 @@ namespace ProjectSum
                                 strsamount1 = sheet.Cells[i, Amount].Value.ToString().Trim();
                             }
                             sprice1 = "";
-                            if (sheet.Cells[i, Delication_SS].Value != null)
+                            if (sheet.Cells[i, Price_SS].Value != null)
                             {
-                                sprice1 = sheet.Cells[i, Delication_SS].Value.ToString().Trim();
+                                sprice1 = sheet.Cells[i, Price_SS].Value.ToString().Trim();
                                 if (regInt.IsMatch(sprice1))
                                 {
                                     sprice1 = Convert.ToDouble(sprice1).ToString("0.00");
                                 }
                             }
                             strscode = "";
-                            if (sheet.Cells[i, PriceNo].Value != null)
+                            if (sheet.Cells[i, Unit_SH].Value != null)
                             {
-                                strscode = sheet.Cells[i, PriceNo].Value.ToString().Trim();
+                                strscode = sheet.Cells[i, Unit_SH].Value.ToString().Trim();
                             }
 
                             smprice1 = "";
-                            if (sheet.Cells[i, PriceNo_SS].Value != null)
+                            if (sheet.Cells[i, Amount_SH].Value != null)
                             {
-                                smprice1 = sheet.Cells[i, PriceNo_SS].Value.ToString().Trim();
+                                smprice1 = sheet.Cells[i, Amount_SH].Value.ToString().Trim();
                             }
                             ssprice="";
-                            if (sheet.Cells[i, PriceNo_SH].Value != null)
+                            if (sheet.Cells[i, Price_SH].Value != null)
                             {
-                                ssprice = sheet.Cells[i, PriceNo_SH].Value.ToString().Trim();
+                                ssprice = sheet.Cells[i, Price_SH].Value.ToString().Trim();
                                 if (regInt.IsMatch(ssprice))
                                 {
                                     ssprice = Convert.ToDouble(ssprice).ToString("0.00");
@@ -775,9 +775,9 @@ namespace ProjectSum
 
                             //检查下一个单元格是不是单位工程
                             strNext = "";
-                            if (i + 1 < sheet.Cells.Rows.Count && sheet.Cells[i + 1, Nocumber].Value != null)
+                            if (i + 1 < sheet.Cells.Rows.Count && sheet.Cells[i + 1, Name_SS].Value != null)
                             {
-                                strNext = sheet.Cells[i + 1, Nocumber].Value.ToString().Trim();
+                                strNext = sheet.Cells[i + 1, Name_SS].Value.ToString().Trim();
                             }
                         }
                     }
@@ -937,16 +937,16 @@ namespace ProjectSum
 			        Count1=0;
 			        for (int j = iRow + 1; j < sheet.Cells.Rows.Count; j++)
                     {
-				        if (sheet.Cells[j,Nocumber].Value!=null)
+				        if (sheet.Cells[j,Name_SS].Value!=null)
 				        {
-				            strscode1 = sheet.Cells[j,Nocumber].Value.ToString().Trim();
+				            strscode1 = sheet.Cells[j,Name_SS].Value.ToString().Trim();
 				        }else
 				        {
 				            strscode1="";
 				        }
-				        if (sheet.Cells[j,Delication_SH].Value!=null)
+				        if (sheet.Cells[j,Name_SH].Value!=null)
 				        {
-				            strsname1 = sheet.Cells[j,Delication_SH].Value.ToString().Trim();
+				            strsname1 = sheet.Cells[j,Name_SH].Value.ToString().Trim();
 				        }else
 				        {
 				            strsname1="";
