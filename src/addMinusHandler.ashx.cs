@@ -631,17 +631,17 @@ namespace ProjectSum
                 string strText = "";    //单元格内容（序号）
 
                 String strsname="";	//项目名称
-                String strscode="";		//单位（审核）
+                String strsunit_SH="";		//单位（审核）
                 String ssprice="";      //单价（审核）
                 String sdesc="";	    //核增/减金额
                 String strNext="";	//下一行项目名称
                 //变量替换
                 string strsname1="";	//项目名称（审核）
-                string strscode1="";		//项目名称（送审）
+                string strsname_SS="";		//项目名称（送审）
                 string strsunit1="";	//单位（送审）
                 string strsamount1="";	//工程量（送审）
                 string sprice1="";      //单价（送审）
-                string smprice1="";      //工程量（审核）
+                string strsamount_SH="";      //工程量（审核）
                 string sdesc1="";	    //核增/减原因
                 
                 double lHz=0;		//核增数
@@ -701,10 +701,10 @@ namespace ProjectSum
                         else
                         {
                             ////读取数据
-                            strscode1 = "";
+                            strsname_SS = "";
                             if (sheet.Cells[i, Name_SS].Value != null)
                             {
-                                strscode1 = sheet.Cells[i, Name_SS].Value.ToString().Trim();
+                                strsname_SS = sheet.Cells[i, Name_SS].Value.ToString().Trim();
                             }
                             strsname1 = "";
                             if (sheet.Cells[i, Name_SH].Value != null)
@@ -731,16 +731,16 @@ namespace ProjectSum
                                     sprice1 = Convert.ToDouble(sprice1).ToString("0.00");
                                 }
                             }
-                            strscode = "";
+                            strsunit_SH = "";
                             if (sheet.Cells[i, Unit_SH].Value != null)
                             {
-                                strscode = sheet.Cells[i, Unit_SH].Value.ToString().Trim();
+                                strsunit_SH = sheet.Cells[i, Unit_SH].Value.ToString().Trim();
                             }
 
-                            smprice1 = "";
+                            strsamount_SH = "";
                             if (sheet.Cells[i, Amount_SH].Value != null)
                             {
-                                smprice1 = sheet.Cells[i, Amount_SH].Value.ToString().Trim();
+                                strsamount_SH = sheet.Cells[i, Amount_SH].Value.ToString().Trim();
                             }
                             ssprice="";
                             if (sheet.Cells[i, Price_SH].Value != null)
@@ -771,7 +771,7 @@ namespace ProjectSum
                                 sdesc1 = trimR(trimR(sdesc1, "\r"), "\n");
                             }
 
-                            strsname = strscode1 == "" ? strsname1 : strscode1;
+                            strsname = strsname_SS == "" ? strsname1 : strsname_SS;
 
                             //检查下一个单元格是不是单位工程
                             strNext = "";
@@ -782,7 +782,7 @@ namespace ProjectSum
                         }
                     }
 			
-		            if(strsamount1=="" && sprice1=="" && smprice1=="" && ssprice=="" && sdesc=="")
+		            if(strsamount1=="" && sprice1=="" && strsamount_SH=="" && ssprice=="" && sdesc=="")
 		            {
 		                if (!strText.Contains("单位工程") && !strsname.Contains("单位工程") && !strNext.StartsWith("分部分项工程、单价措施项目"))
 		                {
@@ -816,11 +816,11 @@ namespace ProjectSum
                                     }
 					                if (strsamount1=="" || Convert.ToDouble(strsamount1)==0)
 					                {
-						                strContent += "\n" + iEqual +"、"+ strsname + "：送审漏项；审核工程量为"+smprice1+strscode+"，审核单价"+ssprice+"元/"+strscode+"。此项核增"+ sdesc +"元。";
+						                strContent += "\n" + iEqual +"、"+ strsname + "：送审漏项；审核工程量为"+strsamount_SH+strsunit_SH+"，审核单价"+ssprice+"元/"+strsunit_SH+"。此项核增"+ sdesc +"元。";
 					                }
 					                else
 					                {
-						                strContent += "\n" + iEqual +"、"+ strsname +"：送审工程量"+ strsamount1 +strsunit1+"，送审单价"+ sprice1 +"元/" + strsunit1 + "；审核工程量为" + smprice1 + strscode + "，审核单价" + ssprice +"元/"+strscode+ "。此项核增" + sdesc + "元。";
+						                strContent += "\n" + iEqual +"、"+ strsname +"：送审工程量"+ strsamount1 +strsunit1+"，送审单价"+ sprice1 +"元/" + strsunit1 + "；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice +"元/"+strsunit_SH+ "。此项核增" + sdesc + "元。";
 					                }
 					                if (sdesc1 != "")
 					                {
@@ -837,13 +837,13 @@ namespace ProjectSum
                                     {
                                         strContent = strContent + "\n";
                                     }
-					                if (smprice1=="" || Convert.ToDouble(smprice1)==0)
+					                if (strsamount_SH=="" || Convert.ToDouble(strsamount_SH)==0)
 					                {
 						                strContent += "\n" + iEqual + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为0" + strsunit1 + "。" + "此项核减" + Math.Abs(Convert.ToDouble(sdesc)).ToString("0.00") + "元。";
 					                }
 					                else
 					                {
-						                strContent += "\n" + iEqual + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为" + smprice1 + strscode + "，审核单价" + ssprice + "元/" + strscode + "。" + "此项核减" + Math.Abs(Convert.ToDouble(sdesc)).ToString("0.00") + "元。";
+						                strContent += "\n" + iEqual + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice + "元/" + strsunit_SH + "。" + "此项核减" + Math.Abs(Convert.ToDouble(sdesc)).ToString("0.00") + "元。";
 					                }
 					                if (sdesc1 != "")
 					                {
@@ -872,11 +872,11 @@ namespace ProjectSum
                                         }
                                         if (strsamount1 == "" || Convert.ToDouble(strsamount1) == 0)
                                         {
-                                            strContent += "\n" + iEqual + "、" + strsname + "：送审漏项；审核工程量为" + smprice1 + strscode + "，审核单价" + ssprice + "元/" + strscode + "。此项核增" + sdesc + "元。";
+                                            strContent += "\n" + iEqual + "、" + strsname + "：送审漏项；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice + "元/" + strsunit_SH + "。此项核增" + sdesc + "元。";
                                         }
                                         else
                                         {
-                                            strContent += "\n" + iEqual + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为" + smprice1 + strscode + "，审核单价" + ssprice + "元/" + strscode + "。此项核增" + sdesc + "元。";
+                                            strContent += "\n" + iEqual + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice + "元/" + strsunit_SH + "。此项核增" + sdesc + "元。";
                                         }
                                         if (sdesc1 != "")
                                         {
@@ -904,13 +904,13 @@ namespace ProjectSum
                                         {
                                             strContent = strContent + "\n";
                                         }
-                                        if (smprice1 == "" || Convert.ToDouble(smprice1) == 0)
+                                        if (strsamount_SH == "" || Convert.ToDouble(strsamount_SH) == 0)
                                         {
                                             strContent += "\n" + iEqual + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为0。" + "此项核减" + Math.Abs(Convert.ToDouble(sdesc)).ToString("0.00") + "元。";
                                         }
                                         else
                                         {
-                                            strContent += "\n" + iEqual + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为" + smprice1 + strscode + "，审核单价" + ssprice + "元/" + strscode + "。" + "此项核减" + Math.Abs(Convert.ToDouble(sdesc)).ToString("0.00") + "元。";
+                                            strContent += "\n" + iEqual + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice + "元/" + strsunit_SH + "。" + "此项核减" + Math.Abs(Convert.ToDouble(sdesc)).ToString("0.00") + "元。";
                                         }
                                         if (sdesc1 != "")
                                         {
@@ -939,10 +939,10 @@ namespace ProjectSum
                     {
 				        if (sheet.Cells[j,Name_SS].Value!=null)
 				        {
-				            strscode1 = sheet.Cells[j,Name_SS].Value.ToString().Trim();
+				            strsname_SS = sheet.Cells[j,Name_SS].Value.ToString().Trim();
 				        }else
 				        {
-				            strscode1="";
+				            strsname_SS="";
 				        }
 				        if (sheet.Cells[j,Name_SH].Value!=null)
 				        {
@@ -952,7 +952,7 @@ namespace ProjectSum
 				            strsname1="";
 				        }
 				
-				        strsname=strscode1 == "" ? strsname1 : strscode1;
+				        strsname=strsname_SS == "" ? strsname1 : strsname_SS;
 				        if (strsname.Contains ("分部分项工程")==false && strsname!="总价" && strsname.Contains ("净核增")==false)
 				        {
 					        if (strsname.Contains ("总价措施项目"))
