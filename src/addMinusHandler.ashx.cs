@@ -670,9 +670,9 @@ namespace ProjectSum
 
                 int Count1=0;       //二级序号
 
-		        int iFirst=0;	//没有增减
+		        int iNoChange=0;	//没有增减
 
-                int iEqual=0;       //核增减序号
+                int iSerial=0;       //核增减序号
 
                 double dThreshold=0; //核增减阈值
                 Regex regInt;
@@ -797,7 +797,7 @@ namespace ProjectSum
                         {
                             strText = strText + " ";
                         }
-                        strContent = strContent + (iEqual > 0 ? "\n\n" + strText + strsname : strText + strsname);
+                        strContent = strContent + (iSerial > 0 ? "\n\n" + strText + strsname : strText + strsname);
                         
                     }else
     		        {
@@ -809,18 +809,18 @@ namespace ProjectSum
                                 {
 					                iHz++; lHz+=Convert.ToDouble(sdesc);
 					                strList+="\n"+strText+"."+strsname+"："+sdesc;
-					                iEqual=iEqual+1;
-                                    if (iEqual == 1)
+					                iSerial=iSerial+1;
+                                    if (iSerial == 1)
                                     {
                                         strContent = strContent + "\n";
                                     }
 					                if (strsamount1=="" || Convert.ToDouble(strsamount1)==0)
 					                {
-						                strContent += "\n" + iEqual +"、"+ strsname + "：送审漏项；审核工程量为"+strsamount_SH+strsunit_SH+"，审核单价"+ssprice+"元/"+strsunit_SH+"。此项核增"+ sdesc +"元。";
+						                strContent += "\n" + iSerial +"、"+ strsname + "：送审漏项；审核工程量为"+strsamount_SH+strsunit_SH+"，审核单价"+ssprice+"元/"+strsunit_SH+"。此项核增"+ sdesc +"元。";
 					                }
 					                else
 					                {
-						                strContent += "\n" + iEqual +"、"+ strsname +"：送审工程量"+ strsamount1 +strsunit1+"，送审单价"+ sprice1 +"元/" + strsunit1 + "；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice +"元/"+strsunit_SH+ "。此项核增" + sdesc + "元。";
+						                strContent += "\n" + iSerial +"、"+ strsname +"：送审工程量"+ strsamount1 +strsunit1+"，送审单价"+ sprice1 +"元/" + strsunit1 + "；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice +"元/"+strsunit_SH+ "。此项核增" + sdesc + "元。";
 					                }
 					                if (sdesc1 != "")
 					                {
@@ -832,18 +832,18 @@ namespace ProjectSum
 				                {
 					                iHj++; lHj+=Math.Abs(Convert.ToDouble(sdesc));
 					                strList1=strList1+"\n"+strText+"."+strsname+"："+sdesc;
-					                iEqual=iEqual+1;
-                                    if (iEqual == 1)
+					                iSerial=iSerial+1;
+                                    if (iSerial == 1)
                                     {
                                         strContent = strContent + "\n";
                                     }
 					                if (strsamount_SH=="" || Convert.ToDouble(strsamount_SH)==0)
 					                {
-						                strContent += "\n" + iEqual + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为0" + strsunit1 + "。" + "此项核减" + Math.Abs(Convert.ToDouble(sdesc)).ToString("0.00") + "元。";
+						                strContent += "\n" + iSerial + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为0" + strsunit1 + "。" + "此项核减" + Math.Abs(Convert.ToDouble(sdesc)).ToString("0.00") + "元。";
 					                }
 					                else
 					                {
-						                strContent += "\n" + iEqual + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice + "元/" + strsunit_SH + "。" + "此项核减" + Math.Abs(Convert.ToDouble(sdesc)).ToString("0.00") + "元。";
+						                strContent += "\n" + iSerial + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice + "元/" + strsunit_SH + "。" + "此项核减" + Math.Abs(Convert.ToDouble(sdesc)).ToString("0.00") + "元。";
 					                }
 					                if (sdesc1 != "")
 					                {
@@ -852,7 +852,7 @@ namespace ProjectSum
                                 }
                                 else
                                 {
-                                    iFirst++;
+                                    iNoChange++;
                                 }
                             }
                             else
@@ -864,19 +864,19 @@ namespace ProjectSum
                                     if (Convert.ToDouble(sdesc) >= dThreshold)
                                     {
                                         iSumHz++; lSumHz += Convert.ToDouble(sdesc); strHz += "\n" + sdesc;
-                                        iEqual = iEqual + 1;
+                                        iSerial = iSerial + 1;
                                         #region
-                                        if (iEqual == 1)
+                                        if (iSerial == 1)
                                         {
                                             strContent = strContent + "\n";
                                         }
                                         if (strsamount1 == "" || Convert.ToDouble(strsamount1) == 0)
                                         {
-                                            strContent += "\n" + iEqual + "、" + strsname + "：送审漏项；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice + "元/" + strsunit_SH + "。此项核增" + sdesc + "元。";
+                                            strContent += "\n" + iSerial + "、" + strsname + "：送审漏项；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice + "元/" + strsunit_SH + "。此项核增" + sdesc + "元。";
                                         }
                                         else
                                         {
-                                            strContent += "\n" + iEqual + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice + "元/" + strsunit_SH + "。此项核增" + sdesc + "元。";
+                                            strContent += "\n" + iSerial + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice + "元/" + strsunit_SH + "。此项核增" + sdesc + "元。";
                                         }
                                         if (sdesc1 != "")
                                         {
@@ -898,19 +898,19 @@ namespace ProjectSum
                                     if (Math.Abs(Convert.ToDouble(sdesc)) >= dThreshold)
                                     {
                                         iSumHj++; lSumHj += Math.Abs(Convert.ToDouble(sdesc)); strHj = strHj + "\n" + sdesc;
-                                        iEqual = iEqual + 1;
+                                        iSerial = iSerial + 1;
                                         #region
-                                        if (iEqual == 1)
+                                        if (iSerial == 1)
                                         {
                                             strContent = strContent + "\n";
                                         }
                                         if (strsamount_SH == "" || Convert.ToDouble(strsamount_SH) == 0)
                                         {
-                                            strContent += "\n" + iEqual + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为0。" + "此项核减" + Math.Abs(Convert.ToDouble(sdesc)).ToString("0.00") + "元。";
+                                            strContent += "\n" + iSerial + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为0。" + "此项核减" + Math.Abs(Convert.ToDouble(sdesc)).ToString("0.00") + "元。";
                                         }
                                         else
                                         {
-                                            strContent += "\n" + iEqual + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice + "元/" + strsunit_SH + "。" + "此项核减" + Math.Abs(Convert.ToDouble(sdesc)).ToString("0.00") + "元。";
+                                            strContent += "\n" + iSerial + "、" + strsname + "：送审工程量" + strsamount1 + strsunit1 + "，送审单价" + sprice1 + "元/" + strsunit1 + "；审核工程量为" + strsamount_SH + strsunit_SH + "，审核单价" + ssprice + "元/" + strsunit_SH + "。" + "此项核减" + Math.Abs(Convert.ToDouble(sdesc)).ToString("0.00") + "元。";
                                         }
                                         if (sdesc1 != "")
                                         {
@@ -925,7 +925,7 @@ namespace ProjectSum
                                 }
                                 else
                                 {
-                                    iFirst++;
+                                    iNoChange++;
                                 }
                             }
     			        }	
@@ -1056,7 +1056,7 @@ namespace ProjectSum
                 strContent += "\n\n核增＜" + dThreshold + "元(共" + iSumHz1 + "条记录)\n" + strHz1;
 			}
 
-                strContent = strContent + "\n\n（三）没有增减：共" + iFirst + "条记录\n";
+                strContent = strContent + "\n\n（三）没有增减：共" + iNoChange + "条记录\n";
                 if (lHj == 0 && lHz == 0)
                 {
                     strContent = strContent + "\n\n核增/核减为0，如果与事实不符，可能是因为您上传的对比表格式出现异常，请从[博奥工具-模板下载]下载正确的模板，制作新的对比表后再上传。";
