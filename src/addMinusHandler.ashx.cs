@@ -385,7 +385,7 @@ namespace ProjectSum
                 
                 //定义索引       
 
-                string strTempIndex = null;
+                string strTempTitle = null;
                 int[] iColTitle = new int[arrTitle.Length];
 		        String[] arrText1 = null;
 		        int arrayIndex=-1;
@@ -421,18 +421,18 @@ namespace ProjectSum
                 }
                 if (bFound == false)
                 {
-				    strTempIndex=arrTitle[arrayIndex];
+				    strTempTitle=arrTitle[arrayIndex];
 				    if (arrTitle[arrayIndex].IndexOf('|')>0)
 			        {
 					    if (strBizType=="货物")
 					    {
-						    strTempIndex=arrTitle[arrayIndex].Split('|')[0].Split(',')[0];
+						    strTempTitle=arrTitle[arrayIndex].Split('|')[0].Split(',')[0];
 					    }else
 					    {
-						    strTempIndex=arrTitle[arrayIndex].Split('|')[1].Split(',')[0];
+						    strTempTitle=arrTitle[arrayIndex].Split('|')[1].Split(',')[0];
 					    }
 				    }
-				    throw new Exception("文件格式错误，找不到" + strTempIndex + "相关列名，请参照模板更改相应列名。");
+				    throw new Exception("文件格式错误，找不到" + strTempTitle + "相关列名，请参照模板更改相应列名。");
                 }	
 
 		        bFound = false;
@@ -479,19 +479,19 @@ namespace ProjectSum
                 {
                 	if (bFound == false)
                     {
-                		strTempIndex= arrField[iTile1];
+                		strTempTitle= arrField[iTile1];
 					    if (arrField[iTile1].IndexOf('|')>0)
 				        {
 						    if (strBizType=="货物")
 						    {
-							    strTempIndex=arrField[iTile1].Split('|')[0].Split(',')[0];
+							    strTempTitle=arrField[iTile1].Split('|')[0].Split(',')[0];
 						    }else
 						    {
-							    strTempIndex=arrField[iTile1].Split('|')[1].Split(',')[0];
+							    strTempTitle=arrField[iTile1].Split('|')[1].Split(',')[0];
 						    }
 					    }
 
-                        throw new Exception("文件格式错误，找不到"+arrType[arrayTitle]+"第" + (arrayTitle+1) + "列"+strTempIndex+"相关列名，请参照模板更改相应列名。");
+                        throw new Exception("文件格式错误，找不到"+arrType[arrayTitle]+"第" + (arrayTitle+1) + "列"+strTempTitle+"相关列名，请参照模板更改相应列名。");
                     }
                 
 		            bFound = false;
