@@ -232,30 +232,30 @@ namespace ProjectSum
             {
                 return "";
             }
-            string strstrstr = "";
+            string strReturn = "";
             while (true)
             {
                 int i=strStr.IndexOf(s);
                 if (i < 0)
                 {
-                    strstrstr = strStr; break;
+                    strReturn = strStr; break;
                 }else if (i == 0)
                 {
                 	if (iLength==1)
                 	{
-                		strstrstr = ""; break;
+                		strReturn = ""; break;
                 	}else
                 	{
                 		strStr=strStr.Substring(1);
                 	}
                 }else if (i == iLength - 1)
                 {
-                	strstrstr = strStr.Replace(s,""); 
+                	strReturn = strStr.Replace(s,""); 
                     if (strStr.EndsWith("。"))
                     {
                         break;
                     }
-                    strstrstr = strstrstr + "。"; break;
+                    strReturn = strReturn + "。"; break;
                 }else
                 {
                     string strChar = strStr.Substring(i - 1, 1);
@@ -268,14 +268,14 @@ namespace ProjectSum
                     }
                 }
             }
-            if (strstrstr.Length>0)
+            if (strReturn.Length>0)
             {
-            	if (strstrstr.EndsWith("。")==false)
+            	if (strReturn.EndsWith("。")==false)
                 {
-            		strstrstr = strstrstr + "。"; 
+            		strReturn = strReturn + "。"; 
                 }
             }
-            return  strstrstr;
+            return  strReturn;
         }
         //判断表头
         public int HeadCheck(Worksheet sheet, string strBizType, string strCheckType, out int[] colIndex, out string strResult)
