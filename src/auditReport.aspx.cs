@@ -108,8 +108,8 @@ namespace ProjectSum
             int ir = 0;
             string[] sArray = strData.Split('$');
             string RepSerial = sArray[0];
-            string strProTypeStr = sArray[1];
-            string strPidStr = sArray[2];
+            string strProjName = sArray[1];
+            string strProType = sArray[2];
             string strAudit = sArray[3];
             string strRpt = sArray[4];
             string strMsg = "成功";
@@ -118,7 +118,7 @@ namespace ProjectSum
                 DataTable dt = new DataTable();
                 SqlAccess ma = new SqlAccess();
                 string strSql = "";
-                if (strPidStr == "预算")
+                if (strProType == "预算")
                 {
                     if (strAudit == "送审")
                     {
@@ -153,7 +153,7 @@ namespace ProjectSum
                     throw new Exception(strResult);
                 }
                 string osDate = String.Format("{0:yyyyMMddHHmmss}", DateTime.Now);
-                ir = ToolKit.SlimResultRpt(dt, osDate, strAudit, strProTypeStr, strRpt, HttpContext.Current.Session["USERID"].ToString(), out strResult);
+                ir = ToolKit.SlimResultRpt(dt, osDate, strAudit, strProjName, strRpt, HttpContext.Current.Session["USERID"].ToString(), out strResult);
             }
             catch (Exception ex)
             {
@@ -166,7 +166,7 @@ namespace ProjectSum
                 if (Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4)
                 {
                     string strMessage;
-                    ToolKit.OpRec("O", Convert.ToInt32(ToolKit.getNewId("OpRec", " where Type='O'")), HttpContext.Current.Session["USERID"].ToString(), "单表报表", strProTypeStr + "$" + strMsg, out strMessage);
+                    ToolKit.OpRec("O", Convert.ToInt32(ToolKit.getNewId("OpRec", " where Type='O'")), HttpContext.Current.Session["USERID"].ToString(), "单表报表", strProjName + "$" + strMsg, out strMessage);
                 }
             }
             return ir + "|" + strResult;
