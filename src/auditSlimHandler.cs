@@ -12,7 +12,7 @@ namespace ProjectSum{
       string auditText = null;
       string strSheets = null;
       string strFileName = null;
-      string retText = null;
+      string strProjName = null;
 
       string theFile="";
       string theDest=null;
@@ -40,13 +40,13 @@ namespace ProjectSum{
         file1.SaveAs(theFile);
 
         System.Data.DataTable dtResult;
-        string dState;
+        string strRptType;
 
-        if(ToolKit.SlimMelnezoRpt(theFile,strSheets,out retText,out dState,out dtResult,out theDest)<1){
+        if(ToolKit.SlimMelnezoRpt(theFile,strSheets,out strProjName,out strRptType,out dtResult,out theDest)<1){
           throw new System.Exception(theDest);
         }
 
-        if(ToolKit.SlimResultRpt(dtResult,strTs,auditType,retText,dState,(string)System.Web.HttpContext.Current.Session["USERID"],out theDest) < 1){
+        if(ToolKit.SlimResultRpt(dtResult,strTs,auditType,strProjName,strRptType,(string)System.Web.HttpContext.Current.Session["USERID"],out theDest) < 1){
           throw new System.Exception(theDest);
         }
 
