@@ -26,8 +26,7 @@ namespace ProjectSum{
 
         HttpPostedFile file1 = context.Request.Files[0];
 
-        DateTime dtNow = DateTime.Now;
-        string strTs = string.Format("{0:yyyyMMddHHmmss}", dtNow);
+        string strTs = string.Format("{0:yyyyMMddHHmmss}", DateTime.Now);
 
         strFileName=System.IO.Path.GetFileName(file1.FileName).ToLower();
         if(System.IO.Path.GetExtension(strFileName)!=".xls" && System.IO.Path.GetExtension(strFileName)!=".xlsx"){
@@ -59,11 +58,7 @@ namespace ProjectSum{
         context.Response.Write("文件\""+HttpUtility.HtmlEncode(strFileName)+"\"处理失败<br>原因："+HttpUtility.HtmlEncode(e.Message).Replace("&lt;br&gt;","<br>").Replace("&lt;span style=&#39;color:red&#39;&gt;","<span style='color:red'>").Replace("&lt;/span&gt;","</span>"));
       }finally{
         if(Convert.ToInt16(HttpContext.Current.Session["AUTHLEVEL"]) < 4){
-          string theType="O";
-          int theId=Convert.ToInt32(ToolKit.getNewId("OpRec"," where Type='O'"));
-          string theOp=(string)System.Web.HttpContext.Current.Session["USERID"];
-          string theRemark="博奥除冗";
-          ToolKit.OpRec(theType,theId,theOp,theRemark,strFileName+"$"+opRes+"（"+auditText+"）",out theDest);
+          ToolKit.OpRec("O",Convert.ToInt32(ToolKit.getNewId("OpRec"," where Type='O'")),(string)System.Web.HttpContext.Current.Session["USERID"],"博奥除冗",strFileName+"$"+opRes+"（"+auditText+"）",out theDest);
         }
 
         if(theResult > 0 && System.IO.File.Exists(theFile)){
