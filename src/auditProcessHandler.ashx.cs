@@ -131,9 +131,9 @@ namespace ProjectSum
                 StyleCBorder.HorizontalAlignment = TextAlignmentType.Center;
 
 #pragma warning disable CS0618 // 类型或成员已过时
-                Style StyleGBorderAlleg = wbSrc.CreateStyle();
-                StyleGBorderAlleg.Copy(StyleGBorder);
-                StyleGBorderAlleg.Font.IsBold = true;
+                Style StyleGBorderBold = wbSrc.CreateStyle();
+                StyleGBorderBold.Copy(StyleGBorder);
+                StyleGBorderBold.Font.IsBold = true;
 #pragma warning restore CS0618 // 类型或成员已过时
 
                 for (int i = 0; i < sheetList.Length; i++)
@@ -190,11 +190,11 @@ namespace ProjectSum
 
                     int currentDestRowIndex = 3;
                     string qdtitle = "";
-                    bool allegro = false;
+                    bool isBold = false;
                     for (int j = 0; j < wsSrc.Cells.Rows.Count; j++)
                     {
                         currentRowIndex = j;
-                        allegro = false;
+                        isBold = false;
 
                         if (!wsSrc.Cells[j, 2].IsMerged)  // 可能的数据行：正文项目或者标题行
                         {
@@ -225,7 +225,7 @@ namespace ProjectSum
                                 //调整标题行粗体
                                 if (wsSrc.Cells[j, 2].GetDisplayStyle().Font.IsBold)
                                 {
-                                    allegro = true;
+                                    isBold = true;
                                     strCompoundPrice = "";  // 标题行不显示合价
                                 }
 
@@ -235,8 +235,8 @@ namespace ProjectSum
                                 wsDest.Cells[currentDestRowIndex, 1].PutValue(strDicdCode);
                                 wsDest.Cells[currentDestRowIndex, 1].SetStyle(StyleGBorder);
                                 wsDest.Cells[currentDestRowIndex, 2].PutValue(ToolKit.get1stLine(qdtitle));
-                                if (allegro)
-                                    wsDest.Cells[currentDestRowIndex, 2].SetStyle(StyleGBorderAlleg);
+                                if (isBold)
+                                    wsDest.Cells[currentDestRowIndex, 2].SetStyle(StyleGBorderBold);
                                 else
                                     wsDest.Cells[currentDestRowIndex, 2].SetStyle(StyleGBorder);
                                 wsDest.Cells[currentDestRowIndex, 3].PutValue(strUnit);
@@ -333,11 +333,11 @@ namespace ProjectSum
                 StyleCBorder.VerticalAlignment = TextAlignmentType.Center;
                 StyleCBorder.HorizontalAlignment = TextAlignmentType.Center;
 
-                Aspose.Cells.Style StyleGBorderAlleg = wbSrc.CreateStyle();
-                StyleGBorderAlleg.Font.Name = "宋体";
-                StyleGBorderAlleg.Font.Size = 9;
-                StyleGBorderAlleg.Font.IsBold = true;
-                StyleGBorderAlleg.VerticalAlignment = TextAlignmentType.Center;
+                Aspose.Cells.Style StyleGBorderBold = wbSrc.CreateStyle();
+                StyleGBorderBold.Font.Name = "宋体";
+                StyleGBorderBold.Font.Size = 9;
+                StyleGBorderBold.Font.IsBold = true;
+                StyleGBorderBold.VerticalAlignment = TextAlignmentType.Center;
 
                 for (int i = 0; i < sheetList.Length; i++)
                 {
@@ -387,11 +387,11 @@ namespace ProjectSum
 
                     int currentDestRowIndex = 3;
                     string qdtitle = "";
-                    bool allegro = false;
+                    bool isBold = false;
                     for (int j = 0; j < wsSrc.Cells.Rows.Count; j++)
                     {
                         currentRowIndex = j;
-                        allegro = false;
+                        isBold = false;
 
                         if (!wsSrc.Cells[j, 1].IsMerged)  // 可能的数据行：正文项目或者标题行
                         {
@@ -426,15 +426,15 @@ namespace ProjectSum
                                 }
                                 //调整标题行粗体
                                 if (qdtitle.Contains("工程") || qdtitle.Split('、')[0].Trim("一二三四五六七八九十".ToCharArray()) == "")
-                                    allegro = true;
+                                    isBold = true;
 
                                 currentDestRowIndex++;
                                 wsDest.Cells[currentDestRowIndex, 1].PutValue(strDicdCode);
                                 wsDest.Cells[currentDestRowIndex, 1].SetStyle(StyleGBorder);
                                 wsDest.Cells[currentDestRowIndex, 2].PutValue(ToolKit.get1stLine(qdtitle));
-                                if (allegro)
+                                if (isBold)
                                 {
-                                    wsDest.Cells[currentDestRowIndex, 2].SetStyle(StyleGBorderAlleg);
+                                    wsDest.Cells[currentDestRowIndex, 2].SetStyle(StyleGBorderBold);
                                     strCompoundPrice = ""; // 标题行不显示合价
                                 }
                                 else
