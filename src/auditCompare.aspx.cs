@@ -475,7 +475,7 @@ namespace ProjectSum
                 int _csn = 0, _sn = 1;
                 int _cr = 22, _srow = 4;
 
-                bool _isOk = false;
+                bool _hasOutside = false;
                 sheetX.Cells.SetRowHeight(_srow, 21D);
                 sheetX.Cells[_srow, 0].SetStyle(style1);
                 sheetX.Cells[_srow, 2].SetStyle(style2);
@@ -500,7 +500,7 @@ namespace ProjectSum
                     _subp = _dt.Rows[_i][12].ToString().Trim();
                     if (_item.Contains("合同外"))
                     {
-                        _isOk = true;
+                        _hasOutside = true;
                         sheetX.Cells.SetRowHeight(_i + _srow, 21D);
                         sheetX.Cells[_i + _srow, 0].SetStyle(style1);
                         sheetX.Cells[_i + _srow, 2].SetStyle(style2);
@@ -629,7 +629,7 @@ namespace ProjectSum
                     sheetX.Cells[_dt.Rows.Count + _srow, _x].SetStyle(_sy);
                 }
                 sheetX.Cells[_dt.Rows.Count + _srow, 0].PutValue("二");
-                if (_isOk)
+                if (_hasOutside)
                 {
                     sheetX.Cells[_dt.Rows.Count + _srow, 0].PutValue("三");
                 }
