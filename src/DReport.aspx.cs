@@ -98,8 +98,6 @@ namespace ProjectSum
             }
             strSQL += " order by b.Id,b.Serial";
 
-            strSQL = strSQL ?? "";
-
             SqlAccess dataOp = new SqlAccess();
             DataTable dt = new DataTable();
             int n = dataOp.Retrieve(strSQL, out dt, out strResult);
