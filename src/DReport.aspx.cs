@@ -418,7 +418,7 @@ namespace ProjectSum
                     string biztype = dt.Rows[i]["BizType"].ToString().Trim();
                     string serial = dt.Rows[i]["ReportSerial"].ToString().Trim();
                     string submit = dt.Rows[i]["Submit"].ToString().Trim();
-                    string estimate = dt.Rows[i]["Approve"].ToString().Trim();
+                    string approve = dt.Rows[i]["Approve"].ToString().Trim();
                     string billplan = dt.Rows[i]["BillPlan"].ToString().Trim();
                     string cost = dt.Rows[i]["Cost"].ToString().Trim();
                     string archive = dt.Rows[i]["Archive"].ToString().Trim();
@@ -434,13 +434,13 @@ namespace ProjectSum
                     sheetX.Cells[i + 2, 3].PutValue(biztype);
                     sheetX.Cells[i + 2, 4].PutValue(serial);
                     string result,formulaX;
-                    string attorneyFormula = ToolKit.getCostFormula(strOwner, biztype, Convert.ToDouble(submit), Convert.ToDouble(estimate), billplan,"F", "G", i + 3, out result, out formulaX);
+                    string attorneyFormula = ToolKit.getCostFormula(strOwner, biztype, Convert.ToDouble(submit), Convert.ToDouble(approve), billplan,"F", "G", i + 3, out result, out formulaX);
 
                     submit = Convert.ToDouble(submit) == 0 ?"/":submit;
-                    estimate = Convert.ToDouble(estimate) == 0 ? "/" : estimate;
+                    approve = Convert.ToDouble(approve) == 0 ? "/" : approve;
 
                     sheetX.Cells[i + 2, 5].PutValue(submit, true);
-                    sheetX.Cells[i + 2, 6].PutValue(estimate, true);
+                    sheetX.Cells[i + 2, 6].PutValue(approve, true);
                     sheetX.Cells[i + 2, 0].SetStyle(style2); 
                     for (int j = 1; j < 5; j++)
                     {
