@@ -208,14 +208,14 @@ namespace ProjectSum
                 sheetX.Cells[i + 2, 10].PutValue(strUnitS);
                 sheetX.Cells[i + 2, 11].PutValue(strSubmit, true);
                 sheetX.Cells[i + 2, 12].PutValue(strApprove, true);
-                string strCost = "=M" + (i + 3) + "-L" + (i + 3);
+                string strAdjust = "=M" + (i + 3) + "-L" + (i + 3);
                 if (strSubmit == "/")
                 {
                     sheetX.Cells[i + 2, 13].PutValue("/");
                 }
                 else
                 {
-                    sheetX.Cells[i + 2, 13].Formula = strCost;
+                    sheetX.Cells[i + 2, 13].Formula = strAdjust;
                 }
                 for (int j = 0; j < 16; j++)
                 {
