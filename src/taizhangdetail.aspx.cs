@@ -106,8 +106,7 @@ namespace ProjectSum
             if (!ToolKit.Allowed(null))
                 return "-1|未登录";
             String strOpTs = String.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
-            String strFormData = strDatas;
-            string[] strFD = strFormData.Split('|');
+            string[] strFD = strDatas.Split('|');
             long lSerial;
             ArrayList alValue = new ArrayList();
             String strSet = ToolKit.SetClause(strFD[1], "ProjectName,Owner,BizType,AttorneyDate,ReportDate,ReportSerial,Submit,Approve,Cost,AttorneyType,OADate,Archive,Request,Code1,Code2,Scan,Remark,Zjy,Zjs,StampDate,ProType,ProStatus,Formula,BillPlan", alValue);
