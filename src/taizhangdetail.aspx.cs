@@ -150,12 +150,12 @@ namespace ProjectSum
             if (strFD[2] == "1")
             {
                 String strDetail = getDetail(strFD[0]);
-                string[] strta = strDetail.Split('^')[1].Split('|');
+                string[] strFields = strDetail.Split('^')[1].Split('|');
 
                 strSql = "select (case when b.Address is null or b.Address='' then '(无)' else b.Address end)+'|'+" +
                          "(case when b.Name is null or b.Name='' then '(无)' else b.Name end)+'|'+" +
                          "(case when b.Phone is null or b.Phone='' then '(无)' else b.Phone end) " +
-                         "from Owner a join Logistics b on a.Id=b.Id where a.Name='" + strta[1].Replace("'", "''") + "'";
+                         "from Owner a join Logistics b on a.Id=b.Id where a.Name='" + strFields[1].Replace("'", "''") + "'";
                 rt = sqlAccess.getValue(strSql, out strErr);
                 if (rt < 0)
                 {
@@ -169,21 +169,21 @@ namespace ProjectSum
                 strContent += "<br>联系电话：" + strExpress[2];
 
                 strContent += "<br>=============== 项目信息 ===============";
-                strContent += "<br>报告编号：" + strta[5];
-                strContent += "<br>项目名称：" + strta[0];
-                strContent += "<br>委托单位：" + strta[1];
-                strContent += "<br>业务类型：" + strta[2];
-                strContent += "<br>委托日期：" + strta[3];
-                strContent += "<br>报告日期：" + strta[4];
-                strContent += "<br>送审金额：" + strta[6] + "元";
-                strContent += "<br>审定金额：" + strta[7] + "元";
-                strContent += "<br>造价咨询费：" + strta[8] + "元";
-                if (strta[23] == "1")  //是否采用公式编辑工具计算造价咨询费
-                    strContent += "，计算公式 = " + strta[22];
-                strContent += "<br>委托方式：" + strta[9];
+                strContent += "<br>报告编号：" + strFields[5];
+                strContent += "<br>项目名称：" + strFields[0];
+                strContent += "<br>委托单位：" + strFields[1];
+                strContent += "<br>业务类型：" + strFields[2];
+                strContent += "<br>委托日期：" + strFields[3];
+                strContent += "<br>报告日期：" + strFields[4];
+                strContent += "<br>送审金额：" + strFields[6] + "元";
+                strContent += "<br>审定金额：" + strFields[7] + "元";
+                strContent += "<br>造价咨询费：" + strFields[8] + "元";
+                if (strFields[23] == "1")  //是否采用公式编辑工具计算造价咨询费
+                    strContent += "，计算公式 = " + strFields[22];
+                strContent += "<br>委托方式：" + strFields[9];
 
                 string strTo = ConfigurationManager.AppSettings.Get("MailTo");
-                rt = ToolKit.SendMail(strTo, "更新：" + strta[2] + "-" + strta[0], strContent, false, "", out strErr);
+                rt = ToolKit.SendMail(strTo, "更新：" + strFields[2] + "-" + strFields[0], strContent, false, "", out strErr);
             }
 
             return rt.ToString() + "|" + strErr;
