@@ -196,22 +196,22 @@ namespace ProjectSum
                     throw new Exception("数据插入失败，原因：" + strResult);
                 }
 
-                string strUid = "！";
+                string strOpNote = "！";
                 if (getScheduleOp(aryData[5], out strResult) > 0)
                 {
                     if (aryData[16] != strResult.Split('|')[0])
                     {
-                        strUid += "负责人为" + aryData[17] +
+                        strOpNote += "负责人为" + aryData[17] +
                             "，" + "该报告编号在工作计划的负责人为" + strResult.Split('|')[1] + "。";
                     }
                 }
                 else if (aryData[16] != (string)HttpContext.Current.Session["USERID"])
                 {
-                    strUid += "负责人为" + aryData[17] + "。";
+                    strOpNote += "负责人为" + aryData[17] + "。";
                 }
 
                 iResult = 1;
-                strResult = "新增项目成功" + strUid;
+                strResult = "新增项目成功" + strOpNote;
             }
             catch (Exception ee)
             {
