@@ -150,14 +150,14 @@ namespace ProjectSum
 
 			char[] splitChar = { ',' };
 			string[] strArray = wcArray[1].Split(splitChar);
-			string strBillPlan = null;
+			string strRequest = null;
 			for (int i = 0; i < strArray.Length; i++)
 			{
 				char[] splitChar2 = { '=' };
 				string[] strArray2 = strArray[i].Split(splitChar2);
 				if (strArray2[0].Trim() == "Request")
 				{
-					strBillPlan = strArray2[1].Trim().Replace("'", "");
+					strRequest = strArray2[1].Trim().Replace("'", "");
 
 					break;
 				}
@@ -165,7 +165,7 @@ namespace ProjectSum
 
 			//更新操作记录
 			query = "insert into OpRec(Type,Serial,Id,Op,Remark,OpTs) values('B',";
-			query = query + lSerial + ",'" + Convert.ToString(System.Web.HttpContext.Current.Session["USERID"]).Replace("'", "''") + "','" + strBillPlan + "','" + wcArray[3].Replace("'", "''") + "','" + strNow + "')";
+			query = query + lSerial + ",'" + Convert.ToString(System.Web.HttpContext.Current.Session["USERID"]).Replace("'", "''") + "','" + strRequest + "','" + wcArray[3].Replace("'", "''") + "','" + strNow + "')";
 			Query.Add(query);
 
 			string strErr = null;
@@ -191,10 +191,10 @@ namespace ProjectSum
 				{
 					return r.ToString() + "|" + strErr;
 				}
-				string[] billP = (r > 0 ? strErr : "(无)|(无)|(无)").Split('|');	//无快递信息时同样显示(无)
-				string body = "收件地址：" + billP[0];
-				body += "<br>收件姓名：" + billP[1];
-				body += "<br>联系电话：" + billP[2];
+				string[] strExpress = (r > 0 ? strErr : "(无)|(无)|(无)").Split('|');	//无快递信息时同样显示(无)
+				string body = "收件地址：" + strExpress[0];
+				body += "<br>收件姓名：" + strExpress[1];
+				body += "<br>联系电话：" + strExpress[2];
 
 				body += "<br>=============== 项目信息 ===============";
 				body += "<br>项目名称：" + strData[0];
