@@ -130,8 +130,7 @@ namespace ProjectSum
 				return "-1|未登录";
 			}
 			string strNow = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
-			string wc = strDatas;
-			string[] wcArray = wc.Split('|');
+			string[] wcArray = strDatas.Split('|');
 			long lSerial;
 			ArrayList values = new ArrayList();
 			string strSet = ToolKit.SetClause(wcArray[1], "ProjectName,Owner,AttorneyDate,ReportDate,Approve,Cost,OADate,Archive,Request,Code1,Code2,Scan,Remark,Zjy,Zjs,StampDate,ProType,ProStatus,Formula,BillPlan", values);
@@ -148,13 +147,11 @@ namespace ProjectSum
 			ArrayList Query = new ArrayList();
 			Query.Add(new object[] { query, values.ToArray() });
 
-			char[] splitChar = { ',' };
-			string[] strArray = wcArray[1].Split(splitChar);
+			string[] strArray = wcArray[1].Split(',');
 			string strRequest = null;
 			for (int i = 0; i < strArray.Length; i++)
 			{
-				char[] splitChar2 = { '=' };
-				string[] strArray2 = strArray[i].Split(splitChar2);
+				string[] strArray2 = strArray[i].Split('=');
 				if (strArray2[0].Trim() == "Request")
 				{
 					strRequest = strArray2[1].Trim().Replace("'", "");

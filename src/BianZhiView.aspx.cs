@@ -176,8 +176,7 @@ namespace ProjectSum
             else
             {
                 lblCount.Text = "";
-                string str = "<script>alert('没有相关数据');</script>";
-                ClientScript.RegisterStartupScript(ClientScript.GetType(), "", str);
+                ClientScript.RegisterStartupScript(ClientScript.GetType(), "", "<script>alert('没有相关数据');</script>");
             }
             if (ir <= GridView1.PageSize && ir > 0)
             {

@@ -178,8 +178,7 @@ namespace ProjectSum{
         if(rt2 == 0){
           maxSerialAll="IXLERIO-H13-"+appYear+"-001";
         }else if(rt2 > 0){
-          int iStr = Convert.ToInt16(maxSerialSchedul)+1;
-          maxSerialAll=iStr.ToString();
+          maxSerialAll=(Convert.ToInt16(maxSerialSchedul)+1).ToString();
           maxSerialAll="IXLERIO-H13-"+appYear+"-"+("000"+maxSerialAll).Substring(maxSerialAll.Length);
           
         }else{
@@ -187,8 +186,7 @@ namespace ProjectSum{
         }
       }else if(rt1 > 0){
         if(rt2 == 0){
-          int iStr = Convert.ToInt16(maxSerialTaiZhang)+1;
-          maxSerialAll=iStr.ToString();
+          maxSerialAll=(Convert.ToInt16(maxSerialTaiZhang)+1).ToString();
           maxSerialAll="IXLERIO-H13-"+appYear+"-"+("000"+maxSerialAll).Substring(maxSerialAll.Length);
         }else if(rt2 > 0){
           maxSerialAll = ((Convert.ToInt16(maxSerialTaiZhang)>Convert.ToInt16(maxSerialSchedul))?maxSerialTaiZhang:maxSerialSchedul);
