@@ -130,11 +130,11 @@ namespace ProjectSum
 				return "-1|未登录";
 			}
 			string strNow = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
-			string[] wcArray = strDatas.Split('|');
+			string[] items = strDatas.Split('|');
 			long lSerial;
 			ArrayList values = new ArrayList();
-			string strSet = ToolKit.SetClause(wcArray[1], "ProjectName,Owner,AttorneyDate,ReportDate,Approve,Cost,OADate,Archive,Request,Code1,Code2,Scan,Remark,Zjy,Zjs,StampDate,ProType,ProStatus,Formula,BillPlan", values);
-			if (!long.TryParse(wcArray[0], out lSerial) || strSet == null)
+			string strSet = ToolKit.SetClause(items[1], "ProjectName,Owner,AttorneyDate,ReportDate,Approve,Cost,OADate,Archive,Request,Code1,Code2,Scan,Remark,Zjy,Zjs,StampDate,ProType,ProStatus,Formula,BillPlan", values);
+			if (!long.TryParse(items[0], out lSerial) || strSet == null)
 			{
 				return "-1|参数无效";
 			}
@@ -147,7 +147,7 @@ namespace ProjectSum
 			ArrayList Query = new ArrayList();
 			Query.Add(new object[] { query, values.ToArray() });
 
-			string[] strArray = wcArray[1].Split(',');
+			string[] strArray = items[1].Split(',');
 			string strRequest = null;
 			for (int i = 0; i < strArray.Length; i++)
 			{
@@ -162,7 +162,7 @@ namespace ProjectSum
 
 			//更新操作记录
 			query = "insert into OpRec(Type,Serial,Id,Op,Remark,OpTs) values('B',";
-			query = query + lSerial + ",'" + Convert.ToString(System.Web.HttpContext.Current.Session["USERID"]).Replace("'", "''") + "','" + strRequest + "','" + wcArray[3].Replace("'", "''") + "','" + strNow + "')";
+			query = query + lSerial + ",'" + Convert.ToString(System.Web.HttpContext.Current.Session["USERID"]).Replace("'", "''") + "','" + strRequest + "','" + items[3].Replace("'", "''") + "','" + strNow + "')";
 			Query.Add(query);
 
 			string strErr = null;
@@ -175,9 +175,9 @@ namespace ProjectSum
 			}
 
 			//申请开票的话，发提示邮件。
-			if (wcArray[2] == "1")
+			if (items[2] == "1")
 			{
-				string[] strData = getDetail(wcArray[0]).Split('^')[1].Split('|');
+				string[] strData = getDetail(items[0]).Split('^')[1].Split('|');
 				query = "select (case when b.Address is null or b.Address='' then '(无)' else b.Address end)+'|'+" +
 						"(case when b.Name is null or b.Name='' then '(无)' else b.Name end)+'|'+" +
 						"(case when b.Phone is null or b.Phone='' then '(无)' else b.Phone end) " +
