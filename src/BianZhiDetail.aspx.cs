@@ -144,8 +144,8 @@ namespace ProjectSum
 			query = query + " where Serial=" + lSerial;
 
 			//将多个sql语句放入arraylist
-			ArrayList Query = new ArrayList();
-			Query.Add(new object[] { query, values.ToArray() });
+			ArrayList alSql = new ArrayList();
+			alSql.Add(new object[] { query, values.ToArray() });
 
 			string[] strArray = items[1].Split(',');
 			string strRequest = null;
@@ -163,12 +163,12 @@ namespace ProjectSum
 			//更新操作记录
 			query = "insert into OpRec(Type,Serial,Id,Op,Remark,OpTs) values('B',";
 			query = query + lSerial + ",'" + Convert.ToString(System.Web.HttpContext.Current.Session["USERID"]).Replace("'", "''") + "','" + strRequest + "','" + items[3].Replace("'", "''") + "','" + strNow + "')";
-			Query.Add(query);
+			alSql.Add(query);
 
 			string strErr = null;
 			SqlAccess accData = new SqlAccess();
 
-			int r = accData.OpDb(Query, out strErr);
+			int r = accData.OpDb(alSql, out strErr);
 			if (r < 1)
 			{
 				return r.ToString() + "|" + strErr;
@@ -223,16 +223,16 @@ namespace ProjectSum
 			//将多个sql语句放入arraylist
 			long lSerial;
 			long.TryParse(strSerial, out lSerial);
-			ArrayList Query = new ArrayList();
+			ArrayList alSql = new ArrayList();
 			string deleteSql = "delete from BianZhi where serial=" + lSerial;
-			Query.Add(deleteSql);
+			alSql.Add(deleteSql);
 			deleteSql = "delete from OpRec where type='B' and serial=" + lSerial;
-			Query.Add(deleteSql);
+			alSql.Add(deleteSql);
 
 			string strErr = null;
 			SqlAccess accData = new SqlAccess();
 
-			return accData.OpDb(Query, out strErr).ToString() + "|" + strErr;
+			return accData.OpDb(alSql, out strErr).ToString() + "|" + strErr;
 		}
 
 	}
