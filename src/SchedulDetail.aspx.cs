@@ -71,7 +71,7 @@ namespace ProjectSum{
         retText.Append(errText);
       }else{
         retText.Append("<table cellpadding='0' cellspacing='0' border='0'>");
-        string t2=null;
+        string remark=null;
         for(int i = 0;i<tempTable.Rows.Count;i++){
           if(i%2 == 0){
             retText.Append("<tr style='height:24px;'>");
@@ -84,8 +84,8 @@ namespace ProjectSum{
           //Action
           retText.Append("<td valign='top' style='width:70px'>"+HttpUtility.HtmlEncode(tempTable.Rows[i][2].ToString().Trim())+"</td>");
           //Remark
-          t2="<table cellpadding='0' cellspacing='0' border='0'><tr><td valign='top' align='left' style='width:80px;'>"+HttpUtility.HtmlEncode(tempTable.Rows[i][3].ToString().Trim()).Replace("：","</td><td style='width:305px'>").Replace("$","</td></tr><tr><td align='left'>")+"</td></tr></table>";
-          retText.Append("<td valign='top' style='width:390px'>"+t2+"</td>");
+          remark="<table cellpadding='0' cellspacing='0' border='0'><tr><td valign='top' align='left' style='width:80px;'>"+HttpUtility.HtmlEncode(tempTable.Rows[i][3].ToString().Trim()).Replace("：","</td><td style='width:305px'>").Replace("$","</td></tr><tr><td align='left'>")+"</td></tr></table>";
+          retText.Append("<td valign='top' style='width:390px'>"+remark+"</td>");
           //Ts
           retText.Append("<td valign='top' style='width:150px'>"+tempTable.Rows[i][4].ToString().Trim()+"</td>");
           retText.Append("</tr>");
