@@ -130,12 +130,11 @@ namespace ProjectSum
 				return "-1|未登录";
 			}
 			string strNow = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
-			string wc = strDatas;
-			string[] wcArray = wc.Split('|');
+			string[] items = strDatas.Split('|');
 			long lSerial;
 			ArrayList values = new ArrayList();
-			string strSet = ToolKit.SetClause(wcArray[1], "ProjectName,Owner,AttorneyDate,ReportDate,Approve,Cost,OADate,Archive,Request,Code1,Code2,Scan,Remark,Zjy,Zjs,StampDate,ProType,ProStatus,Formula,BillPlan", values);
-			if (!long.TryParse(wcArray[0], out lSerial) || strSet == null)
+			string strSet = ToolKit.SetClause(items[1], "ProjectName,Owner,AttorneyDate,ReportDate,Approve,Cost,OADate,Archive,Request,Code1,Code2,Scan,Remark,Zjy,Zjs,StampDate,ProType,ProStatus,Formula,BillPlan", values);
+			if (!long.TryParse(items[0], out lSerial) || strSet == null)
 			{
 				return "-1|参数无效";
 			}
@@ -145,19 +144,17 @@ namespace ProjectSum
 			query = query + " where Serial=" + lSerial;
 
 			//将多个sql语句放入arraylist
-			ArrayList Query = new ArrayList();
-			Query.Add(new object[] { query, values.ToArray() });
+			ArrayList alSql = new ArrayList();
+			alSql.Add(new object[] { query, values.ToArray() });
 
-			char[] splitChar = { ',' };
-			string[] strArray = wcArray[1].Split(splitChar);
-			string strBillPlan = null;
+			string[] strArray = items[1].Split(',');
+			string strRequest = null;
 			for (int i = 0; i < strArray.Length; i++)
 			{
-				char[] splitChar2 = { '=' };
-				string[] strArray2 = strArray[i].Split(splitChar2);
+				string[] strArray2 = strArray[i].Split('=');
 				if (strArray2[0].Trim() == "Request")
 				{
-					strBillPlan = strArray2[1].Trim().Replace("'", "");
+					strRequest = strArray2[1].Trim().Replace("'", "");
 
 					break;
 				}
@@ -165,22 +162,22 @@ namespace ProjectSum
 
 			//更新操作记录
 			query = "insert into OpRec(Type,Serial,Id,Op,Remark,OpTs) values('B',";
-			query = query + lSerial + ",'" + Convert.ToString(System.Web.HttpContext.Current.Session["USERID"]).Replace("'", "''") + "','" + strBillPlan + "','" + wcArray[3].Replace("'", "''") + "','" + strNow + "')";
-			Query.Add(query);
+			query = query + lSerial + ",'" + Convert.ToString(System.Web.HttpContext.Current.Session["USERID"]).Replace("'", "''") + "','" + strRequest + "','" + items[3].Replace("'", "''") + "','" + strNow + "')";
+			alSql.Add(query);
 
 			string strErr = null;
 			SqlAccess accData = new SqlAccess();
 
-			int r = accData.OpDb(Query, out strErr);
+			int r = accData.OpDb(alSql, out strErr);
 			if (r < 1)
 			{
 				return r.ToString() + "|" + strErr;
 			}
 
 			//申请开票的话，发提示邮件。
-			if (wcArray[2] == "1")
+			if (items[2] == "1")
 			{
-				string[] strData = getDetail(wcArray[0]).Split('^')[1].Split('|');
+				string[] strData = getDetail(items[0]).Split('^')[1].Split('|');
 				query = "select (case when b.Address is null or b.Address='' then '(无)' else b.Address end)+'|'+" +
 						"(case when b.Name is null or b.Name='' then '(无)' else b.Name end)+'|'+" +
 						"(case when b.Phone is null or b.Phone='' then '(无)' else b.Phone end) " +
@@ -191,10 +188,10 @@ namespace ProjectSum
 				{
 					return r.ToString() + "|" + strErr;
 				}
-				string[] billP = (r > 0 ? strErr : "(无)|(无)|(无)").Split('|');	//无快递信息时同样显示(无)
-				string body = "收件地址：" + billP[0];
-				body += "<br>收件姓名：" + billP[1];
-				body += "<br>联系电话：" + billP[2];
+				string[] strExpress = (r > 0 ? strErr : "(无)|(无)|(无)").Split('|');	//无快递信息时同样显示(无)
+				string body = "收件地址：" + strExpress[0];
+				body += "<br>收件姓名：" + strExpress[1];
+				body += "<br>联系电话：" + strExpress[2];
 
 				body += "<br>=============== 项目信息 ===============";
 				body += "<br>项目名称：" + strData[0];
@@ -226,16 +223,16 @@ namespace ProjectSum
 			//将多个sql语句放入arraylist
 			long lSerial;
 			long.TryParse(strSerial, out lSerial);
-			ArrayList Query = new ArrayList();
+			ArrayList alSql = new ArrayList();
 			string deleteSql = "delete from BianZhi where serial=" + lSerial;
-			Query.Add(deleteSql);
+			alSql.Add(deleteSql);
 			deleteSql = "delete from OpRec where type='B' and serial=" + lSerial;
-			Query.Add(deleteSql);
+			alSql.Add(deleteSql);
 
 			string strErr = null;
 			SqlAccess accData = new SqlAccess();
 
-			return accData.OpDb(Query, out strErr).ToString() + "|" + strErr;
+			return accData.OpDb(alSql, out strErr).ToString() + "|" + strErr;
 		}
 
 	}
