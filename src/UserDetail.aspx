@@ -18,7 +18,7 @@
     <script type="text/javascript">
         var strId = new URLSearchParams(location.search).get("Id");
         document.getElementById("Id").innerHTML = strId;
-        document.getElementById("rec").href = "____.aspx?Id=" + encodeURIComponent(strId);
+        document.getElementById("rec").href = "LoginDetail.aspx?Id=" + encodeURIComponent(strId);
         function $(id) { return document.getElementById(id); }
         function call(method, args, sep, done) {
             var xhr = new XMLHttpRequest();

@@ -16,7 +16,7 @@
                 <asp:BoundField DataField="Name" HeaderText="姓名" />
                 <asp:BoundField DataField="Track" HeaderText="记录登录" />
                 <asp:BoundField DataField="Mail" HeaderText="登录邮件" />
-                <asp:HyperLinkField Text="登录记录" DataNavigateUrlFields="Id" DataNavigateUrlFormatString="____.aspx?Id={0}" HeaderText="登录记录" />
+                <asp:HyperLinkField Text="登录记录" DataNavigateUrlFields="Id" DataNavigateUrlFormatString="LoginDetail.aspx?Id={0}" HeaderText="登录记录" />
             </Columns>
         </asp:GridView>
         <asp:Label ID="lblCount" runat="server" />

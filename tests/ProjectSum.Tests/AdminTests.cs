@@ -82,7 +82,7 @@ namespace ProjectSum.Tests
             {
                 string html = site.Get("userView.aspx");
                 Assert.Contains("href=\"UserDetail.aspx?Id=" + site.UserId + "\"", html);
-                Assert.Contains("href=\"____.aspx?Id=" + site.UserId + "\"", html);
+                Assert.Contains("href=\"LoginDetail.aspx?Id=" + site.UserId + "\"", html);
                 Assert.Contains("登录邮件", html);
             }
             finally
@@ -144,7 +144,7 @@ namespace ProjectSum.Tests
         {
             string id = Db.NewUser("User", 1, "Y");
             Assert.StartsWith("1|", new Site().PageMethod("Login.aspx", "CheckAuth", new { userId = id, password = "pw" }));
-            string html = Site.SignedIn().Get("____.aspx?Id=" + id);
+            string html = Site.SignedIn().Get("LoginDetail.aspx?Id=" + id);
             Assert.Contains("<td>" + id + "</td><td>127.0.0.1</td>", html);
             Assert.Contains("共1条记录", html);
         }
