@@ -57,9 +57,7 @@ namespace ProjectSum
             {
                 return "-1|无权限";
             }
-            string strData = strDatas;
-
-            string[] dataArray = strData.Split('|');
+            string[] dataArray = strDatas.Split('|');
             // 修改的值作为参数
             ArrayList values = new ArrayList();
             string strSet = ToolKit.SetClause(dataArray[1], "Name,Track,Mail", values);
