@@ -27,11 +27,11 @@ namespace ProjectSum
             }
             String strErr = "";
             int rt = 0;
-            string[] strProject = strParam.Split('|');
-            String strId = strProject[0];
-            String strName = strProject[1];
-            String strTrack = strProject[2];
-            String strMail = strProject[3];
+            string[] strUser = strParam.Split('|');
+            String strId = strUser[0];
+            String strName = strUser[1];
+            String strTrack = strUser[2];
+            String strMail = strUser[3];
 
             try
             {
