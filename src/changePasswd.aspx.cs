@@ -34,7 +34,7 @@ namespace ProjectSum
             {
                 return "-1|未登录";
             }
-            StringBuilder sbSerial = new StringBuilder();
+            StringBuilder sbId = new StringBuilder();
             string strError = null;
             string sql = "select Id from signon where AuthLevel<=" + Convert.ToInt16(System.Web.HttpContext.Current.Session["AUTHLEVEL"]) + " order by Id";
             DBAccess.SqlAccess myDb = new SqlAccess();
@@ -42,16 +42,16 @@ namespace ProjectSum
             int iRec = myDb.Retrieve(sql, out dtTP, out strError);
             if (iRec < 1)
             {
-                sbSerial.Append(strError);
+                sbId.Append(strError);
             }
             else
             {
                 for (int i = 0; i < dtTP.Rows.Count; i++)
                 {
-                    sbSerial.Append("<option>" + dtTP.Rows[i][0].ToString() + "</option>");
+                    sbId.Append("<option>" + dtTP.Rows[i][0].ToString() + "</option>");
                 }
             }
-            return iRec + "|" + sbSerial.ToString();
+            return iRec + "|" + sbId.ToString();
         }
         [WebMethod]
         public static string bindName(string strId)
