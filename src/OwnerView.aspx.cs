@@ -28,10 +28,10 @@ namespace ProjectSum{
     public void BindGrid(){
       
       string sDb="select a.Id,Serial,a.Name,TaxNum,a.Address,a.Phone,BankAccount,BankName,";
-      sDb = sDb+"(case when b.Address is null or b.Address='' then '' else '收件地址：'"+ '+' + "b.Address+'\n' end)";
-      sDb=sDb+"+(case when b.Name is null or b.Name=''  then '' else '收件姓名：'"+ '+' + "b.Name+'\n' end)";
-      sDb=sDb+"+(case when b.Phone is null or b.Phone='' then '' else '联系电话：'"+ '+' + "b.Phone+'\n' end)";
-      sDb=sDb+"+(case when Position is null or Position='' then '' else '导航定位：'" + '+' + "Position end) ";
+      sDb = sDb+"(case when b.Address is null or b.Address='' then '' else '收件地址：'+b.Address+'\n' end)";
+      sDb=sDb+"+(case when b.Name is null or b.Name=''  then '' else '收件姓名：'+b.Name+'\n' end)";
+      sDb=sDb+"+(case when b.Phone is null or b.Phone='' then '' else '联系电话：'+b.Phone+'\n' end)";
+      sDb=sDb+"+(case when Position is null or Position='' then '' else '导航定位：'+Position end) ";
       sDb=sDb+"as lAddress from Owner a join Logistics b ";
       sDb=sDb+"on a.Id=b.Id ";
       sDb=sDb+"order by a.Id,Serial";
