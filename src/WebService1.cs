@@ -4,7 +4,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 
-using System.Web;
 using System.Web.Services;
 using System.ComponentModel;
 using System.Net.Sockets;
