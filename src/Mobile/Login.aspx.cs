@@ -25,10 +25,10 @@ namespace ProjectSum.Mobile
             String strId = txtUserId.Text.Trim();
             String strPassword = txtPassword.Text.Trim();
 
-            String strIdGroup, strAuthLevel, strName, strValid, strPush, strErr;
+            String strIdGroup, strAuthLevel, strName, strTrack, strPush, strErr;
 
             DBAccess.SqlAccess sqlAccess = new DBAccess.SqlAccess();
-            int rt = sqlAccess.Login_Check(strId, strPassword, out strIdGroup, out strAuthLevel, out strName, out strValid, out strPush, out strErr);
+            int rt = sqlAccess.Login_Check(strId, strPassword, out strIdGroup, out strAuthLevel, out strName, out strTrack, out strPush, out strErr);
             if (rt < 1)
             {
                 ClientScript.RegisterStartupScript(ClientScript.GetType(), "",
@@ -36,7 +36,7 @@ namespace ProjectSum.Mobile
                 return;
             }
 
-            if (strValid == "Y")
+            if (strTrack == "Y")
             {
                 String strIp = HttpContext.Current.Request.ServerVariables["HTTP_X_FORWARDED_FOR"];
                 if (string.IsNullOrWhiteSpace(strIp))
