@@ -48,10 +48,8 @@ namespace ProjectSum.Mobile
 
                 if (strPush == "Y")
                 {
-                    String strBody;
                     String strTo = "login-notice@mail.example";
-                    strBody = strIp;
-                    ToolKit.SendMail(strTo, strId + " has login successfully", strBody, false, "", out strErr);
+                    ToolKit.SendMail(strTo, strId + " has login successfully", strIp, false, "", out strErr);
                 }
             }
 
